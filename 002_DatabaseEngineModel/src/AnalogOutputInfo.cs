@@ -1,0 +1,15 @@
+using System.Windows;
+using FenriRix.Base;
+using FenriRix.Base.Data;
+using DmcLib;
+using DmcLib.Threading;
+using DmcLib.Logging;
+
+namespace Database.Engine.Model
+{
+    /// <summary>
+    /// An empty marker type. Anything IAnalogOutput requires has to be added here.
+    /// </summary>
+    public class AnalogOutputInfo : IAnalogOutput
+    { }
+}

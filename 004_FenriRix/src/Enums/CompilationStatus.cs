@@ -1,0 +1,23 @@
+namespace FenriRix.Enums
+{
+    /// <summary>
+    /// Outcome of the last compilation; Uncompiled is the first member, so the default value.
+    /// </summary>
+    public enum CompilationStatus
+    {
+        /// <summary>
+        /// No compilation has ocurred
+        /// </summary>
+        Uncompiled,
+
+        /// <summary>
+        /// Project has been compiled but some errors have been reported
+        /// </summary>
+        CompiledWithErrors,
+
+        /// <summary>
+        /// Project has been compiled successfully with no errors 
+        /// </summary>
+        CompiledSuccessfully
+    }
+}

@@ -1,0 +1,11 @@
+namespace FenriRix.Enums
+{
+	/// <summary>
+	/// Kind of editor tab; Normal, the first member, is the default value.
+	/// </summary>
+	public enum TabType 
+	{
+		Normal, 
+		Subroutine
+	}
+}

@@ -1,0 +1,7 @@
+namespace FenriRix.Utilities.LegacyFileFormat.DwezClasses
+{
+  public class CYInputBitBlock : CYBlock
+  {
+    
+  }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using Telerik.Windows.Documents.Model;
+using Telerik.Windows.Documents.Layout;
+using Telerik.Windows.Documents.FormatProviders.Pdf;
+using System.Windows;
+using System.Drawing;
+using System.Drawing.Imaging;
+
+namespace FenriRix.Utilities
+{
+    public static class PdfManager
+    {
+        public static void SaveImagesToPdf(string projectName, string fileName, Dictionary<string, Image> images)
+        {
+            Section section = new Section();
+
+            // Create a default document, which will serve as a container for the created sections
+            RadDocument document = new RadDocument()
+            {
+                SectionDefaultPageMargin = new Padding(50.0),
+                ParagraphDefaultSpacingAfter = 30.0
+            };
+
+            // Create a cover letter
+            Paragraph p = new Paragraph()
+            {
+                TextAlignment = Telerik.Windows.Documents.Layout.RadTextAlignment.Center
+            };
+            Span projectNameSpan = new Span(projectName)
+            {
+                FontSize = 28,
+                FontWeight = FontWeights.Bold
+            };
+            p.Inlines.Add(projectNameSpan);
+            section.Blocks.Add(p);
+
+            foreach(var image in images)
+            {
+                if (section == null)
+                {
+                    section = new Section();
+                }
+
+                using (Stream stream = new MemoryStream())
+                {
+                    Paragraph imageTitleParagraph = new Paragraph()
+                    {
+                        TextAlignment = Telerik.Windows.Documents.Layout.RadTextAlignment.Left
+                    };
+
+                    var imageTitle = new Span(image.Key)
+                    {
+                        FontSize = 18,
+                        FontWeight = FontWeights.Bold,
+                    };
+
+                    imageTitleParagraph.Inlines.Add(imageTitle);
+
+                    Paragraph imageParagraph = new Paragraph()
+                    {
+                        TextAlignment = Telerik.Windows.Documents.Layout.RadTextAlignment.Center
+                    };
+                    section.Blocks.Add(imageTitleParagraph);
+
+                    Bitmap bitmap = new Bitmap(image.Value);
+                    #region ResizeImage
+                    // Correct image size so it fits into a page
+                    bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+
+                    double tempWidth = section.PageSize.Width - (section.PageMargin.Left + section.PageMargin.Right);
+                    double tempHeight = section.PageSize.Height - (section.PageMargin.Top + section.PageMargin.Bottom) - 75;
+                    System.Windows.Size size = new System.Windows.Size();
+
+                    double newRatio = (1 - (bitmap.Width - tempWidth) / bitmap.Width) * bitmap.Height;
+
+                    if (bitmap.Width > tempWidth && newRatio < tempHeight)
+                    {
+                        size.Width = tempWidth;
+                        size.Height = newRatio;
+                    }
+                    else if (bitmap.Height > tempHeight)
+                    {
+                        size.Width = ((1 - (bitmap.Height - tempHeight) / bitmap.Height) * bitmap.Width);
+                        size.Height = tempHeight;
+                    }
+                    else
+                    {
+                        size.Width = bitmap.Width;
+                        size.Height = bitmap.Height;
+                    }
+                    #endregion
+
+                    ImageInline imageInline = new ImageInline(stream, size, ImageFormat.Png.ToString());
+
+                    // Draw a formatted image in the pdf document
+                    imageParagraph.Inlines.Add(imageInline);
+                    section.Blocks.Add(imageParagraph);
+
+                    document.Sections.Add(section);
+                    section = null;
+                }
+            }
+            PdfFormatProvider provider = new PdfFormatProvider();
+            using (Stream s = new FileStream(fileName, FileMode.Create))
+            {
+                provider.ExportSettings.ImagesDeflaterCompressionLevel = 1;
+                provider.Export(document, s);
+            }
+        }
+    }
+}

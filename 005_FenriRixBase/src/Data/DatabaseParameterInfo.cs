@@ -1,0 +1,11 @@
+namespace FenriRix.Base.Data
+{
+    public class DatabaseParameterInfo
+    {
+        public int ParameterId { get; set; }
+
+        public string ParameterName { get; set; }
+
+        public string DescriptionDetails { get; set; }
+    }
+}

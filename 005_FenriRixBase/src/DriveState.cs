@@ -1,0 +1,13 @@
+namespace FenriRix.Base
+{
+    /// <summary>
+    /// Transitioning covers the time between two stable states.
+    /// </summary>
+    public enum DriveState
+    {
+        Offline,
+        Idle,
+        Monitoring,
+        Transitioning
+    }
+}

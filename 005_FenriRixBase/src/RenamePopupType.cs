@@ -1,0 +1,13 @@
+namespace FenriRix.Base
+{
+    /// <summary>
+    /// Numbered from 0 in declaration order.
+    /// </summary>
+    public enum RenamePopupType
+    {
+        CreatePage=0,
+        CreateSubroutine,
+        RenamePage,
+        RenameSubroutine
+    }
+}

@@ -1,0 +1,12 @@
+namespace FenriRix.Base
+{
+    /// <summary>
+    /// Unknown is 0, the default value of the enum.
+    /// </summary>
+    public enum SpecialConnectionType
+    {
+        Unknown=0,
+        Subroutine,
+        TemporaryRegister
+    }
+}

@@ -1,0 +1,16 @@
+namespace FenriRix.Base
+{
+    /// <summary>
+    /// Starts at 1, so default(ValueDisplayType) is 0, which is not a named member.
+    /// </summary>
+    public enum ValueDisplayType
+    {
+        SignedInteger = 1,
+        UnsignedInteger,
+        SignedDecimal,
+        UnsignedDecimal,
+        Hexadecimal
+    };
+
+
+}
