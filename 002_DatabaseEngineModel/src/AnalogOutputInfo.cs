@@ -1,9 +1,9 @@
 using System.Windows;
 using FenriRix.Base;
 using FenriRix.Base.Data;
-using DmcLib;
-using DmcLib.Threading;
-using DmcLib.Logging;
+using RenvarelLib;
+using RenvarelLib.Threading;
+using RenvarelLib.Logging;
 
 namespace Database.Engine.Model
 {

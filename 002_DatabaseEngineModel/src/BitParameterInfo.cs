@@ -3,9 +3,9 @@ using System.ComponentModel;
 using System.Windows;
 using FenriRix.Base;
 using FenriRix.Base.Data;
-using DmcLib;
-using DmcLib.Threading;
-using DmcLib.Logging;
+using RenvarelLib;
+using RenvarelLib.Threading;
+using RenvarelLib.Logging;
 
 namespace Database.Engine.Model
 {

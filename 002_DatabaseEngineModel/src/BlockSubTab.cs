@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using FenriRix.Base.Data;
 using FenriRix.Base;
 using System.Windows;
-using DmcLib.Logging;
-using DmcLib.Threading;
+using RenvarelLib.Logging;
+using RenvarelLib.Threading;
 
 namespace Database.Engine.Model
 {

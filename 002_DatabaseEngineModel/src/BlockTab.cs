@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using FenriRix.Base;
 using System.Windows;
-using DmcLib.Logging;
-using DmcLib.Threading;
+using RenvarelLib.Logging;
+using RenvarelLib.Threading;
 using FenriRix.Base.Data;
 
 namespace Database.Engine.Model

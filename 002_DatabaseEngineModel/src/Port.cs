@@ -2,8 +2,8 @@ using System;
 using System.ComponentModel;
 using FenriRix.Base;
 using System.Windows;
-using DmcLib.Logging;
-using DmcLib.Threading;
+using RenvarelLib.Logging;
+using RenvarelLib.Threading;
 
 namespace Database.Engine.Model
 {

@@ -1,5 +1,5 @@
 using FenriRix.Base.Data;
-using DmcLib.Threading;
+using RenvarelLib.Threading;
 
 namespace FenriRix.Base
 {

@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Globalization;
 
-using DmcLib.Logging;
+using RenvarelLib.Logging;
 
 using Newtonsoft.Json;
 

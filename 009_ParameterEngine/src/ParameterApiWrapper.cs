@@ -6,7 +6,7 @@ namespace Parameter.Engine
 	using FenriRix.Base;
 	using FenriRix.Base.Api;
 
-	using DmcLib.Logging;
+	using RenvarelLib.Logging;
 
 	/// <summary>
 	/// Wraps one loaded native parameter library and calls its exports by name. Every call looks up

@@ -9,7 +9,7 @@ namespace Parameter.Engine
 	using System.Globalization;
 	using System.Threading;
 
-	using DmcLib.Logging;
+	using RenvarelLib.Logging;
 
 	/// <summary>
 	/// Language codes for the option parameters. 

@@ -11,14 +11,14 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using DmcLib.Events;
-using DmcLib.Logging;
-using DmcLib.Wpf.Windows;
-using EventLog = DmcLib.Logging.EventLog;
+using RenvarelLib.Events;
+using RenvarelLib.Logging;
+using RenvarelLib.Wpf.Windows;
+using EventLog = RenvarelLib.Logging.EventLog;
 using IOPath = System.IO.Path;
 using IODirectory = System.IO.Directory;
 using System.IO;
-using DmcLib.Extensions;
+using RenvarelLib.Extensions;
 using Ixbeza.App.Utilities;
 
 namespace Ixbeza.App

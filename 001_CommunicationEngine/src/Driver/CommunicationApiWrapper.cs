@@ -1,5 +1,5 @@
 using Communication.Engine.Extensions;
-using DmcLib.Logging;
+using RenvarelLib.Logging;
 using FenriRix.Base;
 using FenriRix.Base.CustomExceptions;
 using System;
@@ -19,7 +19,7 @@ using Communication.Engine.Driver.DataStructures;
 using Communication.Engine.Driver.DataStructures.PortInfoSerialization;
 using Communication.Engine.Driver.Utilities;
 using DriveConnectionSettings = Communication.Engine.Driver.DataStructures.DriveConnectionSettings;
-using EventLog = DmcLib.Logging.EventLog;
+using EventLog = RenvarelLib.Logging.EventLog;
 
 namespace Communication.Engine.Driver
 {

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Runtime.InteropServices;
 using Communication.Engine.Driver.DataStructures;
 using Communication.Engine.Driver.Utilities;
-using DmcLib.Logging;
+using RenvarelLib.Logging;
 
 namespace Communication.Engine.Driver
 {
@@ -192,7 +192,7 @@ namespace Communication.Engine.Driver
             }
             catch (ConnectionTimeoutException ex)
             {
-                DmcLib.Logging.EventLog.LogError("WriteRegisters Connection Timeout Error", ex);
+                RenvarelLib.Logging.EventLog.LogError("WriteRegisters Connection Timeout Error", ex);
                 
             }
             

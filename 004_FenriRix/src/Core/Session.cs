@@ -13,7 +13,7 @@ using FenriRix.Utilities;
 namespace FenriRix.Core
 {
     [Export]
-    public class Session : DmcLib.Events.NotifyPropertyChanged
+    public class Session : RenvarelLib.Events.NotifyPropertyChanged
     {
         #region Constants/ Statics
 

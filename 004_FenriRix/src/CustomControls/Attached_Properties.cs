@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using DmcLib.Logging;
+using RenvarelLib.Logging;
 using FenriRix.Base;
 using FenriRix.Models;
 using Telerik.Windows.Controls;

@@ -1,5 +1,5 @@
-using DmcLib.Events;
-using DmcLib.Wpf.Commands;
+using RenvarelLib.Events;
+using RenvarelLib.Wpf.Commands;
 using FenriRix.Base;
 using FenriRix.Core;
 using FenriRix.Properties;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.ComponentModel.Composition;
 using System.Windows.Input;
-using DmcLib.Wpf.Commands;
+using RenvarelLib.Wpf.Commands;
 using System.Windows;
 
 using FenriRix.Base;

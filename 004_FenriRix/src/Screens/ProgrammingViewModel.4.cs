@@ -1,5 +1,5 @@
-using DmcLib.Logging;
-using DmcLib.Threading;
+using RenvarelLib.Logging;
+using RenvarelLib.Threading;
 using FenriRix.Base;
 using FenriRix.Base.Data;
 using FenriRix.Base.UIHelperClasses;

@@ -1,6 +1,6 @@
-using DmcLib;
-using DmcLib.Logging;
-using DmcLib.Threading;
+using RenvarelLib;
+using RenvarelLib.Logging;
+using RenvarelLib.Threading;
 using FenriRix.Base;
 using FenriRix.Composer.Messaging;
 using FenriRix.Composer.Messaging.Args;

@@ -1,8 +1,8 @@
-using DmcLib;
-using DmcLib.Logging;
-using DmcLib.Threading;
+using RenvarelLib;
+using RenvarelLib.Logging;
+using RenvarelLib.Threading;
 using WPFLocalizeExtension.Engine;
-using DmcLib.Wpf.Threading;
+using RenvarelLib.Wpf.Threading;
 using FenriRix.Base;
 using FenriRix.Base.Data;
 using FenriRix.Composer;
@@ -572,7 +572,7 @@ namespace FenriRix.Screens
                         }
                         catch (Exception e)
                         {
-                            DmcLib.Logging.EventLog.LogError("Failed to export to image. Exception: {0}", e);
+                            RenvarelLib.Logging.EventLog.LogError("Failed to export to image. Exception: {0}", e);
                         }
                     }
                 }

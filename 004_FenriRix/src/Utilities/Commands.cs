@@ -1,4 +1,4 @@
-using DmcLib.Wpf.Commands;
+using RenvarelLib.Wpf.Commands;
 using System;
 using System.Threading.Tasks;
 

@@ -1,4 +1,4 @@
-using DmcLib.Logging;
+using RenvarelLib.Logging;
 using FenriRix.Base;
 using FenriRix.Base.Data;
 using FenriRix.Base.Serialize;

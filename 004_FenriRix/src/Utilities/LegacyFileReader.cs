@@ -1,4 +1,4 @@
-using DmcLib.Logging;
+using RenvarelLib.Logging;
 using FenriRix.Utilities.LegacyFileFormat;
 using System;
 using System.Collections.Generic;

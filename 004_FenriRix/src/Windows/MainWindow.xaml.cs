@@ -1,4 +1,4 @@
-using DmcLib.Logging;
+using RenvarelLib.Logging;
 using FenriRix;
 using FenriRix.Controls;
 using System;

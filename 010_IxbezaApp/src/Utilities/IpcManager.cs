@@ -3,8 +3,8 @@ using System.IO;
 using System.IO.Pipes;
 using System.Threading;
 using System.Threading.Tasks;
-using static DmcLib.Logging.EventLog;
-using static DmcLib.Events.EventHelper;
+using static RenvarelLib.Logging.EventLog;
+using static RenvarelLib.Events.EventHelper;
 
 namespace Ixbeza.App.Utilities
 {

@@ -1,4 +1,4 @@
-using DmcLib.Logging;
+using RenvarelLib.Logging;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

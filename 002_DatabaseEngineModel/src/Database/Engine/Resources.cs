@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using DmcLib;
-using DmcLib.Logging;
+using RenvarelLib;
+using RenvarelLib.Logging;
 using FenriRix.Base;
 using FenriRix.Base.Data;
-using DmcLib.Threading;
+using RenvarelLib.Threading;
 using System.Windows;
 using System.Collections.Concurrent;
 using System.Globalization;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Media.Animation;
-using DmcLib.Threading;
+using RenvarelLib.Threading;
 using FenriRix.Base;
 using FenriRix.CustomControls;
 using FenriRix.Models;

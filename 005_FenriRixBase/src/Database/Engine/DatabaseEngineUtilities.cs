@@ -92,7 +92,7 @@ namespace Database.Engine
                     }
                     catch (Exception ex)
                     {
-                        DmcLib.Logging.EventLog.LogError("Error occurred parsing database file path {0}. Exception: {1}", fullFilePath, ex);
+                        RenvarelLib.Logging.EventLog.LogError("Error occurred parsing database file path {0}. Exception: {1}", fullFilePath, ex);
                     }
                 }
             }
