@@ -126,7 +126,7 @@ namespace FenriRix.Popups
             CheckForUpdatesCommand = new RelayCommand(async (o) =>
             {
                 ClosePopup();
-                await MainWindowViewModel.CheckForUpdate(checkIfBlocked: true).ConfigureAwait(false);
+                await MainWindowViewModel.CheckForUpdate(showPopup: true).ConfigureAwait(false);
             });
             InstallCommand = new RelayCommand((o) => LaunchInstall());
         }
@@ -160,10 +160,10 @@ namespace FenriRix.Popups
             {
                 // Setting UpdateMetadata here runs the setter again, which may change CurrentState
                 // before the download state below replaces it.
-                UpdateMetadata = await this.UpdateEngine.GetUpdateMetadata(Session.UserInfo.PrimaryUser, Session.UsageData, FenriRix.Properties.Settings.Default.UseBetaVersion, Session.SelectedLanguage, useCachedMetadata: false);
+                UpdateMetadata = await this.UpdateEngine.GetUpdateMetadata(Session.UserInfo.PrimaryUser, Session.UsageData, FenriRix.Properties.Settings.Default.UseBetaVersion, Session.SelectedLanguage, supressNotifications: false);
             }
             CurrentState = AutomaticUpdateState.UpdateDownloading;
-            var result = await UpdateEngine.DownloadUpdate(useBeta: FenriRix.Properties.Settings.Default.UseBetaVersion);
+            var result = await UpdateEngine.DownloadUpdate(useBetaVersion: FenriRix.Properties.Settings.Default.UseBetaVersion);
             // A non-null result is the file hash; it is stored so LaunchInstall can check the
             // installer before running it.
             if (result != null)
