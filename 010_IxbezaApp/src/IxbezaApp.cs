@@ -18,7 +18,6 @@ using EventLog = RenvarelLib.Logging.EventLog;
 using IOPath = System.IO.Path;
 using IODirectory = System.IO.Directory;
 using System.IO;
-using RenvarelLib.Extensions;
 using Ixbeza.App.Utilities;
 
 namespace Ixbeza.App
