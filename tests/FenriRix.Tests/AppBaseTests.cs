@@ -1,0 +1,25 @@
+using System;
+using System.Threading.Tasks;
+using Ixbeza.App.Utilities;
+using Xunit;
+
+namespace FenriRix.Tests
+{
+    public class AppBaseTests
+    {
+        [Fact]
+        public async Task ASecondInstanceHandsItsArgumentToTheFirstOverIpc()
+        {
+            var guid = Guid.NewGuid();
+            var first = new IpcManager(guid);
+            var received = new TaskCompletionSource<string>();
+            first.RecievedMessage += (s, m) => received.TrySetResult(m);
+            first.Initialize();
+
+            Assert.True(new IpcManager(guid).Send("project.dwz"));
+            Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(5000)));
+            Assert.Equal("project.dwz", await received.Task);
+            first.Exit();
+        }
+    }
+}
