@@ -929,6 +929,7 @@ namespace DriveState.Engine
                     uploadSuccess = true;
                     break;
                 case DownloadOption.CompleteSetup:
+                case DownloadOption.SimulationMode:
                     uploadSuccess = WriteRelatedParameters();
                     break;
                 case DownloadOption.ParametersOnly:

@@ -41,5 +41,19 @@ namespace FenriRix.Base
         /// During uploading program from drive
         /// </summary>
         Uploading,
+        // Names used by the program.
+        General = Loading,
+        LoadingProject = Loading,
+        Download = Downloading,
+        DownloadProgram = Downloading,
+        DriveDownload = Downloading,
+        CommAction = Connecting,
+        Compile = Compiling,
+        EraseProgram = Erasing,
+        ErasingAndResetting = ErasingAndResettingProgram,
+        EraseAndResetProgram = ErasingAndResettingProgram,
+        DriveParameterWrite = WritingParameterToDrive,
+        UploadWriteToDrive = WritingParameterToDrive,
+        Upload = Uploading,
     }
 }

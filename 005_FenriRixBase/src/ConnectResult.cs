@@ -36,6 +36,20 @@ namespace FenriRix.Base
         /// <summary>
         /// Triggers a platform selection dialog
         /// </summary>
-        ScanPlatforms
+        ScanPlatforms,
+        /// <summary>
+        /// No connection attempt has returned yet
+        /// </summary>
+        Undefined,
+        WiFiNotInitialized,
+        WiFiConnectFail,
+        // Names used by the drive state engine and the program for the results above.
+        VerifyConnectionSucceded = Success,
+        ConnectionMethodValidationFailed = CommInitializationError,
+        OpenCommunicationFailed = ConnectionOpenFailure,
+        CommPortUnavailable = ConnectionOpenFailure,
+        IncompatibleProduct = UnsupportedDrive,
+        NotSupported = UnsupportedDrive,
+        EnableDwezFailed = DwezNotEnabled
     }
 }

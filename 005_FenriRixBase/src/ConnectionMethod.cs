@@ -17,6 +17,17 @@ namespace FenriRix.Base
         UsbCosmos = 10,
         Simulation = 999,
         UsbGem = 5,
-        SerialAndUsb = 5
+        SerialAndUsb = 5,
+        // Names used by the communication engine (logical port ranges TCP..TCPIP_3 and
+        // RS485..USB), the drive state engine and the program.
+        TCP = Tcp,
+        Ethernet = Tcp,
+        TCPIP_3 = Tcp4,
+        RS485 = Serial,
+        Rs485 = Serial,
+        USB = UsbCosmos,
+        Usb = UsbCosmos,
+        USBHid = UsbCosmos,
+        LocalSimulator = Simulation
     }
 }

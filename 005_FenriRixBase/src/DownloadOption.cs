@@ -29,6 +29,22 @@ namespace FenriRix.Base
         /// Does essentially the same as program and parameters, but then
         /// activates simulation mode instead of monitoring mode.
         /// </summary>
-        SimulationMode = 5
+        SimulationMode = 5,
+        /// <summary>
+        /// Check that the related parameters on the drive match, then write them; no download of
+        /// the program passes this one.
+        /// </summary>
+        ParametersOnly = 6,
+        // The program's names: Program | RelatedParameters gives DownloadAndMonitor.
+        Program = MatchRelatedParameters,
+        RelatedParameters = ProgramAndParameters,
+        ControllerRunMode = RelatedParametersUpload,
+        Simulation = SimulationMode,
+        // The drive state engine's names, one for each case it handles.
+        LogicOnly = ProgramOnly,
+        ParametersAndLogic = MatchRelatedParameters,
+        CompleteSetup = ProgramAndParameters,
+        EraseAndSetupNew = DownloadAndMonitor,
+        UploadRelatedParameters = RelatedParametersUpload
     }
 }

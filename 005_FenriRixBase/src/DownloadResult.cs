@@ -60,6 +60,22 @@ namespace FenriRix.Base
         /// <summary>
         /// Failed to write the scan time register.
         /// </summary>
-        ScanTimeWriteFail
+        ScanTimeWriteFail,
+        /// <summary>
+        /// Failed to write (or read back) the related parameters.
+        /// </summary>
+        WriteRelatedParametersFailed,
+        // Names used by the drive state engine and the program for the results above.
+        UserDownloadCancel = DifferentProgramDetected,
+        ErrorDifferentProgramDetected = DifferentProgramDetected,
+        ErrorDifferentParametersDetected = DifferentRelatedParametersDetected,
+        DisableDwezDownloadFailed = DwezDisableFailed,
+        OptionNotFound = DownloadOptionNotRecognized,
+        WriteConnectionParametersFailed = ConnectionParameterWriteFail,
+        WriteProgamIdFailed = ProgramIdWriteFail,
+        WriteUserIdAndCustNoFailed = UserIdWriteFail,
+        WriteScanTimeFailed = ScanTimeWriteFail,
+        WriteCompileCheckSumFailed = Md5WriteFail,
+        WriteEnterCommandFailed = EnterCommandWriteFail
     }
 }

@@ -8,6 +8,10 @@ namespace FenriRix.Base
         Offline,
         Idle,
         Monitoring,
-        Transitioning
+        Transitioning,
+        /// <summary>
+        /// Connecting or downloading: the state machine leaves the drive alone.
+        /// </summary>
+        Download
     }
 }

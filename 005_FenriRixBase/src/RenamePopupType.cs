@@ -8,6 +8,10 @@ namespace FenriRix.Base
         CreatePage=0,
         CreateSubroutine,
         RenamePage,
-        RenameSubroutine
+        RenameSubroutine,
+        // Names used by the program.
+        Page = CreatePage,
+        ProgramTab = RenamePage,
+        Subroutine = RenameSubroutine
     }
 }

@@ -8,5 +8,13 @@ namespace FenriRix.Base
         Stopped = 0,
         Running,
         Paused,
+        /// <summary>
+        /// Running a given number of steps from Paused.
+        /// </summary>
+        Stepping,
+        // Names used by the program.
+        Idle = Stopped,
+        Active = Running,
+        On = Running,
     }
 }

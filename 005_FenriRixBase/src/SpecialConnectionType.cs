@@ -7,6 +7,11 @@ namespace FenriRix.Base
     {
         Unknown=0,
         Subroutine,
-        TemporaryRegister
+        TemporaryRegister,
+        /// <summary>
+        /// A temporary register that feeds a value back into the program.
+        /// </summary>
+        Feedback,
+        BaseMux = TemporaryRegister
     }
 }

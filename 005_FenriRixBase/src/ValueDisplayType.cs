@@ -9,7 +9,13 @@ namespace FenriRix.Base
         UnsignedInteger,
         SignedDecimal,
         UnsignedDecimal,
-        Hexadecimal
+        Hexadecimal,
+        // Names used by the drive state engine and the program.
+        RegularDecimal = UnsignedInteger,
+        Decimal = SignedDecimal,
+        DecimalPointSignedValue = SignedDecimal,
+        DecimalPoint = UnsignedDecimal,
+        HexLiteral = Hexadecimal
     };
 
 

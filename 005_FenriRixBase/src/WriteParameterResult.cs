@@ -8,6 +8,10 @@ namespace FenriRix.Base
         Success,
         DownloadRequired,
         EnterCommandFail,
-        WriteFail
+        WriteFail,
+        // Names used by the drive state engine.
+        ExceptionCompileCheckSumMismatch = DownloadRequired,
+        WriteEnterCommandFailed = EnterCommandFail,
+        ExceptionProtocolConflict = WriteFail
     }
 }

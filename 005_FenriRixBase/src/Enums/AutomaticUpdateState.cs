@@ -32,6 +32,21 @@ namespace FenriRix.Base.Enums
         /// <summary>
         /// Existing update file is corrupt or has an invalid name and must be redownloaded from the web
         /// </summary>
-        RedownloadRequired
+        RedownloadRequired,
+        /// <summary>
+        /// Asking the update server for a newer version
+        /// </summary>
+        Checking,
+        /// <summary>
+        /// A newer version can be downloaded
+        /// </summary>
+        UpdateAvailable,
+        // Names used by the program.
+        UpToDate = NoUpdate,
+        UpdateDownloading = Downloading,
+        UpdateDownloadFailed = DownloadFailed,
+        UpdateCheckFailed = CheckForUpdatesFailed,
+        CheckFailed = CheckForUpdatesFailed,
+        UpdateReady = InstallReady
     }
 }

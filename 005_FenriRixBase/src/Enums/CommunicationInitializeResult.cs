@@ -20,6 +20,14 @@ namespace FenriRix.Base.Enums
         /// <summary>
         /// Initialize of the simulation was not successful
         /// </summary>
-        SimulationFailed
+        SimulationFailed,
+        /// <summary>
+        /// The communication server has no free device list slot for the port
+        /// </summary>
+        PortInUse,
+        WiFiNotYetInitialized,
+        WiFiConnectFail,
+        ConnectionMethodValidationFailed,
+        Error = Failed
     }
 }

@@ -8,6 +8,7 @@ namespace FenriRix.Base.Enums
         TemporaryRegistersFull,
         InsufficientConnectionParameters,
         EmptyProject,
-        DecompileFailed
+        DecompileFailed,
+        ParseFailed
     }
 }

@@ -10,6 +10,19 @@ namespace FenriRix.Enums
         ReadRelatedParameters,
         WriteRelatedParameters,
         WriteConnectionParameters,
-        FinishingSteps
+        FinishingSteps,
+        // Names used by the drive state engine and the program.
+        Preprocessing = CheckExistingProgram,
+        CheckingExistingParameters = CheckExistingProgram,
+        UpdatingDataBlocks = PrepareForDownload,
+        Preperation = PrepareForDownload,
+        Uploading = ReadRelatedParameters,
+        ReadRelatedParameter = ReadRelatedParameters,
+        UpdatingParameters = WriteRelatedParameters,
+        WritingRelatedParameter = WriteRelatedParameters,
+        UpdatingConnections = WriteConnectionParameters,
+        WritingConnectionParameter = WriteConnectionParameters,
+        Finalizing = FinishingSteps,
+        FinalisingDownload = FinishingSteps
     }
 }

@@ -10,6 +10,13 @@ namespace FenriRix.Enums
         ReadRelatedParameters,
         WriteRelatedParameters,
         WriteConnectionParameters,
-        FinishingSteps
+        FinishingSteps,
+        // Names used by the program.
+        CheckingExistingParameters = CheckExistingProgram,
+        Preperation = PrepareForDownload,
+        ReadRelatedParameter = ReadRelatedParameters,
+        WritingRelatedParameter = WriteRelatedParameters,
+        WritingConnectionParameter = WriteConnectionParameters,
+        FinalisingDownload = FinishingSteps
     }
 }
