@@ -9,6 +9,7 @@ using System.Configuration;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using Constants = FenriRix.Base.Constants;
 
 namespace FenriRix
 {
@@ -60,10 +61,10 @@ namespace FenriRix
         private bool HandleUpdate()
         {
             // Run the updated installer and close the application.
-            if (Properties.Settings.Default.IsUpdateReady == true)
+            if (FenriRix.Properties.Settings.Default.IsUpdateReady == true)
             {
-                string installerPath = System.IO.Path.Combine(Directories.GetAppTempDirectoryPath(), Properties.Settings.Default.UpdateFileName);
-                string installerHash = Properties.Settings.Default.UpdateFileHash;
+                string installerPath = System.IO.Path.Combine(Directories.GetAppTempDirectoryPath(), FenriRix.Properties.Settings.Default.UpdateFileName);
+                string installerHash = FenriRix.Properties.Settings.Default.UpdateFileHash;
                 // A failed check deletes the file and clears every update setting, so later starts
                 // stop retrying it. Startup then continues on the installed version.
                 if (Base.Utilities.FileUtilities.VerifyInstaller(installerPath, installerHash) == false)
@@ -75,11 +76,11 @@ namespace FenriRix
                         try { System.IO.File.Delete(installerPath); } catch (Exception) { }
                     }
 
-                    Properties.Settings.Default.UpdateFileCleared = true;
-                    Properties.Settings.Default.IsUpdateReady = false;
-                    Properties.Settings.Default.UpdateFileName = string.Empty;
-                    Properties.Settings.Default.UpdateFileHash = string.Empty;
-                    Properties.Settings.Default.Save();
+                    FenriRix.Properties.Settings.Default.UpdateFileCleared = true;
+                    FenriRix.Properties.Settings.Default.IsUpdateReady = false;
+                    FenriRix.Properties.Settings.Default.UpdateFileName = string.Empty;
+                    FenriRix.Properties.Settings.Default.UpdateFileHash = string.Empty;
+                    FenriRix.Properties.Settings.Default.Save();
 
                     return true;
                 }
@@ -122,7 +123,7 @@ namespace FenriRix
         {
             IEnumerable<System.Globalization.CultureInfo> validLanguages = Constants.Languages.ApplicationLanguages.Values;
             System.Globalization.CultureInfo localMachineLanguage = System.Globalization.CultureInfo.CurrentCulture;
-            System.Globalization.CultureInfo userConfiguredLanguage = Properties.Settings.Default.Language;
+            System.Globalization.CultureInfo userConfiguredLanguage = FenriRix.Properties.Settings.Default.Language;
 
             // CultureInfo equality is by culture name, so a saved "de-DE" does not match a table
             // entry "de". A null saved language matches nothing and falls through.

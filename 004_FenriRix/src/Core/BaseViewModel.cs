@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using FenriRix.Base;
 using RenvarelLib.Wpf.ViewModels;
-using FenriRix.Communication;
 using FenriRix.Utilities;
 using FenriRix.Windows;
 namespace FenriRix.Core

@@ -20,6 +20,7 @@ using FenriRix.UIHelperClasses;
 using FenriRix.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Diagrams;
+using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
 using Telerik.Windows.Diagrams.Core;
 using Telerik.Windows.DragDrop;
 using ManipulationStatus = Telerik.Windows.Diagrams.Core.ManipulationStatus;
@@ -444,7 +445,7 @@ namespace FenriRix.CustomControls
             foreach (BlockConnection conn in this.Connections.Where(c => (c.Source.Content is BlockModel && selectedBlockModels.Contains((BlockModel)c.Source.Content)) || (c.Target.Content is BlockModel && selectedBlockModels.Contains((BlockModel)c.Target.Content))).OfType<BlockConnection>())
             {
                 conn.Route = true;
-                conn.ModifyMidpoints(enabled: false);
+                conn.ModifyMidpoints(detectCollisions: false);
                 conn.Route = false;
             }
         }
@@ -752,7 +753,7 @@ namespace FenriRix.CustomControls
                     if (conn != null)
                     {
                         conn.Route = false;
-                        conn.ModifyMidpoints(enabled: false);
+                        conn.ModifyMidpoints(detectCollisions: false);
                     }
                 });
 
@@ -762,7 +763,7 @@ namespace FenriRix.CustomControls
                     if (conn != null)
                     {
                         conn.Route = false;
-                        conn.ModifyMidpoints(enabled: false);
+                        conn.ModifyMidpoints(detectCollisions: false);
                     }
                 });
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Interactivity;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Core;
 

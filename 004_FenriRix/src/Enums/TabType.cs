@@ -3,7 +3,7 @@ namespace FenriRix.Enums
 	/// <summary>
 	/// Kind of editor tab; Normal, the first member, is the default value.
 	/// </summary>
-	public enum TabType 
+	public enum BlockTabType 
 	{
 		Normal, 
 		Subroutine

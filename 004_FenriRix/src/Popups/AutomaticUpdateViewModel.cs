@@ -7,7 +7,6 @@ using System.Windows.Input;
 using RenvarelLib.Wpf.Commands;
 using FenriRix.Base;
 using FenriRix.Base.Data;
-using FenriRix.Base.Engine.Local;
 using FenriRix.Base.Enums;
 using FenriRix.Base.UIHelperClasses;
 using FenriRix.Base.Utilities;

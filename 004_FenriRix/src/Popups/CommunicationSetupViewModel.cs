@@ -6,6 +6,7 @@ using System.Net;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using Communication.Engine.Driver.DataStructures.PortInfoSerialization;
 using Database.Engine;
 using RenvarelLib.Logging;

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Path = System.IO.Path;
+using Constants = FenriRix.Base.Constants;
 
 namespace FenriRix.Popups
 {

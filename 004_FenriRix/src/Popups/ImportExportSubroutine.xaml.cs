@@ -16,6 +16,7 @@ using FenriRix.Utilities;
 using FenriRix.Models;
 using FenriRix.Screens;
 using System.Collections.Generic;
+using Constants = FenriRix.Base.Constants;
 
 namespace FenriRix.Popups
 {

@@ -1,6 +1,5 @@
 using RenvarelLib.Events;
 using RenvarelLib.Wpf.Commands;
-using FenriRix.Admin;
 using FenriRix.Base;
 using FenriRix.Composer;
 using FenriRix.Core;

@@ -8,8 +8,6 @@ using System.Windows;
 using FenriRix.Base;
 using FenriRix.Utilities;
 using FenriRix.Core;
-using FenriRix.Configuration;
-using FenriRix.Services;
 using FenriRix.UIHelperClasses;
 
 namespace FenriRix.Popups

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using Database.Engine;
 using RenvarelLib.Events;
 using RenvarelLib.Threading;

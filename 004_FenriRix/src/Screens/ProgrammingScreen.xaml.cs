@@ -1,22 +1,12 @@
-using Communication.Common;
-using RenvarelLib.Commands;
-using RenvarelLib.Credentials;
-using RenvarelLib.IO;
 using RenvarelLib.Logging;
-using RenvarelLib.Security;
 using RenvarelLib.Threading;
-using RenvarelLib.Wpf.Dialogs;
 using FenriRix.Base;
 using FenriRix.Base.Data;
 using FenriRix.Base.Enums;
 using FenriRix.Core;
 using FenriRix.CustomControls;
-using FenriRix.Dialogs;
-using FenriRix.External;
-using FenriRix.ExternalViews;
 using FenriRix.Models;
 using FenriRix.Popups;
-using FenriRix.Screens.Options;
 using FenriRix.UIHelperClasses;
 using FenriRix.Utilities;
 using FenriRix.Utilities.LegacyFileFormat;
@@ -304,6 +294,59 @@ namespace FenriRix.Screens
             }
         }
                 
+
+        /// <summary>
+        /// Lays out a decompiled page: each chain of linked blocks gets its own band, top to
+        /// bottom, and in it each block stands one column left of the block it feeds, so the
+        /// signals run left to right. markModified leaves the project unsaved afterwards.
+        /// </summary>
+        private void UpdateLayout(PageBase page, BlockDiagram diagram, bool markModified)
+        {
+            const double columnWidth = 220, rowHeight = 130, margin = 40;
+            var blocks = page?.GetAllBlocks();
+            if (blocks == null || !blocks.Any())
+            {
+                return;
+            }
+
+            var links = page.GraphSource.Links.OfType<BlockLinkModel>().ToList();
+            var chains = diagram?.GetAllBlockChains(blocks) ?? new[] { blocks };
+            double top = margin;
+            foreach (var chain in chains.Select(c => c.ToList()))
+            {
+                // A block's column counts the links on its longest path to the end of the chain;
+                // the walk stops after as many steps as the chain has blocks, so a loop ends too.
+                int Distance(BlockModel block, int steps) => steps >= chain.Count ? 0 :
+                    links.Where(l => l.Source == block && l.Target != null).Select(l => 1 + Distance(l.Target, steps + 1)).DefaultIfEmpty(0).Max();
+                var distances = chain.ToDictionary(b => b, b => Distance(b, 0));
+                int columns = distances.Values.Max();
+
+                int rows = 0;
+                foreach (var column in chain.GroupBy(b => columns - distances[b]))
+                {
+                    int row = 0;
+                    foreach (var block in column.OrderBy(b => b.Number))
+                    {
+                        block.Position = new Point(margin + column.Key * columnWidth, top + row++ * rowHeight);
+                    }
+                    rows = Math.Max(rows, row);
+                }
+                top += rows * rowHeight + margin;
+            }
+
+            // Links are routed once for the new places and then kept as they are.
+            foreach (var connection in diagram?.Connections.OfType<BlockConnection>() ?? Enumerable.Empty<BlockConnection>())
+            {
+                connection.Route = true;
+                connection.ModifyMidpoints(detectCollisions: false);
+                connection.Route = false;
+            }
+
+            if (markModified)
+            {
+                MainWindowViewModel.HasUnsavedChanges = true;
+            }
+        }
 
         /// <summary>
         /// Reads the drive's connection parameters in database order. Connector numbers start at 1

@@ -8,16 +8,11 @@ using System.Windows.Input;
 using System.IO;
 using RenvarelLib.Logging;
 using RenvarelLib.Threading;
-using RenvarelLib.Wpf.Threading;
 using FenriRix.Base;
 using FenriRix.CustomControls;
-using FenriRix.CustomControls.Controls;
 using FenriRix.Enums;
-using FenriRix.Event;
 using FenriRix.Models;
-using Communication.Engine.Enums;
 using Telerik.Windows.Diagrams.Core;
-using Ixbeza.App.Plc;
 using System.ComponentModel;
 using Telerik.Windows.Documents.Spreadsheet.Model;
 using FenriRix.Core;
@@ -25,16 +20,10 @@ using RenvarelLib;
 using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
 using Telerik.Windows.Documents.Spreadsheet.Expressions.Functions;
 using FenriRix.UIHelperClasses;
-using RenvarelLib.Validation;
 using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
 using FenriRix.Utilities;
 using FenriRix.Base.Data;
-using FenriRix.Api;
-using FenriRix.Api.Blocks.Subroutines;
-using FenriRix.Api.Blocks.AnalogInput;
-using FenriRix.StateMachines;
 using Telerik.Windows.Documents.Spreadsheet.Utilities;
-using FenriRix.Adapters.PathUtility;
 using Telerik.Windows.Controls;
 using WPFLocalizeExtension.Engine;
 using Telerik.Windows.Documents.Spreadsheet.FormatProviders.Pdf;
@@ -156,7 +145,7 @@ namespace FenriRix.Screens
             Properties.Settings.Default.Save();
 
             // Initialize the project environment based on the drive model
-            if (InitializeProjectEnvironment(Session.ProjectInfo.DriveModel, Session.ProjectInfo.SelectedPlatform))
+            if (InitializeProjectEnvironment(Session.ProjectInfo.DriveModel, Session.ProjectInfo.SelectedPlatform, true))
             {
                 // If we are not in the middle of a decompile process
                 if (!IsDecompiling)

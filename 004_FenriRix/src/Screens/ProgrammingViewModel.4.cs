@@ -1,4 +1,5 @@
 using RenvarelLib.Logging;
+using EventLog = RenvarelLib.Logging.EventLog;
 using RenvarelLib.Threading;
 using FenriRix.Base;
 using FenriRix.Base.Data;
@@ -7,7 +8,6 @@ using FenriRix.Composer;
 using FenriRix.Core;
 using FenriRix.CustomControls;
 using FenriRix.Enums;
-using FenriRix.LegacyFileFormat.FenriRixFileElements;
 using FenriRix.Models;
 using FenriRix.Popups;
 using FenriRix.Properties;
@@ -492,6 +492,117 @@ namespace FenriRix.Screens
 
             //Force update
             this.FirePropertyChanged("IsConnected");
+        }
+
+        /// <summary>
+        /// The engine has already dropped the link; Yes connects again from the start.
+        /// </summary>
+        private async void On_DriveStateEngine_ConnectionLost(object sender, EventArgs e)
+        {
+            IsConnected = false;
+            MonitorActive = false;
+            if (await Prompt(NotificationPopupType.ConnectionLostDuringRead) == MessageBoxResult.Yes)
+            {
+                ConnectToDriveCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// The link could not be opened; the second button opens the connection settings.
+        /// </summary>
+        private async void On_DriveStateEngine_ConnectionOpenFailed(object sender, EventArgs e)
+        {
+            if (await Prompt(NotificationPopupType.DriveOpenConnectionFailure) == MessageBoxResult.Yes)
+            {
+                ConnectionSettingsCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// Another program is on the drive, so the download stopped; Yes overwrites it.
+        /// </summary>
+        private async void On_DriveStateEngine_DifferentProgramDetected(object sender, EventArgs e)
+        {
+            if (await Prompt(NotificationPopupType.DifferentProgramDetectedOnDriveForReconnect) == MessageBoxResult.Yes)
+            {
+                DownloadProgramOverwriteCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// The drive runs another program, so it cannot be monitored; Yes downloads this one.
+        /// </summary>
+        private async void On_DriveStateEngine_DifferentProgramDetectedForMonitoring(object sender, EventArgs e)
+        {
+            MonitorActive = false;
+            if (await Prompt(NotificationPopupType.DifferentProgramDetectedForMonitoring) == MessageBoxResult.Yes)
+            {
+                DownloadProgramOverwriteCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// The related parameters differ: Yes writes the project's to the drive, No reads the
+        /// drive's into the project, OK monitors as they are, Cancel does nothing.
+        /// </summary>
+        private async void On_DriveStateEngine_DifferentRelatedParametersDetected(object sender, EventArgs e)
+        {
+            switch (await Prompt(NotificationPopupType.DifferentRelatedParametersDetected))
+            {
+                case MessageBoxResult.Yes:
+                    DownloadRelatedParametersOverwriteCommand.Execute(null);
+                    break;
+                case MessageBoxResult.No:
+                    DownloadRelatedParametersUploadCommand.Execute(null);
+                    break;
+                case MessageBoxResult.OK:
+                    ForceEnterMonitoringModeCommand.Execute(null);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The drive's program is disabled and the link stays open; Yes verifies it again once
+        /// the user has enabled it.
+        /// </summary>
+        private async void On_DriveStateEngine_DwezIsDisabled(object sender, EventArgs e)
+        {
+            if (await Prompt(NotificationPopupType.DisableFailed) == MessageBoxResult.Yes)
+            {
+                ReverifyConnectionToDriveCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// The communication server has no free device slot; Retry connects again.
+        /// </summary>
+        private async void On_CommunicationEngine_CmServerDeviceListNoUnavailable(object sender, EventArgs e)
+        {
+            if (await Prompt(NotificationPopupType.CmServerDeviceListNotAvailable) == MessageBoxResult.Yes)
+            {
+                ConnectToDriveCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// A project sent by a second instance or the shell is opened once the open one is
+        /// closed; Cancel on the save question keeps the open project.
+        /// </summary>
+        private async void OnExternalFileRecieved(object sender, string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+            {
+                return;
+            }
+
+            if (await TryCloseProject(NotificationPopupType.ExternalFileSaveBeforeClose))
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    this.ProjectToOpen = fileName;
+                    this.LoadProjectCommand.Execute(null);
+                });
+            }
         }
 
         /// <summary>

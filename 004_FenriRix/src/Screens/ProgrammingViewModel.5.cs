@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
@@ -13,29 +14,17 @@ using System.IO;
 using System.Windows;
 using FenriRix.CustomControls;
 using FenriRix.Base;
-using FenriRix.StateManagement;
 using FenriRix.UIHelperClasses;
 using RenvarelLib.Threading;
 using System.Drawing;
 using System.Drawing.Imaging;
-using FenriRix.Messages;
-using FenriRix.Views;
 using FenriRix.Utilities;
-using CommonResources.Globalization;
-using FenriRix.Utilities.Extensions;
 using FenriRix.Base.Data;
 using FenriRix.Core;
-using FenriRix.FileOperations;
 using FenriRix.Popups;
-using FenriRix.Comparers;
 using FenriRix.Properties;
 using FenriRix.Models;
-using FenriRix.Modes;
-using FenriRix.Modes.Connected;
-using FenriRix.Modes.Physical;
-using FenriRix.Modes.Demo;
-using FenriRix.DataAccess;
-using FenriRix.Framework.JoinCenterVirtualBlockPointerServices;
+using FenriRix.Enums;
 using RenvarelLib.Logging;
 namespace FenriRix.Screens
 {
@@ -316,6 +305,26 @@ namespace FenriRix.Screens
         #region PageCollection methods & event handlers
 
         /// <summary>
+        /// Keeps the subroutine list and the page menu in step with the pages added and removed.
+        /// </summary>
+        private void Pages_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            var subroutinePages = new SynchronizedObservableCollection<SubroutinePage>();
+            subroutinePages.AddRange(Pages.OfType<SubroutinePage>());
+            SubroutinePages = subroutinePages;
+
+            Application.Current?.Dispatcher.Invoke(UpdatePageSelectionMenu);
+        }
+
+        /// <summary>
+        /// An edit made through a command, such as a comment change, leaves the project unsaved.
+        /// </summary>
+        private void OnCommandExecuted(object parameter)
+        {
+            MainWindowViewModel.HasUnsavedChanges = true;
+        }
+
+        /// <summary>
         /// Sends a message to open the save subroutine popup.
         /// </summary>
         private void OpenSaveSubroutinePopup()
@@ -501,7 +510,7 @@ namespace FenriRix.Screens
                     bitParameters.Add(new BitParameter(parameter));
                     // Every regular parameter with the matching parent ID is marked, not just the
                     // first one.
-                    foreach (var regularParameter in regularParameters.Where(p=>p.Id == parameter.ParentParameterId))
+                    foreach (var regularParameter in regularParameters.Where(p=>p.Id == parameter.BaseParameterName))
                     {
                         regularParameter.HasBitParameters = true;
                     }

@@ -14,14 +14,11 @@ using RenvarelLib.Logging;
 using System.Windows.Threading;
 using Telerik.Windows.Diagrams.Core;
 
-using FenriRix.Commands;
 using FenriRix.Core;
-using FenriRix.Resources;
 using FenriRix.Utilities;
 using FenriRix.UIHelperClasses;
 using FenriRix.Base.Data;
 using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
-using FenriRix.UIHelperClasses.Fieldbus;
 
 namespace FenriRix.Screens
 {

@@ -2,24 +2,14 @@ using RenvarelLib;
 using RenvarelLib.Threading;
 using FenriRix.Base;
 using FenriRix.Base.Data;
-using FenriRix.Composer.LayoutAlgorithm;
 using FenriRix.Core;
-using FenriRix.Core.Notifications;
-using FenriRix.Core.Services;
-using FenriRix.Core.Validation;
 using FenriRix.CustomControls;
 using FenriRix.Enums;
-using FenriRix.Exceptions;
-using FenriRix.MexScreenshotService;
 using FenriRix.Models;
-using FenriRix.Plugin.Support;
 using FenriRix.Popups;
-using FenriRix.Resources;
 using FenriRix.UIHelperClasses;
-using FenriRix.UIHelperClasses.CommunicationTrace;
 using FenriRix.Utilities;
 using FenriRix.Utilities.Networking;
-using FenriRix.Utilities.ThreadSafeObservableCollections;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
@@ -34,7 +24,6 @@ using Telerik.Windows.Documents.Spreadsheet.Model.Drawing;
 namespace FenriRix.Screens
 {
     using System.ComponentModel.Composition;
-    using static FenriRix.Utilities.CommunicationTrace.CommunicationTrace;
 
     public partial class ProgrammingViewModel : ScreenViewModel
     {
@@ -207,9 +196,9 @@ namespace FenriRix.Screens
         /// </summary>
         private void WriteCurrentSimulatedValues()
         {
-            var shapesInUse = Pages.SelectMany(p => p.Blocks).Distinct();
+            var shapesInUse = Pages.SelectMany(p => p.GetAllBlocks()).Distinct();
 
-            foreach (var block in TemplateBlocks.Where(b => shapesInUse.Select(sh => sh.TemplateBlock.Uid).Contains(b.Uid)))
+            foreach (var block in TemplateBlocks.Where(b => shapesInUse.Select(sh => sh.TemplateBlock.BlockId).Contains(b.BlockId)))
             {
                 var outputPort = block.OutputPorts.FirstOrDefault();
 

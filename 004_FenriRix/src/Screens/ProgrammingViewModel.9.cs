@@ -2,14 +2,12 @@ using RenvarelLib;
 using RenvarelLib.Logging;
 using RenvarelLib.Threading;
 using WPFLocalizeExtension.Engine;
-using RenvarelLib.Wpf.Threading;
 using FenriRix.Base;
 using FenriRix.Base.Data;
 using FenriRix.Composer;
 using FenriRix.Core;
 using FenriRix.CustomControls;
 using FenriRix.Enums;
-using FenriRix.Messaging;
 using FenriRix.Models;
 using FenriRix.Popups;
 using FenriRix.Properties;
@@ -17,15 +15,14 @@ using FenriRix.Utilities;
 using System.IO;
 
 using FenriRix.UIHelperClasses;
+using FenriRix.Base.UIHelperClasses;
+using ClosedXML.Excel;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Core;
 using Telerik.Windows.Documents.FormatProviders.Pdf;
 using Telerik.Windows.Documents.Fixed.Model;
 using Communication.Engine;
 using Ixbeza.App;
-using FenriRix.CustomControls.Extensions;
-using FenriRix.CustomControls.Sync;
-using FenriRix.Enums.DataTransferObjects;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.ComponentModel.Composition;
@@ -41,7 +38,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using FenriRix.DTO;
+using Constants = FenriRix.Base.Constants;
 namespace FenriRix.Screens
 {
     public partial class ProgrammingViewModel : ScreenViewModel
@@ -71,7 +68,7 @@ namespace FenriRix.Screens
                         // the cleared output. Switching to another output leaves them as they are.
                         if (analogOutputSelectValueString == CultureManager.GetLocalizedString("BlockProperties_DefaultSendTo"))
                         {
-                            foreach (var parameter in DatabaseEngine.GetAnalogOutputParameterRelationships().Where(r => r.LogicIntegerOutputId == linkage.Key).ToList())
+                            foreach (var parameter in DatabaseEngine.GetAnalogOutputParameterRelationships().Where(r => r.AnalogOutputParameterId == linkage.Key).ToList())
                             {
                                 ParameterEngine.SetParameterValue(parameter.ParameterId, ParameterEngine.GetParameterInfo(parameter.ParameterId).DefaultValue);
                             }
@@ -360,6 +357,13 @@ namespace FenriRix.Screens
             MainWindowViewModel.DownloadProgress += d;
         }
 
+        private void UpdateAutoUpdateProgress(object sender, DownloadProgressEventArgs e)
+        {
+            AutoUpdatePercent = e.ProgressValue;
+            DownloadSpeed = e.DownloadSpeed;
+            AutoUpdateInProgress = 0 < e.ProgressValue && e.ProgressValue < 100;
+        }
+
         private void UpdateUploadProgress(object sender, double d)
         {
             MainWindowViewModel.UploadProgress += d;
@@ -629,6 +633,139 @@ namespace FenriRix.Screens
                 return;
             }
             viewModel.CloseCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// Pages by their 1-based place among the tabs, e.g. "1-3,5"; null when any part is not a
+        /// number or a from-to pair. Places past the last page are skipped.
+        /// </summary>
+        private PageCollection GetPagesInRange(string range)
+        {
+            var places = new SortedSet<int>();
+            foreach (var part in (range ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var bounds = part.Split('-');
+                if (bounds.Length > 2 || !int.TryParse(bounds[0].Trim(), out var from) || !int.TryParse(bounds[bounds.Length - 1].Trim(), out var to))
+                {
+                    return null;
+                }
+                for (int place = Math.Min(from, to); place <= Math.Max(from, to); place++)
+                {
+                    places.Add(place);
+                }
+            }
+
+            var pages = new PageCollection();
+            foreach (var place in places.Where(p => p >= 1 && p <= Pages.Count))
+            {
+                pages.Add(Pages[place - 1]);
+            }
+            return pages;
+        }
+
+        /// <summary>
+        /// Replaces each character a file name cannot hold with an underscore.
+        /// </summary>
+        private string CleanFileName(string name)
+        {
+            return string.Join("_", (name ?? "").Split(Path.GetInvalidFileNameChars()));
+        }
+
+        /// <summary>
+        /// Writes one page image as "{fileName}_{page}.{format}" in the folder, creating it if
+        /// needed; false when the user keeps an existing file or the file cannot be written.
+        /// </summary>
+        private bool SaveImageToFolder(string directory, string fileName, ImageFormat imageFormat, KeyValuePair<string, System.Drawing.Image> image)
+        {
+            string filePath = Path.Combine(directory, string.Format("{0}_{1}.{2}", fileName, image.Key, imageFormat.ToString().ToLower()));
+            if (!OverwriteFileCheck(filePath))
+            {
+                return false;
+            }
+
+            try
+            {
+                Directory.CreateDirectory(directory);
+                SaveImageToFile(filePath, image.Value, imageFormat);
+                return true;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.ExportLocationAccessDeniedError);
+            }
+            catch (IOException)
+            {
+                MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.ExportFileAlreadyOpen);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// True when the file does not exist yet or the user agrees to overwrite it.
+        /// </summary>
+        private bool OverwriteFileCheck(string filePath)
+        {
+            return !File.Exists(filePath) ||
+                System.Windows.MessageBox.Show(string.Format(CultureManager.GetLocalizedString("CreateProject_Overwrite_Text"), filePath),
+                    CultureManager.GetLocalizedString("CreateProject_Overwrite_Caption"), MessageBoxButton.YesNo) == MessageBoxResult.Yes;
+        }
+
+        /// <summary>
+        /// Writes the program's blocks and their parameter settings, one row per parameter, to
+        /// "{fileName}.xlsx" or, when PDF is chosen, "{fileName}.pdf" in the folder the popup
+        /// checked.
+        /// </summary>
+        public void ProgrammingViewModel_SaveExcelFilesCommand(object sender, EventArgs e, string fileName, string fileExtension, string directory, string radioButtonSelection)
+        {
+            var rows = new List<string[]> { new[] { CultureManager.GetLocalizedString("Info_Page"), "No.", "Block", "Comment", "Parameter", "Description", "Value", "Units" } };
+            foreach (var page in Pages)
+            {
+                foreach (var block in page.GetAllBlocks().OrderBy(b => b.Number))
+                {
+                    var blockCells = new[] { page.Name, block.Number.ToString(), block.TemplateBlock?.DisplayName, block.UserComment };
+                    var parameters = block.TemplateBlock?.Parameters?.ToList() ?? new List<Parameter>();
+                    if (!parameters.Any())
+                    {
+                        rows.Add(blockCells.Concat(new string[4]).ToArray());
+                    }
+                    foreach (var parameter in parameters)
+                    {
+                        var regular = parameter as RegularParameter;
+                        var value = regular != null ? regular.DisplayValue : (parameter as BitParameter)?.SelectedValue?.BitSelectionString;
+                        rows.Add(blockCells.Concat(new[] { parameter.Name, parameter.Description, value, regular?.Units }).ToArray());
+                    }
+                }
+            }
+
+            bool isPdf = radioButtonSelection == "PDF";
+            string filePath = Path.Combine(directory, fileName + "." + (isPdf ? Constants.ExportTypes.PDF : Constants.ExportTypes.EXCEL));
+            try
+            {
+                if (isPdf)
+                {
+                    PdfManager.SaveTableToPdf(fileName, filePath, rows);
+                    return;
+                }
+
+                using (var workbook = new XLWorkbook())
+                {
+                    var sheet = workbook.Worksheets.Add("Program");
+                    for (int r = 0; r < rows.Count; r++)
+                    {
+                        for (int c = 0; c < rows[r].Length; c++)
+                        {
+                            sheet.Cell(r + 1, c + 1).Value = rows[r][c];
+                        }
+                    }
+                    sheet.Row(1).Style.Font.Bold = true;
+                    workbook.SaveAs(filePath);
+                }
+            }
+            catch (Exception ex)
+            {
+                RenvarelLib.Logging.EventLog.LogError("Failed to export the program to {0}. Exception: {1}", filePath, ex);
+                MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.ExcelFailedToExport);
+            }
         }
 
         public bool IsScanTimeVisible()

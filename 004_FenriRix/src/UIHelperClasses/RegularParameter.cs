@@ -9,6 +9,11 @@ namespace FenriRix.UIHelperClasses
 	{
 		private int _CurrentValue;
 
+		/// <summary>
+		/// A parameter's id is its name, as listed in a block's ParameterIds.
+		/// </summary>
+		public string Id => Name;
+
 		public int CurrentValue
 		{
 			get { return _CurrentValue; }

@@ -12,6 +12,14 @@ namespace FenriRix.Utilities {
 			return new RelayCommand( obj => action() );
 		}
 
+		public static RelayCommand NewSyncCommand<T>( Action<T> action ) {
+			return new RelayCommand( obj => action( (T)obj ) );
+		}
+
+		public static RelayCommand NewAsyncCommand<T>( Action<T> action ) {
+			return new RelayCommand( obj => { Task.Run( () => action( (T)obj ) ); } );
+		}
+
 		public static RelayCommand NewAsyncCommand( Action<object> action ) {
 			// Returns at once, and the action runs on a thread-pool thread. Its exceptions stay
 			// inside the unobserved task.

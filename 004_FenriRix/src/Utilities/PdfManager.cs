@@ -12,6 +12,36 @@ namespace FenriRix.Utilities
 {
     public static class PdfManager
     {
+        /// <summary>
+        /// Writes a title and one line per row, the first row in bold, cells set apart by " | ".
+        /// </summary>
+        public static void SaveTableToPdf(string title, string fileName, IList<string[]> rows)
+        {
+            Section section = new Section();
+            RadDocument document = new RadDocument()
+            {
+                SectionDefaultPageMargin = new Padding(50.0),
+                ParagraphDefaultSpacingAfter = 4.0
+            };
+
+            Paragraph titleParagraph = new Paragraph() { TextAlignment = RadTextAlignment.Center };
+            titleParagraph.Inlines.Add(new Span(title) { FontSize = 20, FontWeight = FontWeights.Bold });
+            section.Blocks.Add(titleParagraph);
+
+            for (int i = 0; i < rows.Count; i++)
+            {
+                Paragraph rowParagraph = new Paragraph() { TextAlignment = RadTextAlignment.Left };
+                rowParagraph.Inlines.Add(new Span(string.Join(" | ", rows[i])) { FontSize = 9, FontWeight = i == 0 ? FontWeights.Bold : FontWeights.Normal });
+                section.Blocks.Add(rowParagraph);
+            }
+            document.Sections.Add(section);
+
+            using (Stream s = new FileStream(fileName, FileMode.Create))
+            {
+                new PdfFormatProvider().Export(document, s);
+            }
+        }
+
         public static void SaveImagesToPdf(string projectName, string fileName, Dictionary<string, Image> images)
         {
             Section section = new Section();

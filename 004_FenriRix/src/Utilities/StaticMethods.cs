@@ -1,9 +1,9 @@
 using Communication.Engine.Driver.DataStructures.PortInfoSerialization;
-using FenriRix.Services;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO.Ports;
+using SerialPort = System.IO.Ports.SerialPort;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;

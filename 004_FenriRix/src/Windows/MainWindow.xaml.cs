@@ -1,13 +1,11 @@
 using RenvarelLib.Logging;
 using FenriRix;
-using FenriRix.Controls;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Cursor = System.Windows.Forms.Cursor;
 
 namespace FenriRix.Windows {
     /// <summary>
@@ -81,8 +79,8 @@ namespace FenriRix.Windows {
                     WindowState = WindowState.Normal;
                     // Windows Forms cursor position is in screen coordinates, not relative to this
                     // window.
-                    int mouseX = Cursor.Position.X;
-                    int mouseY = Cursor.Position.Y - 10;
+                    int mouseX = System.Windows.Forms.Cursor.Position.X;
+                    int mouseY = System.Windows.Forms.Cursor.Position.Y - 10;
                     vm.RestoreWindowOnDrag( mouseX, mouseY );
                     try {
                         DragMove();

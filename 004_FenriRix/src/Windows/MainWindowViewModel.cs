@@ -2,7 +2,6 @@ using FenriRix.Base.Data;
 using FenriRix.Base.UIHelperClasses;
 using FenriRix.Core;
 using FenriRix.Models;
-using FenriRix.Parameters;
 using FenriRix.Popups;
 using FenriRix.Properties;
 using FenriRix.Screens;
@@ -366,7 +365,7 @@ namespace FenriRix.Windows
 				string dbPath = Session.DatabaseNames.First();
 				// Initializes and then deinitializes at once on the first database found; nothing
 				// stays open afterwards. An empty list skips this step.
-				DatabaseEngine.Initialize(newPath, dbPath);
+				DatabaseEngine.Initialize(newPath, dbPath, Session.PlatformCollection.TryGetValue(dbPath, out var platforms) ? platforms?.Max() : null);
 				DatabaseEngine.Deinitialize();
 			}
 

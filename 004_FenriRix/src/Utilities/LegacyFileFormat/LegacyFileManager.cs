@@ -6,7 +6,6 @@ using RenvarelLib.Logging;
 using FenriRix.Base;
 using FenriRix.CustomControls;
 using FenriRix.Models;
-using FenriRix.Services;
 using RenvarelLib.Threading;
 
 namespace FenriRix.Utilities.LegacyFileFormat
