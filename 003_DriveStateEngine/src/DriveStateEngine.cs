@@ -22,6 +22,9 @@ using FenriRix.UIHelperClasses;
 
 namespace DriveState.Engine
 {
+    // Inside this namespace the name DriveState would mean the namespace, not the state enum.
+    using DriveState = FenriRix.Base.DriveState;
+
     public class DriveStateEngine : IDriveStateEngine
     {
         private const int CHECK_SUM_BYTES = 16;

@@ -4,7 +4,6 @@ namespace Parameter.Engine
 	using System.Text;
 
 	using FenriRix.Base;
-	using FenriRix.Base.Api;
 
 	using RenvarelLib.Logging;
 

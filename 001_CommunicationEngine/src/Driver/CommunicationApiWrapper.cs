@@ -1,4 +1,3 @@
-using Communication.Engine.Extensions;
 using RenvarelLib.Logging;
 using FenriRix.Base;
 using FenriRix.Base.CustomExceptions;

@@ -40,6 +40,16 @@ namespace Communication.Engine.Driver.DataStructures
         IpAddress = 1, // Direct connection (Data direction: device IP address)
         DeviceDisabled = 2, // Direct connection (Data direction: device disabled)
         ModuleStop = 3, // Direct connection (Data direction: module stop)
+        Master = DeviceNumber, // serial links address the drive by its device (unit) number
+        Slave = IpAddress, // TCP links address the drive by its IP address
+    }
+
+    public static class Dwez_Defines
+    {
+        /// <summary>
+        /// Entries of ConnectionParametersStruct.RelayPathList (its SizeConst).
+        /// </summary>
+        public const int MaxRelayCount = 8;
     }
 }
 

@@ -43,5 +43,13 @@ namespace Communication.Engine.Driver.DataStructures.PortInfoSerialization
             LimitSize = limitSize;
             DeviceListNo = deviceListNo;
         }
+
+        /// <summary>
+        /// Modbus TCP socket port 502, no size limit; the caller sets DeviceListNo.
+        /// </summary>
+        public EthernetPort(int number, string ipAddress)
+            : this(number, ipAddress, 502, false, 0, 0)
+        {
+        }
     }
 }

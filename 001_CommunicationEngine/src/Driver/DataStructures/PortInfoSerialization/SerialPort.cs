@@ -68,5 +68,13 @@ namespace Communication.Engine.Driver.DataStructures.PortInfoSerialization
             Byte2ByteTimeout = byte2ByteTimeout;
             DeviceListNo = deviceListNo;
         }
+
+        /// <summary>
+        /// 8 data bits, no parity, 1 stop bit; the caller sets DeviceListNo.
+        /// </summary>
+        public SerialPort(int number, int com, int unitNo, int baudRate)
+            : this(number, com, unitNo, baudRate, 8, "NONE", 1, 10, 0)
+        {
+        }
     }
 }
