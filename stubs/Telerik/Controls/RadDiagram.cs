@@ -26,6 +26,14 @@ using Telerik.Windows.Diagrams.Core;
 
 namespace Telerik.Windows.Controls
 {
+    /// <summary>The diagram's tools, as RadDiagram.ActiveTool selects them.</summary>
+    public enum MouseTool
+    {
+        PointerTool,
+        PanTool,
+        TextTool
+    }
+
     public class RadDiagram : Control, IGraphInternal
     {
         public static readonly DependencyProperty GraphSourceProperty = DependencyProperty.Register(

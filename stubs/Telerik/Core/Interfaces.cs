@@ -166,14 +166,6 @@ namespace Telerik.Windows.Diagrams.Core
         void RemoveCommand(ICommand command);
     }
 
-    /// <summary>The diagram's tools, as RadDiagram.ActiveTool selects them.</summary>
-    public enum MouseTool
-    {
-        PointerTool,
-        PanTool,
-        TextTool
-    }
-
     public class ConnectorCollection : ObservableCollection<IConnector>
     {
     }
