@@ -6,7 +6,6 @@ namespace FenriRix.Models
     using System.Windows;
     using Telerik.Windows.Controls.Diagrams;
     using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
-    using Telerik.Windows.Controls.Diagrams.Primitives;
     using Telerik.Windows.Diagrams.Core;
     using Enum = System.Enum;
 

@@ -14,19 +14,14 @@ using FenriRix.Enums;
 using FenriRix.Models;
 using Telerik.Windows.Diagrams.Core;
 using System.ComponentModel;
-using Telerik.Windows.Documents.Spreadsheet.Model;
 using FenriRix.Core;
 using RenvarelLib;
 using Telerik.Windows.Controls.Diagrams.Extensions.ViewModels;
-using Telerik.Windows.Documents.Spreadsheet.Expressions.Functions;
 using FenriRix.UIHelperClasses;
-using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
 using FenriRix.Utilities;
 using FenriRix.Base.Data;
-using Telerik.Windows.Documents.Spreadsheet.Utilities;
 using Telerik.Windows.Controls;
 using WPFLocalizeExtension.Engine;
-using Telerik.Windows.Documents.Spreadsheet.FormatProviders.Pdf;
 
 namespace FenriRix.Screens
 {

@@ -17,9 +17,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Windows;
-using Telerik.Windows.Documents.Spreadsheet.FormatProviders.Pdf;
-using Telerik.Windows.Documents.Spreadsheet.Model;
-using Telerik.Windows.Documents.Spreadsheet.Model.Drawing;
 
 namespace FenriRix.Screens
 {

@@ -15,12 +15,11 @@ using FenriRix.Utilities;
 using System.IO;
 
 using FenriRix.UIHelperClasses;
-using FenriRix.Base.UIHelperClasses;
+using DownloadProgressEventArgs = FenriRix.Base.UIHelperClasses.DownloadProgressEventArgs;
 using ClosedXML.Excel;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Diagrams.Core;
 using Telerik.Windows.Documents.FormatProviders.Pdf;
-using Telerik.Windows.Documents.Fixed.Model;
 using Communication.Engine;
 using Ixbeza.App;
 using System.Diagnostics;

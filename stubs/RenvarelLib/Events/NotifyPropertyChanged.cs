@@ -20,11 +20,15 @@ namespace RenvarelLib.Events
             FireNotifyPropertyChanged(this, PropertyChanged, propertyName);
         }
 
-        protected void SetProperty<T>(ref T field, T value, [CallerMemberName] string name = null)
+        /// <summary>
+        /// True when the value changed (and PropertyChanged was raised).
+        /// </summary>
+        protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string name = null)
         {
-            if (EqualityComparer<T>.Default.Equals(field, value)) return;
+            if (EqualityComparer<T>.Default.Equals(field, value)) return false;
             field = value;
             FirePropertyChanged(name);
+            return true;
         }
 
         protected void FireEvent(EventHandler handler)
