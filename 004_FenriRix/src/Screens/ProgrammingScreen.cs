@@ -12,6 +12,7 @@ using FenriRix.Enums;
 using FenriRix.Models;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Diagrams;
+using Telerik.Windows.Diagrams.Core;
 
 namespace FenriRix.Screens
 {
