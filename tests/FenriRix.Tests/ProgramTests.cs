@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using FenriRix.Base;
+using FenriRix.Base.Serialize;
+using FenriRix.Models;
+using FenriRix.Utilities;
+using FenriRix.Utilities.LegacyFileFormat;
+using Xunit;
+
+namespace FenriRix.Tests
+{
+    /// <summary>
+    /// The program's own file and licence code (004), run without any WPF control.
+    /// </summary>
+    public class ProgramTests : IDisposable
+    {
+        private readonly string _Folder = Path.Combine(Path.GetTempPath(), "FenriRixProgramTests_" + Guid.NewGuid().ToString("N"));
+
+        public ProgramTests()
+        {
+            Directory.CreateDirectory(_Folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_Folder, true);
+        }
+
+        [Fact]
+        public void ASavedProjectLoadsBackWithItsInfoPagesEepromAndParameters()
+        {
+            string file = Path.Combine(_Folder, "Conveyor" + FileManager.FILE_EXTENSION);
+            var info = new ProjectInfo { Name = "Conveyor", DriveModel = "QZ300", SelectedPlatform = "1", Properties = new ProjectProperties { Author = "Ann", ScanTime = 2, UserID = "01234567" } };
+            var pages = new List<PageBase>
+            {
+                new Page("<Diagram><Shape Id=\"1\" /></Diagram>", 1, 1, "Main"),
+                new SubroutinePage("<Diagram><Shape Id=\"2\" /></Diagram>", 1, 2, "Sub 1", 7, PortType.OutputBool)
+            };
+            var diagrams = pages.ToDictionary(p => p.ID, p => p.SerializedDiagram);
+            var parameters = new DownloadParameters { Timestamp = "stamp", RelatedParameters = new List<SerialParameter> { new SerialParameter { Address = "A1-02", Register = 0x102, Value = 7 } } };
+
+            Assert.True(FileManager.Save(file, info, pages, diagrams, new byte[] { 1, 2, 3 }, parameters));
+            Assert.DoesNotContain("Conveyor", Encoding.Unicode.GetString(File.ReadAllBytes(file)));
+
+            var loaded = FileManager.Load(file);
+            Assert.Equal(("Conveyor", "QZ300", "1", _Folder), (loaded.ProjectInfo.Name, loaded.ProjectInfo.DriveModel, loaded.ProjectInfo.SelectedPlatform, loaded.ProjectInfo.Directory));
+            Assert.Equal(("Ann", 2, "01234567"), (loaded.ProjectInfo.Properties.Author, loaded.ProjectInfo.Properties.ScanTime, loaded.ProjectInfo.Properties.UserID));
+            Assert.Equal(new byte[] { 1, 2, 3 }, loaded.EepromData);
+            Assert.Equal((ushort)7, loaded.DownloadParameters.RelatedParameters.Single().Value);
+
+            var main = Assert.IsType<Page>(loaded.Pages.Single(p => p is Page));
+            Assert.Equal((1, 1, "Main"), (main.Number, main.ID, main.Name));
+            Assert.Contains("Id=\"1\"", main.SerializedDiagram);
+            var sub = Assert.IsType<SubroutinePage>(loaded.Pages.Single(p => p is SubroutinePage));
+            Assert.Equal((2, "Sub 1", 7, PortType.OutputBool), (sub.ID, sub.Name, sub.SubroutineId, sub.OutputType));
+        }
+
+        [Fact]
+        public void ALegacyProjectIsImportedWithItsPropertiesPagesSubroutinesAndParameters()
+        {
+            string file = Path.Combine(_Folder, "Old" + LegacyFileManager.LEGACY_FILE_EXTENSION);
+            using (var writer = new BinaryWriter(File.Create(file)))
+            {
+                void Text(string s) { writer.Write((byte)s.Length); writer.Write(Encoding.ASCII.GetBytes(s)); }
+                writer.Write(2);                                     // version
+                Text("01234567"); Text("QZ300"); writer.Write(42);   // user, drive type, software id
+                writer.Write(0);                                     // size of the properties
+                Text("Ann"); Text("Acme"); Text("Press"); Text("Lift"); Text("note");
+                for (int i = 0; i < 5; i++) writer.Write(i);         // timestamp, ids, versions
+                writer.Write((ushort)1); writer.Write(30);           // blocks used
+                writer.Write(2); Text("Start"); Text("Stop");        // pages
+                writer.Write(1); Text("Scale");                      // one subroutine on the 16-bit block
+                writer.Write(6); writer.Write((ushort)0); writer.Write(0); writer.Write(0);
+                writer.Write(0); writer.Write(1); writer.Write(0);   // no connections
+            }
+            File.WriteAllLines(Path.Combine(_Folder, "Old" + LegacyFileManager.LEGACY_PARM_FILE_EXTENSION), new[] { "A1-02,7", "", "b5-01,x", "C1-01,300" });
+
+            Assert.True(LegacyFileManager.IsLegacyFile(file));
+            var parameters = new Dictionary<string, int>();
+            var project = LegacyFileManager.Load(file, parameters);
+
+            Assert.Equal(("Old", "QZ300", _Folder), (project.ProjectInfo.Name, project.ProjectInfo.DriveModel, project.ProjectInfo.Directory));
+            var properties = project.ProjectInfo.Properties;
+            Assert.Equal(("Ann", "Acme", "Press", "Lift", "note", 42, "01234567"),
+                (properties.Author, properties.Company, properties.Machine, properties.Function, properties.Comments, properties.SoftwareId, properties.UserID));
+            Assert.Equal(new[] { "Start", "Stop" }, project.Pages.OfType<Page>().Select(p => p.Name));
+            var sub = Assert.IsType<SubroutinePage>(project.Pages.Last());
+            Assert.Equal(("Scale", PortType.CNV_16bit), (sub.Name, sub.OutputType));
+            Assert.Equal(new Dictionary<string, int> { { "A1-02", 7 }, { "C1-01", 300 } }, parameters);
+        }
+
+        [Theory]
+        [InlineData("12345678", "1")]
+        [InlineData("12345678", "not a number")]
+        [InlineData("123456", "1")]
+        [InlineData("", "")]
+        public void AUserIdThatFailsTheLicenceCheckIsRefused(string userId, string password)
+        {
+            Assert.False(StaticMethods.ValidateUserIdAndPassword(userId, password));
+        }
+
+        [Fact]
+        public void OnlyUserIdsStartingWithOneArePro()
+        {
+            var users = new UserData { PrimaryUser = "01234567" };
+            Assert.False(users.IsProUser);
+            Assert.False(StaticMethods.IsAnyUserPro(users));
+            Assert.False(StaticMethods.IsProUser("1234567"));
+            Assert.True(StaticMethods.IsProUser("12345678"));
+        }
+    }
+}
