@@ -5,7 +5,7 @@ using System.ComponentModel.Composition;
 
 namespace FenriRix.Utilities
 {
-    [Export]
+    [Export(typeof(IOutputConsole))]
     public class OutputConsole : IOutputConsole
     {
         [Import]
