@@ -328,6 +328,10 @@ namespace FenriRix.Windows
 			ShowDwezSettingsDisplayCommand = new RelayCommand(a => ShowDwezSetting());
 			ShowHelpDisplayCommand = new RelayCommand(a => ShowHelp());
 			CloseCommand = new RelayCommand(a => CloseProjectAndWindow());
+			// The window binds these before Initialize runs.
+			FirePropertyChanged(nameof(ShowDwezSettingsDisplayCommand));
+			FirePropertyChanged(nameof(ShowHelpDisplayCommand));
+			FirePropertyChanged(nameof(CloseCommand));
 
 			// Export Popup
 			ProgrammingViewModel.OpenExportPopup += ProgrammingViewModelOpenExportPopup;
@@ -500,8 +504,8 @@ namespace FenriRix.Windows
 
 			// A download saved by an earlier run counts only if its file name matches the one the
 			// server now offers.
-			bool hasUiAlertContent = Settings.Default.IsUpdateReady && (metadata.FileName == Settings.Default.UpdateFileName);
-			if ((showPopup || metadata.IsUpdateAvailable) || hasUiAlertContent)
+			bool hasUiAlertContent = Settings.Default.IsUpdateReady && (metadata?.FileName == Settings.Default.UpdateFileName);
+			if ((showPopup || metadata?.IsUpdateAvailable == true) || hasUiAlertContent)
 			{
 				ChangePopup(updatePopup);
 			}
