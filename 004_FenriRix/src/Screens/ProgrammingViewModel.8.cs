@@ -71,7 +71,7 @@ namespace FenriRix.Screens
             {
                 // The numeric result code is put into the localized failure text so unnamed
                 // DownloadResult values can still be told apart.
-                OutputConsole.Print(string.Format(CultureManager.GetLocalizedString("Download_Failed"), (int)result));
+                OutputConsole.Print(string.Format("{0} ({1})", CultureManager.GetLocalizedString("Download_Failed"), (int)result));
             }
         }
 
