@@ -38,7 +38,7 @@ namespace FenriRix.Screens
             // offered here, even if the user changes the name.
             RenamePopup?.Invoke(this, new RenamePopupEventArgs()
             {
-                PopupType = RenamePopupType.RenameSubroutine,
+                PopupType = RenamePopupType.CreateSubroutine,
                 Value = $"SUB{subroutineNumber}",
                 CustomData = subroutineNumber,
                 SaveAction = (o, v) => { AddSubroutine((int)o, v); }
