@@ -130,6 +130,8 @@ namespace FenriRix.Screens
             diagram.SetBinding(RadDiagram.GraphSourceProperty, new Binding(nameof(PageBase.GraphSource)));
             diagram.SelectionChanged += (s, e) => page.SelectedBlock = diagram.SelectedItem as BlockModel;
             diagram.LastBlockOfTypeDeleted += ViewModel.ProgrammingViewModel_LastBlockOfTypeDeleted;
+            // An edited comment leaves the project unsaved, like a block's comment.
+            diagram.CommentChanged += (s, e) => ViewModel.MainWindowViewModel.HasUnsavedChanges = true;
 
             _Diagrams[page] = diagram;
             DiagramHost.Children.Add(diagram);
