@@ -40,6 +40,8 @@ namespace FenriRix.Popups
         public CommunicationSetupPopup()
         {
             InitializeComponent();
+            // The port list is changed by the view model's port scan thread.
+            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(((CommunicationSetupViewModel)DataContext).ComPorts, new object());
             Validation.AddErrorHandler(DriveIPTextBox, OnValidationError);
             Validation.AddErrorHandler(TimeoutTextBox, OnValidationError);
         }
