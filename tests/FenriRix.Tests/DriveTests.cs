@@ -44,13 +44,19 @@ namespace FenriRix.Tests
             // The communication platform's install path, as its installer records it.
             using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Ixbeza Electric Corp.\Integration Communication Platform"))
                 key.SetValue("Install Path", Path.Combine(Output, "CommPlatform"));
-            // The drive models where the program keeps them; a library already there is in use, not replaced.
+            // The drive models where the program keeps them, a folder of this machine that every test run shares.
+            // A file as new as ours stays; a newer one is copied beside it and swapped in by name, as another run's
+            // test host may have the old library loaded and crashes if it is rewritten in place.
             foreach (var file in Directory.GetFiles(Path.Combine(Output, "DriveModels"), "*", SearchOption.AllDirectories))
             {
                 var target = Directories.GetAppDriveModelsDirectoryPath() + file.Substring(Path.Combine(Output, "DriveModels").Length);
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 if (!File.Exists(target) || File.GetLastWriteTimeUtc(file) > File.GetLastWriteTimeUtc(target))
-                    File.Copy(file, target, true);
+                {
+                    var copy = target + "." + Guid.NewGuid().ToString("N");
+                    File.Copy(file, copy);
+                    if (File.Exists(target)) File.Replace(copy, target, null); else File.Move(copy, target);
+                }
             }
             Directory.CreateDirectory(Directories.GetAppDataDirectoryPath());
 

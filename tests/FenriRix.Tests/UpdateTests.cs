@@ -19,7 +19,8 @@ namespace FenriRix.Tests
     /// </summary>
     public class UpdateTests : IDisposable
     {
-        private const string INSTALLER = "FenriRixSetup-test.exe";
+        // Downloads land in the machine's app temp folder, which other test runs share: a name of this test's own.
+        private readonly string _Installer = $"FenriRixSetup-{Guid.NewGuid():N}.exe";
         private static readonly Version Current = Assembly.GetEntryAssembly().GetName().Version;
 
         private readonly string _Folder = Path.Combine(Path.GetTempPath(), "UpdateServer-" + Guid.NewGuid());
@@ -31,7 +32,7 @@ namespace FenriRix.Tests
             Directory.CreateDirectory(_Folder);
             var installer = new byte[8 << 20];
             new Random(1).NextBytes(installer);
-            File.WriteAllBytes(Path.Combine(_Folder, INSTALLER), installer);
+            File.WriteAllBytes(Path.Combine(_Folder, _Installer), installer);
             _Server = new UpdateServer.UpdateServer(FreePort(), _Folder);
             _Server.Start();
             _Engine.Initialize(_Server.Address);
@@ -41,7 +42,7 @@ namespace FenriRix.Tests
         {
             _Server.Dispose();
             Directory.Delete(_Folder, true);
-            File.Delete(Path.Combine(Directories.GetAppTempDirectoryPath(), INSTALLER));
+            File.Delete(Path.Combine(Directories.GetAppTempDirectoryPath(), _Installer));
         }
 
         private static int FreePort()
@@ -66,7 +67,7 @@ namespace FenriRix.Tests
             var metadata = await Check(_Engine, newer);
             Assert.True(metadata.IsUpdateAvailable);
             Assert.Equal(newer.ToString(), metadata.LatestVersion);
-            Assert.Equal(INSTALLER, metadata.FileName);
+            Assert.Equal(_Installer, metadata.FileName);
 
             byte[] hash = await _Engine.DownloadUpdate(false);
             Assert.NotNull(hash);
@@ -79,7 +80,7 @@ namespace FenriRix.Tests
             var metadata = await Check(_Engine, Current);
             Assert.False(metadata.IsUpdateAvailable);
             // The popup counts metadata without a file name as a failed check.
-            Assert.Equal(INSTALLER, metadata.FileName);
+            Assert.Equal(_Installer, metadata.FileName);
         }
 
         [Fact]
