@@ -54,15 +54,6 @@ namespace Telerik.Windows.Controls.Diagrams
 
     public class DiagramZoomEventArgs : RoutedEventArgs
     {
-        public DiagramZoomEventArgs(double zoom, double targetZoom)
-        {
-            this.Zoom = zoom;
-            this.TargetZoom = targetZoom;
-        }
-
-        public double Zoom { get; private set; }
-
-        public double TargetZoom { get; private set; }
     }
 
     public class ManipulationRoutedEventArgs : RoutedEventArgs

@@ -1320,7 +1320,7 @@ namespace Telerik.Windows.Controls
         {
             base.OnMouseWheel(e);
             double target = Math.Max(0.1, Math.Min(5, this.Zoom * (e.Delta > 0 ? 1.1 : 1 / 1.1)));
-            DiagramZoomEventArgs args = new DiagramZoomEventArgs(this.Zoom, target);
+            DiagramZoomEventArgs args = new DiagramZoomEventArgs();
             this.PreviewZoom?.Invoke(this, args);
             if (!args.Handled)
             {

@@ -452,11 +452,6 @@ namespace Telerik.Windows.Diagrams.Core
             this.diagram = diagram;
         }
 
-        public IEnumerable<IDiagramItem> DraggedItems
-        {
-            get { return this.dragged.Select(d => d.Key); }
-        }
-
         public void InitializeDrag(Point point)
         {
             this.startPoint = point;

@@ -110,9 +110,6 @@ namespace Telerik.Windows.Documents.Model
 
         public RadTextAlignment TextAlignment { get; set; }
 
-        /// <summary>Space after the paragraph; null takes the document's default.</summary>
-        public double? SpacingAfter { get; set; }
-
         public Collection<Inline> Inlines { get; private set; }
     }
 

@@ -83,7 +83,7 @@ namespace Telerik.Windows.Documents.FormatProviders.Pdf
                 foreach (Paragraph paragraph in this.section.Blocks.OfType<Paragraph>())
                 {
                     this.WriteParagraph(paragraph);
-                    this.y += (paragraph.SpacingAfter ?? this.defaultSpacingAfter) * PointsPerDip;
+                    this.y += this.defaultSpacingAfter * PointsPerDip;
                 }
 
                 this.graphics.Dispose();

@@ -20,12 +20,6 @@ namespace Telerik.Windows.DragDrop
             get { return this.inner.Data; }
         }
 
-        public DragDropEffects Effects
-        {
-            get { return this.inner.Effects; }
-            set { this.inner.Effects = value; }
-        }
-
         public Point GetPosition(IInputElement relativeTo)
         {
             return this.inner.GetPosition(relativeTo);
