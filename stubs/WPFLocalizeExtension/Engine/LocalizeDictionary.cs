@@ -4,7 +4,6 @@
 // back from a specific culture to its neutral culture and then to the neutral resources.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -12,13 +11,11 @@ using System.Resources;
 
 namespace WPFLocalizeExtension.Engine
 {
-    public class LocalizeDictionary : INotifyPropertyChanged
+    public class LocalizeDictionary
     {
         private static readonly LocalizeDictionary instance = new LocalizeDictionary();
         private readonly Dictionary<string, ResourceManager> resourceManagers = new Dictionary<string, ResourceManager>();
         private CultureInfo culture = CultureInfo.CurrentUICulture;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public static LocalizeDictionary Instance
         {
@@ -28,15 +25,7 @@ namespace WPFLocalizeExtension.Engine
         public CultureInfo Culture
         {
             get { return this.culture; }
-            set
-            {
-                CultureInfo newCulture = value ?? CultureInfo.InvariantCulture;
-                if (!Equals(this.culture, newCulture))
-                {
-                    this.culture = newCulture;
-                    this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Culture"));
-                }
-            }
+            set { this.culture = value ?? CultureInfo.InvariantCulture; }
         }
 
         /// <summary>
