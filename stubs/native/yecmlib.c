@@ -1,7 +1,3 @@
 /* Stand-in for YeCmLib.dll, the library of the drive maker's communication platform that the
  * communication engine loads before CMIF.dll (001 CommunicationEngine.ConnectionMethods.cs).
- * The engine calls nothing in it; the CMIF.dll stand-in does its work itself. */
-int YeCmLibVersion(void)
-{
-    return 1;
-}
+ * The engine calls nothing in it, so it exports nothing; the CMIF.dll stand-in does its work itself. */
