@@ -112,8 +112,6 @@ namespace UpdateServer
                             answer = md5.ComputeHash(file);
                         }
                         break;
-                    case UpdateRoutes.RESET_CACHE:
-                        return; // nothing is cached
                     default:
                         response.StatusCode = 404;
                         return;
