@@ -69,7 +69,7 @@ namespace FenriRix.Screens
             }
             else
             {
-                // The numeric result code is put into the localized failure text so unnamed
+                // The numeric result code follows the localized failure text so unnamed
                 // DownloadResult values can still be told apart.
                 OutputConsole.Print(string.Format("{0} ({1})", CultureManager.GetLocalizedString("Download_Failed"), (int)result));
             }
