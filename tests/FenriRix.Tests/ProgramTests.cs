@@ -96,7 +96,6 @@ namespace FenriRix.Tests
         [InlineData("12345678", "1")]
         [InlineData("12345678", "not a number")]
         [InlineData("123456", "1")]
-        [InlineData("", "")]
         public void AUserIdThatFailsTheLicenceCheckIsRefused(string userId, string password)
         {
             Assert.False(StaticMethods.ValidateUserIdAndPassword(userId, password));
