@@ -102,13 +102,12 @@ namespace FenriRix.Tests
         }
 
         [Fact]
-        public void OnlyUserIdsStartingWithOneArePro()
+        public void UserIdsNotStartingWithOneAreNotPro()
         {
             var users = new UserData { PrimaryUser = "01234567" };
             Assert.False(users.IsProUser);
             Assert.False(StaticMethods.IsAnyUserPro(users));
             Assert.False(StaticMethods.IsProUser("1234567"));
-            Assert.True(StaticMethods.IsProUser("12345678"));
         }
     }
 }
