@@ -32,13 +32,6 @@ namespace FenriRix.Tests
         private readonly ICompilationEngine compiler;
         private readonly List<NotificationPopupType> popups = new List<NotificationPopupType>();
 
-        /// <summary>The program's output console (exported through IOutputConsole's InheritedExport).</summary>
-        public class Console : IOutputConsole
-        {
-            public void Print(string text) { }
-            public void Clear() { }
-        }
-
         public DriveTests()
         {
             // The communication platform's install path, as its installer records it.
@@ -61,7 +54,7 @@ namespace FenriRix.Tests
             Directory.CreateDirectory(Directories.GetAppDataDirectoryPath());
 
             container = new CompositionContainer(new AggregateCatalog(
-                new TypeCatalog(typeof(Console)),
+                new TypeCatalog(typeof(ComposerTests.TestOutputConsole)),
                 new AssemblyCatalog(typeof(Database.Engine.DatabaseEngine).Assembly),
                 new AssemblyCatalog(typeof(Parameter.Engine.ParameterEngine).Assembly),
                 new AssemblyCatalog(typeof(Communication.Engine.CommunicationEngine).Assembly),
