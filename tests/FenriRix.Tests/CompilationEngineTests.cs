@@ -210,7 +210,7 @@ namespace FenriRix.Tests
             public bool SimulatedInputEnabled => false;
         }
 
-        class TestLink : IBlockLink
+        internal class TestLink : IBlockLink
         {
             public IPort SourcePort { get; set; }
             public IPort TargetPort { get; set; }

@@ -98,12 +98,12 @@ namespace FenriRix.Tests
         }
 
         /// <summary>Analog input A1 linked to the analog output, compiled and downloaded as the program does.</summary>
-        private (CompilationResult Result, Link Link) Download()
+        private (CompilationResult Result, CompilationEngineTests.TestLink Link) Download()
         {
             var templates = database.GetBlocks().ToList();
             var input = new Placed(templates.Single(b => b.DisplayName == "AI A1"), 1);
             var output = new Placed(templates.Single(b => b.DisplayName == "AO"), 2);
-            var link = new Link { SourceBlock = input, SourcePort = input.Ports.Single(), TargetBlock = output, TargetPort = output.Ports.Single() };
+            var link = new CompilationEngineTests.TestLink { SourceBlock = input, SourcePort = input.Ports.Single(), TargetBlock = output, TargetPort = output.Ports.Single() };
             var groups = new List<BlockGroup> { new BlockGroup(1, false, new IBlock[] { input, output }, new[] { link }) };
 
             Assert.Empty(compiler.PreCompile(groups));
@@ -259,15 +259,6 @@ namespace FenriRix.Tests
             public bool RequiresProMode => template.RequiresProMode;
             public string HelpFileLink => template.HelpFileLink;
             public bool SimulatedInputEnabled => template.SimulatedInputEnabled;
-        }
-
-        private class Link : IBlockLink
-        {
-            public IPort SourcePort { get; set; }
-            public IPort TargetPort { get; set; }
-            public IBlock SourceBlock { get; set; }
-            public IBlock TargetBlock { get; set; }
-            public string LiveData { get; set; }
         }
     }
 }
