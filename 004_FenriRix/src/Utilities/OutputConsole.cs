@@ -5,7 +5,7 @@ using System.ComponentModel.Composition;
 
 namespace FenriRix.Utilities
 {
-    [Export(typeof(IOutputConsole))]
+    [Export]
     public class OutputConsole : IOutputConsole
     {
         [Import]
