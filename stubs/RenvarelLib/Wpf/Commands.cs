@@ -7,7 +7,7 @@ namespace RenvarelLib.Wpf.Commands
 {
     public class RelayCommand : ICommand
     {
-        private readonly Action<object> _Execute;
+        protected readonly Action<object> _Execute;
         private readonly Predicate<object> _CanExecute;
 
         public RelayCommand(Action<object> execute, Predicate<object> canExecute = null)
@@ -30,13 +30,10 @@ namespace RenvarelLib.Wpf.Commands
     /// <summary>Runs its action off the calling thread.</summary>
     public class AsyncRelayCommand : RelayCommand
     {
-        private readonly Action<object> _Action;
-
         public AsyncRelayCommand(Action<object> execute, Predicate<object> canExecute = null) : base(execute, canExecute)
         {
-            _Action = execute;
         }
 
-        public override void Execute(object parameter) => Task.Run(() => _Action(parameter));
+        public override void Execute(object parameter) => Task.Run(() => _Execute(parameter));
     }
 }
