@@ -40,8 +40,10 @@ namespace FenriRix.Popups
         public CommunicationSetupPopup()
         {
             InitializeComponent();
-            // The port list is changed by the view model's port scan thread.
+            // The port list is changed by the view model's port scan thread, the adapter list by
+            // Initialize, which connecting runs on a worker thread.
             System.Windows.Data.BindingOperations.EnableCollectionSynchronization(((CommunicationSetupViewModel)DataContext).ComPorts, new object());
+            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(((CommunicationSetupViewModel)DataContext).NetworkAdapters, new object());
             Validation.AddErrorHandler(DriveIPTextBox, OnValidationError);
             Validation.AddErrorHandler(TimeoutTextBox, OnValidationError);
         }
