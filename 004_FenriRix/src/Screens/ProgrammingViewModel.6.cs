@@ -83,7 +83,9 @@ namespace FenriRix.Screens
             Pages.Add(page);
             ChangePage(page.ID);
             BlockModel model = page.GraphSource.CreateBlockFromTemplate(newOutputBlock, new Point(400, 100));
-            page.GraphSource.AddNode(model);
+            // The legacy import and the upload call this from a worker thread; the diagram adds
+            // its shapes on the UI thread.
+            Application.Current.Dispatcher.Invoke(() => page.GraphSource.AddNode(model));
             SubroutineTemplateBlock newBlock = page.CreateTemplateBlock(info, subroutineTab);
             TemplateBlocks.Add(newBlock);
             return info;
