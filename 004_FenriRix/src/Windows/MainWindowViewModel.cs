@@ -488,6 +488,8 @@ namespace FenriRix.Windows
 		public async Task CheckForUpdate(bool showPopup = false)
 		{
 			AutomaticUpdateViewModel updatePopup = AutomaticUpdateViewModel;
+			// Until the metadata arrives and sets the state it gives, a second check shows this one.
+			updatePopup.CurrentState = AutomaticUpdateState.Checking;
 
 			// Get Update Metadata and update popup model.
 			IUpdateMetadata metadata = await UpdateEngine.GetUpdateMetadata(
