@@ -313,12 +313,20 @@ namespace FenriRix.Screens
             double top = margin;
             foreach (var chain in chains.Select(c => c.ToList()))
             {
-                // A block's column counts the links on its longest path to the end of the chain;
-                // the walk stops after as many steps as the chain has blocks, so a loop ends too.
-                int Distance(BlockModel block, int steps) => steps >= chain.Count ? 0 :
-                    links.Where(l => l.Source == block && l.Target != null).Select(l => 1 + Distance(l.Target, steps + 1)).DefaultIfEmpty(0).Max();
-                var distances = chain.ToDictionary(b => b, b => Distance(b, 0));
-                int columns = distances.Values.Max();
+                // A block's column counts the links on its longest path to the end of the chain.
+                // Each block is reckoned once; one met again on its own path (a loop) counts 0 there.
+                var distances = new Dictionary<BlockModel, int>();
+                int Distance(BlockModel block)
+                {
+                    if (distances.TryGetValue(block, out int known))
+                    {
+                        return known;
+                    }
+
+                    distances[block] = 0;
+                    return distances[block] = links.Where(l => l.Source == block && l.Target != null).Select(l => 1 + Distance(l.Target)).DefaultIfEmpty(0).Max();
+                }
+                int columns = chain.Max(Distance);
 
                 int rows = 0;
                 foreach (var column in chain.GroupBy(b => columns - distances[b]))
