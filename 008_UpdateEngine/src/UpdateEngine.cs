@@ -129,7 +129,7 @@ namespace Update.Engine
                 return null;
             }
 
-            var downloadInfo = await GetDownloadInformation(user, usageData.ApplicationGuid);
+            var downloadInfo = await GetDownloadInformation(user, usageData.ApplicationGuid, useBetaVersion);
 
             return new UpdateMetadata
             {
