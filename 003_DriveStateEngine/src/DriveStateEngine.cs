@@ -760,8 +760,8 @@ namespace DriveState.Engine
                         return;
                     }
 
-                    ParameterEngine.SetParameterValue(parameter.Name, paramValue);
-                    parameter.CurrentValue = paramValue;
+                    ParameterEngine.SetParameterValue(parameter.Name, ToParameterValue(parameter, paramValue));
+                    parameter.CurrentValue = ToParameterValue(parameter, paramValue);
                 }
         }
 
@@ -1478,7 +1478,7 @@ namespace DriveState.Engine
             {
                 if (ReadLiveRegisterValue(relatedParameter.RegisterNumber, false, out var value, false))
                 {
-                    relatedParameter.CurrentValue = value;
+                    relatedParameter.CurrentValue = ToParameterValue(relatedParameter, value);
                     if (!ParameterEngine.SetParameterValue(relatedParameter.Name, relatedParameter.CurrentValue))
                         uploadSuccess = false;
                     EventHelper.FireEvent(this, DownloadProgressChanged,
@@ -1491,6 +1491,17 @@ namespace DriveState.Engine
             });
 
             return uploadSuccess;
+        }
+
+        /// <summary>
+        /// A register's word as the parameter's value: the signed types, which the sync checks
+        /// compare as short, take it as a signed 16-bit number (0xF448 is -3000).
+        /// </summary>
+        private static int ToParameterValue(IParameter parameter, ushort word)
+        {
+            return parameter.ValueDisplayType == ValueDisplayType.SignedInteger || parameter.ValueDisplayType == ValueDisplayType.Decimal
+                ? (short) word
+                : word;
         }
 
         private bool WriteRelatedParameters()
@@ -1512,7 +1523,8 @@ namespace DriveState.Engine
                 {
                     // For an invalid parameter the drive's value wins: it is read back into the
                     // model instead of being written out.
-                    ReadLiveRegisterValue(parameter.RegisterNumber, false, out var driveValue, false);
+                    ReadLiveRegisterValue(parameter.RegisterNumber, false, out var driveWord, false);
+                    var driveValue = ToParameterValue(parameter, driveWord);
                     RelatedParameters.First(r => r.Name == parameter.Name).CurrentValue = driveValue;
 
                     if (!ParameterEngine.SetParameterValue(parameter.Name, driveValue)) return false;

@@ -192,6 +192,18 @@ namespace FenriRix.Tests
         }
 
         [Fact]
+        public void KeepingTheDrivesParametersTakesANegativeValueWithItsSign()
+        {
+            Assert.Equal(ConnectResult.Success, Connect(ConnectionMethod.Simulation));
+            Download();
+            Assert.Equal(WriteParameterResult.Success, drive.ParameterWrite("H3-02", unchecked((ushort)-3000)));
+
+            // The answer "keep the drive's parameters": they are uploaded into the project, then the program is written.
+            Assert.Equal(DownloadResult.Success, drive.Download(DownloadOption.ControllerRunMode, true));
+            Assert.Equal(-3000, parameters.GetParameterInfo("H3-02").CurrentValue);
+        }
+
+        [Fact]
         public void EraseLeavesNoProgramOnTheDrive()
         {
             Assert.Equal(ConnectResult.Success, Connect(ConnectionMethod.Simulation));
