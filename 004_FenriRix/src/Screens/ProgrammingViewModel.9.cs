@@ -716,7 +716,14 @@ namespace FenriRix.Screens
         /// </summary>
         public void ProgrammingViewModel_SaveExcelFilesCommand(object sender, EventArgs e, string fileName, string fileExtension, string directory, string radioButtonSelection)
         {
-            var rows = new List<string[]> { new[] { CultureManager.GetLocalizedString("Info_Page"), "No.", "Block", "Comment", "Parameter", "Description", "Value", "Units" } };
+            // A template's parameters hold only their names until a block is selected, compiled
+            // or linked: they are filled here as compiling fills them.
+            foreach (var templateBlock in Pages.SelectMany(p => p.GetAllBlocks()).Select(b => b.TemplateBlock).Where(t => t != null).Distinct())
+            {
+                UpdateTemplateBlockParameters(templateBlock);
+            }
+
+            var rows = new List<string[]> { new[] { "Info_Page", "ExcelExport_Number", "ExcelExport_Block", "ExcelExport_Comment", "ExcelExport_Parameter", "ExcelExport_Description", "ExcelExport_Value", "ExcelExport_Units" }.Select(CultureManager.GetLocalizedString).ToArray() };
             foreach (var page in Pages)
             {
                 foreach (var block in page.GetAllBlocks().OrderBy(b => b.Number))
@@ -748,7 +755,7 @@ namespace FenriRix.Screens
 
                 using (var workbook = new XLWorkbook())
                 {
-                    var sheet = workbook.Worksheets.Add("Program");
+                    var sheet = workbook.Worksheets.Add(CultureManager.GetLocalizedString("ExcelExport_SheetName"));
                     for (int r = 0; r < rows.Count; r++)
                     {
                         for (int c = 0; c < rows[r].Length; c++)
