@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using FenriRix.Base;
 using FenriRix.Base.Serialize;
 using FenriRix.Models;
@@ -90,6 +91,21 @@ namespace FenriRix.Tests
             var sub = Assert.IsType<SubroutinePage>(project.Pages.Last());
             Assert.Equal(("Scale", PortType.CNV_16bit), (sub.Name, sub.OutputType));
             Assert.Equal(new Dictionary<string, int> { { "A1-02", 7 }, { "C1-01", 300 } }, parameters);
+        }
+
+        [Fact]
+        public void ASubroutineImportDropsTheBlocksItDoesNotKnowWithTheirLinksOnly()
+        {
+            // As the diagram serializes a page: a link names its shapes by their diagram ids, its ports by port ids.
+            string Shape(string id, int blockId) => $"<BlockShape Id=\"{id}\" BlockId=\"{blockId}\" />";
+            string Link(string source, string target, int sourcePortId) => $"<BlockConnection Source=\"{source}\" Target=\"{target}\" SourcePortId=\"{sourcePortId}\" TargetPortId=\"2\" />";
+            string diagram = "<RadDiagram><Shapes>" + Shape("ton", 6) + Shape("do", 2) + Shape("cnt", 9) + Shape("unknown", 42) + "</Shapes><Connections>"
+                + Link("ton", "do", 9) + Link("cnt", "do", 16) + Link("unknown", "ton", 99) + "</Connections></RadDiagram>";
+
+            var kept = XDocument.Parse(FileManager.RemoveMissingBlocks(diagram, new[] { 9, 42 }));
+
+            Assert.Equal(new[] { "6", "2" }, kept.Descendants(FileManager.BLOCK_SHAPE_ELEMENT).Select(s => s.Attribute(FileManager.BLOCK_ID_ELEMENT).Value));
+            Assert.Equal(new[] { "9" }, kept.Descendants(FileManager.BLOCK_CONNECTION_ELEMENT).Select(c => c.Attribute(FileManager.SOURCE_PORT_ID_ELEMENT).Value));
         }
 
         [Theory]

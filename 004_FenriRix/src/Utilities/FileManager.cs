@@ -33,6 +33,8 @@ namespace FenriRix.Utilities
         private const string SUBROUTINE_PAGE_ELEMENT = "SubroutinePage";
         private const string NUMBER_ATTRIBUTE = "Number";
         private const string ID_ATTRIBUTE = "Id";
+        private const string SOURCE_SHAPE_ATTRIBUTE = "Source";
+        private const string TARGET_SHAPE_ATTRIBUTE = "Target";
         private const string NAME_ATTRIBUTE = "Name";
         private const string SUBROUTINE_ID_ATTRIBUTE = "SubroutineID";
         private const string SUBROUTINE_TYPE_ATTRIBUTE = "SubroutineType";
@@ -165,13 +167,15 @@ namespace FenriRix.Utilities
         public static string RemoveMissingBlocks(string serializedDiagram, IEnumerable<int> missingBlocks)
         {
             XDocument document = XDocument.Parse(serializedDiagram);
+            // A connection names its source and target shapes by their diagram ids.
+            var missingShapeIds = document.Descendants(BLOCK_SHAPE_ELEMENT).Where(n => missingBlocks.Contains(int.Parse(n.Attribute(BLOCK_ID_ELEMENT).Value))).Select(n => n.Attribute(ID_ATTRIBUTE).Value).ToList();
 
             foreach (var element in document.Descendants(BLOCK_CONNECTION_ELEMENT).ToList())
             {
-                int target = int.Parse(element.Attribute(TARGET_PORT_ID_ELEMENT).Value);
-                int source = int.Parse(element.Attribute(SOURCE_PORT_ID_ELEMENT).Value);
+                string target = element.Attribute(TARGET_SHAPE_ATTRIBUTE).Value;
+                string source = element.Attribute(SOURCE_SHAPE_ATTRIBUTE).Value;
 
-                if (missingBlocks.Contains(target) || missingBlocks.Contains(source))
+                if (missingShapeIds.Contains(target) || missingShapeIds.Contains(source))
                 {
                     element.Remove();
                 }
