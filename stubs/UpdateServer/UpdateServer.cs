@@ -77,7 +77,7 @@ namespace UpdateServer
                 string fileName  = Path.GetFileName(installer);
                 string prefix    = UpdateRoutes.ROUTE_PREFIX + "/";
 
-                if (request.HttpMethod == "GET" && path == FILES_ROUTE + Uri.EscapeDataString(fileName))
+                if (request.HttpMethod == "GET" && Uri.UnescapeDataString(path) == FILES_ROUTE + fileName)
                 {
                     response.ContentLength64 = new FileInfo(installer).Length;
                     using (var file = File.OpenRead(installer))
