@@ -2,8 +2,9 @@
  * it: exports the eight functions the communication engine calls (001 Driver/CommunicationApiWrapper.cs).
  * Logical port settings are kept in CmPorts.xml beside this library, in PortInfo.xml's form.
  * The drive is a register memory laid out by ParameterTable.txt beside this library; it answers
- * at 127.0.0.1 (this machine) and on serial links. A message to any other address gets no
- * answer: after the port's timeout it fails with the platform's read-timeout code. No network. */
+ * at 127.0.0.1 (this machine) and, on serial links, at unit address 1Fh. A message to any other
+ * address gets no answer: after the port's timeout it fails with the platform's read-timeout code.
+ * No network. */
 #define _GNU_SOURCE
 #include <stdint.h>
 #include <stdio.h>
@@ -11,11 +12,13 @@
 #include <string.h>
 #include <unistd.h>
 #include <dlfcn.h>
+#include <dirent.h>
 #include "table.h"
 
 #define CMERR_READ_TIMEOUT 0x2000075Du
 #define CMERR_HANDLE 0x20000001u
 #define MAX_PORTS 16
+#define DRIVE_UNIT 0x1F /* the drive's address on serial links: the program's default device address (31) */
 
 #pragma pack(push, 1)
 typedef struct { uint8_t line, device, module; } relay;
@@ -181,9 +184,24 @@ unsigned char CmClearLogicalPortSetting(intptr_t port_no)
     return (unsigned char)ok;
 }
 
+/* 1 while the CmServer stand-in (CmServer.exe) runs on this machine, 0 before it is up. */
 unsigned char CmIsCommunicate(void)
 {
-    return 1;
+    DIR *proc = opendir("/proc");
+    struct dirent *entry;
+    int up = 0;
+    while (proc && !up && (entry = readdir(proc))) {
+        char path[300], name[32];
+        snprintf(path, sizeof path, "/proc/%s/comm", entry->d_name);
+        FILE *f = fopen(path, "r");
+        if (f) {
+            up = fgets(name, sizeof name, f) && strcmp(name, "CmServer.exe\n") == 0;
+            fclose(f);
+        }
+    }
+    if (proc)
+        closedir(proc);
+    return (unsigned char)up;
 }
 
 /* ---- connections and messages ---- */
@@ -242,7 +260,8 @@ uint32_t CmUserCustomMessage(void *handle, const user_req *req, user_ans *ans)
     const open_params *p = &ports[i].params;
     const uint8_t *ip = (const uint8_t *)&p->ip;
     int tcp = is_tcp(p);
-    if (tcp && !(ip[0] == 127 && ip[1] == 0 && ip[2] == 0 && ip[3] == 1)) {
+    int addressed = tcp ? (ip[0] == 127 && ip[1] == 0 && ip[2] == 0 && ip[3] == 1) : (req->send_size > 0 && req->send[0] == DRIVE_UNIT);
+    if (!addressed) {
         usleep((p->timeout < 10000 ? p->timeout : 10000) * 1000u);
         return CMERR_READ_TIMEOUT;
     }
