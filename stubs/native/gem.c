@@ -13,7 +13,6 @@
 static param_table table;
 static drive_memory drive;
 static int loaded, running;
-static unsigned long scans;
 static struct { int port; int64_t value; } inputs[MAX_INPUTS];
 static int n_inputs;
 
@@ -37,7 +36,6 @@ static void scan(void)
             drive.value[p->mon + 1] = (unsigned short)inputs[input].value;
         }
     }
-    scans++;
 }
 
 uint32_t InitDLL(int terminal_id)
@@ -49,7 +47,6 @@ uint32_t InitDLL(int terminal_id)
     drive_init(&drive, &table);
     running = 0;
     n_inputs = 0;
-    scans = 0;
     return 0;
 }
 

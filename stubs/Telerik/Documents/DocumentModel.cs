@@ -148,13 +148,10 @@ namespace Telerik.Windows.Documents.Model
             }
 
             this.Size = size;
-            this.Extension = extension;
         }
 
         public byte[] ImageData { get; private set; }
 
         public Size Size { get; set; }
-
-        public string Extension { get; private set; }
     }
 }
