@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using FenriRix.Base;
@@ -21,15 +22,17 @@ namespace FenriRix.Tests
         {
             var temp = Directories.GetAppTempDirectoryPath();
             Directory.CreateDirectory(temp);
-            var path = Path.Combine(temp, "setup-test.exe");
+            // The app temp folder is shared by every test run: a name of this test's own.
+            var installer = $"setup-test-{Guid.NewGuid():N}.exe";
+            var path = Path.Combine(temp, installer);
             File.WriteAllBytes(path, new byte[] { 1, 2, 3 });
             // MD5 of { 1, 2, 3 }, in BitConverter's form.
             const string hash = "52-89-DF-73-7D-F5-73-26-FC-DD-22-59-7A-FB-1F-AC";
-            Assert.True(FileUtilities.VerifyInstaller("setup-test.exe", hash));
+            Assert.True(FileUtilities.VerifyInstaller(installer, hash));
 
             File.WriteAllBytes(path, new byte[] { 1, 2, 4 });
-            Assert.False(FileUtilities.VerifyInstaller("setup-test.exe", hash));
-            Assert.False(FileUtilities.VerifyInstaller("setup-test.exe", ""));
+            Assert.False(FileUtilities.VerifyInstaller(installer, hash));
+            Assert.False(FileUtilities.VerifyInstaller(installer, ""));
             Assert.False(FileUtilities.VerifyInstaller("missing.exe", hash));
             File.Delete(path);
         }
