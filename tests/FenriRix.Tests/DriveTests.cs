@@ -16,21 +16,22 @@ namespace FenriRix.Tests
     public class DriveCollection { }
 
     /// <summary>
-    /// The drive jobs through the engines composed as the program composes them (006's catalogs),
-    /// on the sample drive model QZ300 and the stand-ins of stubs/native: the drive simulator and
-    /// the communication platform with a drive at 127.0.0.1.
+    /// The drive jobs through the engines composed from the engine assemblies that
+    /// ComposableApp.GetCatalogs lists, a copy of that list, as ComposableApp can't load under
+    /// Mono; on the sample drive model QZ300 and the stand-ins of stubs/native: the drive simulator
+    /// and the communication platform with a drive at 127.0.0.1.
     /// </summary>
     [Collection(nameof(DriveTests))]
     public class DriveTests : IDisposable
     {
         private static readonly string Output = Path.GetDirectoryName(typeof(DriveTests).Assembly.Location);
-        private readonly CompositionContainer container;
-        private readonly IDatabaseEngine database;
-        private readonly IParameterEngine parameters;
-        private readonly ICommunicationEngine communication;
-        private readonly IDriveStateEngine drive;
-        private readonly ICompilationEngine compiler;
-        private readonly List<NotificationPopupType> popups = new List<NotificationPopupType>();
+        private readonly CompositionContainer _Container;
+        private readonly IDatabaseEngine _Database;
+        private readonly IParameterEngine _Parameters;
+        private readonly ICommunicationEngine _Communication;
+        private readonly IDriveStateEngine _Drive;
+        private readonly ICompilationEngine _Compiler;
+        private readonly List<NotificationPopupType> _Popups = new List<NotificationPopupType>();
 
         public DriveTests()
         {
@@ -48,49 +49,52 @@ namespace FenriRix.Tests
                 {
                     var copy = target + "." + Guid.NewGuid().ToString("N");
                     File.Copy(file, copy);
-                    if (File.Exists(target)) File.Replace(copy, target, null); else File.Move(copy, target);
+                    if (File.Exists(target))
+                        File.Replace(copy, target, null);
+                    else
+                        File.Move(copy, target);
                 }
             }
             Directory.CreateDirectory(Directories.GetAppDataDirectoryPath());
 
-            container = new CompositionContainer(new AggregateCatalog(
+            _Container = new CompositionContainer(new AggregateCatalog(
                 new TypeCatalog(typeof(ComposerTests.TestOutputConsole)),
                 new AssemblyCatalog(typeof(Database.Engine.DatabaseEngine).Assembly),
                 new AssemblyCatalog(typeof(Parameter.Engine.ParameterEngine).Assembly),
                 new AssemblyCatalog(typeof(Communication.Engine.CommunicationEngine).Assembly),
                 new AssemblyCatalog(typeof(DriveState.Engine.DriveStateEngine).Assembly),
                 new AssemblyCatalog(typeof(Compilation.Engine.CompilationEngine).Assembly)));
-            database = container.GetExportedValue<IDatabaseEngine>();
-            parameters = container.GetExportedValue<IParameterEngine>();
-            communication = container.GetExportedValue<ICommunicationEngine>();
-            drive = container.GetExportedValue<IDriveStateEngine>();
-            compiler = container.GetExportedValue<ICompilationEngine>();
-            communication.NotificationPopupEvent += (sender, type) => popups.Add(type);
+            _Database = _Container.GetExportedValue<IDatabaseEngine>();
+            _Parameters = _Container.GetExportedValue<IParameterEngine>();
+            _Communication = _Container.GetExportedValue<ICommunicationEngine>();
+            _Drive = _Container.GetExportedValue<IDriveStateEngine>();
+            _Compiler = _Container.GetExportedValue<ICompilationEngine>();
+            _Communication.NotificationPopupEvent += (sender, type) => _Popups.Add(type);
         }
 
         public void Dispose()
         {
-            if (communication.IsApiInitialized())
-                drive.Disconnect();
-            drive.Deinitialize();
-            communication.Deinitialize();
-            parameters.Deinitialize();
-            database.Deinitialize();
-            container.Dispose();
+            if (_Communication.IsApiInitialized())
+                _Drive.Disconnect();
+            _Drive.Deinitialize();
+            _Communication.Deinitialize();
+            _Parameters.Deinitialize();
+            _Database.Deinitialize();
+            _Container.Dispose();
         }
 
         /// <summary>What the program does on Connect: the model's engines, then the drive state engine's Connect.</summary>
         private ConnectResult Connect(ConnectionMethod method, string driveIp = "127.0.0.1")
         {
-            Assert.True(database.Initialize(Directories.GetAppDriveModelsDirectoryPath(), "QZ300", "1"));
-            var model = database.GetDriveModelInfo();
-            Assert.True(parameters.Initialize(database.GetDriveModelDirectory(),
+            Assert.True(_Database.Initialize(Directories.GetAppDriveModelsDirectoryPath(), "QZ300", "1"));
+            var model = _Database.GetDriveModelInfo();
+            Assert.True(_Parameters.Initialize(_Database.GetDriveModelDirectory(),
                 method == ConnectionMethod.Simulation ? model.ParameterSimulationDllName : model.ParameterDllName));
-            drive.Initialize(model, database.GetStatusParameterNames().ToDictionary(s => s.Key,
-                s => int.TryParse(s.Value, out var register) ? new ParameterInfo { RegisterNumber = register } : (IParameter)parameters.GetParameterInfo(s.Value)));
-            compiler.Initialize(database.GetBlocks(), database.GetSpecialConnections().Where(c => c.Type == SpecialConnectionType.BaseMux || c.Type == SpecialConnectionType.Feedback),
-                database.GetConnectionParameterIds());
-            return drive.Connect(new ConnectionInitializationProperties
+            _Drive.Initialize(model, _Database.GetStatusParameterNames().ToDictionary(s => s.Key,
+                s => int.TryParse(s.Value, out var register) ? new ParameterInfo { RegisterNumber = register } : (IParameter)_Parameters.GetParameterInfo(s.Value)));
+            _Compiler.Initialize(_Database.GetBlocks(), _Database.GetSpecialConnections().Where(c => c.Type == SpecialConnectionType.BaseMux || c.Type == SpecialConnectionType.Feedback),
+                _Database.GetConnectionParameterIds());
+            return _Drive.Connect(new ConnectionInitializationProperties
             {
                 ConnectionMethod = method, DriveSeries = "QZ300", Platform = "1", DeviceAddress = 1, Timeout = 300,
                 DeviceIpAddress = driveIp, DriveIpAddress = driveIp
@@ -100,17 +104,17 @@ namespace FenriRix.Tests
         /// <summary>Analog input A1 linked to the analog output, compiled and downloaded as the program does.</summary>
         private (CompilationResult Result, CompilationEngineTests.TestLink Link) Download()
         {
-            var templates = database.GetBlocks().ToList();
+            var templates = _Database.GetBlocks().ToList();
             var input = new Placed(templates.Single(b => b.DisplayName == "AI A1"), 1);
             var output = new Placed(templates.Single(b => b.DisplayName == "AO"), 2);
             var link = new CompilationEngineTests.TestLink { SourceBlock = input, SourcePort = input.Ports.Single(), TargetBlock = output, TargetPort = output.Ports.Single() };
             var groups = new List<BlockGroup> { new BlockGroup(1, false, new IBlock[] { input, output }, new[] { link }) };
 
-            Assert.Empty(compiler.PreCompile(groups));
-            var result = compiler.CompileConnections(groups, 6, 1);
+            Assert.Empty(_Compiler.PreCompile(groups));
+            var result = _Compiler.CompileConnections(groups, 6, 1);
             Assert.True(result.Successful);
-            drive.SaveCompilationData(result, input.ParameterIds.Concat(output.ParameterIds).Select(parameters.GetParameterInfo));
-            Assert.Equal(DownloadResult.Success, drive.Download(DownloadOption.Program | DownloadOption.RelatedParameters, true));
+            _Drive.SaveCompilationData(result, input.ParameterIds.Concat(output.ParameterIds).Select(_Parameters.GetParameterInfo));
+            Assert.Equal(DownloadResult.Success, _Drive.Download(DownloadOption.Program | DownloadOption.RelatedParameters, true));
             return (result, link);
         }
 
@@ -118,10 +122,10 @@ namespace FenriRix.Tests
         private List<UploadedConnector> UploadedConnectors()
         {
             var connectors = new List<UploadedConnector>();
-            foreach (var id in database.GetConnectionParameterIds())
+            foreach (var id in _Database.GetConnectionParameterIds())
             {
-                var parameter = parameters.GetParameterInfo(id);
-                Assert.True(communication.GetRegisterValue(parameter.RegisterNumber, true, out var value));
+                var parameter = _Parameters.GetParameterInfo(id);
+                Assert.True(_Communication.GetRegisterValue(parameter.RegisterNumber, true, out var value));
                 if (value == 0) break;
                 connectors.Add(new UploadedConnector(parameter.Name, connectors.Count + 1, value));
             }
@@ -139,10 +143,10 @@ namespace FenriRix.Tests
         public void TheSimulatedDriveConnectsAndKeepsAWrittenParameter()
         {
             Assert.Equal(ConnectResult.Success, Connect(ConnectionMethod.Simulation));
-            Assert.True(communication.IsSimulationActive);
+            Assert.True(_Communication.IsSimulationActive);
 
-            Assert.Equal(WriteParameterResult.Success, drive.ParameterWrite("A1-02", 2));
-            Assert.True(communication.GetParameterValue(parameters.GetParameterInfo("A1-02"), false, out var value));
+            Assert.Equal(WriteParameterResult.Success, _Drive.ParameterWrite("A1-02", 2));
+            Assert.True(_Communication.GetParameterValue(_Parameters.GetParameterInfo("A1-02"), false, out var value));
             Assert.Equal(2, value);
         }
 
@@ -154,14 +158,14 @@ namespace FenriRix.Tests
 
             foreach (var connector in result.CompiledConnectors)
             {
-                Assert.True(communication.GetRegisterValue(parameters.GetParameterInfo(connector.ParameterId).RegisterNumber, true, out var value));
+                Assert.True(_Communication.GetRegisterValue(_Parameters.GetParameterInfo(connector.ParameterId).RegisterNumber, true, out var value));
                 Assert.Equal(connector.RegisterValue, value);
             }
-            var checksumStart = parameters.GetParameterInfo(database.GetStatusParameterNames()["CHKSUM"]).RegisterNumber;
-            Assert.True(communication.GetContinuousRegisterValues(checksumStart, true, 8, out var onDrive));
+            var checksumStart = _Parameters.GetParameterInfo(_Database.GetStatusParameterNames()["CHKSUM"]).RegisterNumber;
+            Assert.True(_Communication.GetContinuousRegisterValues(checksumStart, true, 8, out var onDrive));
             Assert.Equal(result.CheckSum, onDrive);
 
-            var uploaded = compiler.Decompile(UploadedConnectors(), database.GetSubroutinePorts().ToList());
+            var uploaded = _Compiler.Decompile(UploadedConnectors(), _Database.GetSubroutinePorts().ToList());
             var group = uploaded.Groups.Single();
             var link = group.UploadedSubGroups.Single().Links.Single();
             Assert.Equal(3, group.Blocks.Single(b => b.Number == link.SourceBlockNumber).Id);
@@ -173,21 +177,21 @@ namespace FenriRix.Tests
         {
             Assert.Equal(ConnectResult.Success, Connect(ConnectionMethod.Simulation));
             var (_, link) = Download();
-            Assert.True(drive.SetMonitoringMode(true, null, false));
+            Assert.True(_Drive.SetMonitoringMode(true, null, false));
             var inputPort = link.SourcePort.Value;
 
-            Assert.True(communication.StartSimulation(0, 500));
-            Assert.True(communication.SetSimulatedValue(inputPort, 1234));
+            Assert.True(_Communication.StartSimulation(0, 500));
+            Assert.True(_Communication.SetSimulatedValue(inputPort, 1234));
             Assert.True(Eventually(() => link.LiveData == "12.34%"), link.LiveData);
 
-            Assert.True(communication.StopSimulation());
-            Assert.True(communication.SetSimulatedValue(inputPort, 5000));
-            Assert.Equal(5000, communication.GetSimulatedValue(inputPort, out var status));
+            Assert.True(_Communication.StopSimulation());
+            Assert.True(_Communication.SetSimulatedValue(inputPort, 5000));
+            Assert.Equal(5000, _Communication.GetSimulatedValue(inputPort, out var status));
             Assert.Equal(0, status);
             Thread.Sleep(300);
             Assert.Equal("12.34%", link.LiveData);
 
-            Assert.True(communication.StepSimulation(1, 500));
+            Assert.True(_Communication.StepSimulation(1, 500));
             Assert.True(Eventually(() => link.LiveData == "50.00%"), link.LiveData);
         }
 
@@ -196,11 +200,11 @@ namespace FenriRix.Tests
         {
             Assert.Equal(ConnectResult.Success, Connect(ConnectionMethod.Simulation));
             Download();
-            Assert.Equal(WriteParameterResult.Success, drive.ParameterWrite("H3-02", unchecked((ushort)-3000)));
+            Assert.Equal(WriteParameterResult.Success, _Drive.ParameterWrite("H3-02", unchecked((ushort)-3000)));
 
             // The answer "keep the drive's parameters": they are uploaded into the project, then the program is written.
-            Assert.Equal(DownloadResult.Success, drive.Download(DownloadOption.ControllerRunMode, true));
-            Assert.Equal(-3000, parameters.GetParameterInfo("H3-02").CurrentValue);
+            Assert.Equal(DownloadResult.Success, _Drive.Download(DownloadOption.ControllerRunMode, true));
+            Assert.Equal(-3000, _Parameters.GetParameterInfo("H3-02").CurrentValue);
         }
 
         [Fact]
@@ -210,7 +214,7 @@ namespace FenriRix.Tests
             Download();
             Assert.NotEmpty(UploadedConnectors());
 
-            Assert.True(drive.EraseDriveProgram());
+            Assert.True(_Drive.EraseDriveProgram());
             Assert.Empty(UploadedConnectors());
         }
 
@@ -218,16 +222,16 @@ namespace FenriRix.Tests
         public void TheDriveOverTcpConnectsAndRefusesWritesWithItsMemobusErrorCodes()
         {
             Assert.Equal(ConnectResult.Success, Connect(ConnectionMethod.Ethernet));
-            Assert.False(communication.IsSimulationActive);
-            Assert.Equal(0.25, drive.GetCpuLoad());
+            Assert.False(_Communication.IsSimulationActive);
+            Assert.Equal(0.25, _Drive.GetCpuLoad());
 
-            Assert.Equal(WriteParameterResult.Success, drive.ParameterWrite("A1-02", 1));
+            Assert.Equal(WriteParameterResult.Success, _Drive.ParameterWrite("A1-02", 1));
             // Above the upper limit (3): the drive answers 21h.
-            Assert.Equal(WriteParameterResult.WriteFail, drive.ParameterWrite("A1-02", 9));
+            Assert.Equal(WriteParameterResult.WriteFail, _Drive.ParameterWrite("A1-02", 9));
             // A monitor: the drive answers 23h.
-            Assert.Equal(WriteParameterResult.WriteFail, drive.ParameterWrite("U1-21", 1));
-            Assert.Equal(new List<NotificationPopupType> { NotificationPopupType.ModbusResponseSore52DisabledCannotWrite, NotificationPopupType.ModbusResponseWriteProtectedRegister }, popups);
-            Assert.True(communication.GetParameterValue(parameters.GetParameterInfo("A1-02"), false, out var value));
+            Assert.Equal(WriteParameterResult.WriteFail, _Drive.ParameterWrite("U1-21", 1));
+            Assert.Equal(new List<NotificationPopupType> { NotificationPopupType.ModbusResponseSore52DisabledCannotWrite, NotificationPopupType.ModbusResponseWriteProtectedRegister }, _Popups);
+            Assert.True(_Communication.GetParameterValue(_Parameters.GetParameterInfo("A1-02"), false, out var value));
             Assert.Equal(1, value);
         }
 
@@ -235,42 +239,49 @@ namespace FenriRix.Tests
         public void AConnectionToAnAddressWhereNoDriveAnswersTimesOut()
         {
             var openFailed = false;
-            drive.ConnectionOpenFailedEvent += (sender, e) => openFailed = true;
+            _Drive.ConnectionOpenFailedEvent += (sender, e) => openFailed = true;
             // Another address of this machine, where no drive is.
             Assert.Equal(ConnectResult.OpenCommunicationFailed, Connect(ConnectionMethod.Ethernet, "127.0.0.2"));
             Assert.True(openFailed);
-            Assert.False(communication.GetIsConnected());
+            Assert.False(_Communication.GetIsConnected());
         }
 
         /// <summary>A template block placed on a page under a number, as the program's block model.</summary>
         private class Placed : IBlock
         {
-            private readonly IBlock template;
-            public Placed(IBlock template, int number) { this.template = template; Number = number; Ports = template.Ports; }
-            public int Id => template.Id;
+            private readonly IBlock _Template;
+
+            public Placed(IBlock template, int number)
+            {
+                _Template = template;
+                Number = number;
+                Ports = template.Ports;
+            }
+
+            public int Id => _Template.Id;
             public int Number { get; }
             public IEnumerable<IPort> Ports { get; set; }
-            public int BlockTabId => template.BlockTabId;
-            public int BlockSubTabId => template.BlockSubTabId;
-            public int BlockOrder => template.BlockOrder;
-            public string DisplayName => template.DisplayName;
-            public string Description => template.Description;
-            public string DetailedDescription => template.DetailedDescription;
-            public bool UseOnce => template.UseOnce;
-            public string GraphicOneTextLineOne => template.GraphicOneTextLineOne;
-            public string GraphicOneTextLineTwo => template.GraphicOneTextLineTwo;
-            public string HexColor => template.HexColor;
-            public IEnumerable<string> ParameterIds => template.ParameterIds;
-            public IEnumerable<IBitParameter> BitParameters => template.BitParameters;
-            public Dictionary<string, int> HiddenParameterIdsAndValues => template.HiddenParameterIdsAndValues;
-            public Dictionary<string, int> AnalogOutputParameterIdsAndValues => template.AnalogOutputParameterIdsAndValues;
+            public int BlockTabId => _Template.BlockTabId;
+            public int BlockSubTabId => _Template.BlockSubTabId;
+            public int BlockOrder => _Template.BlockOrder;
+            public string DisplayName => _Template.DisplayName;
+            public string Description => _Template.Description;
+            public string DetailedDescription => _Template.DetailedDescription;
+            public bool UseOnce => _Template.UseOnce;
+            public string GraphicOneTextLineOne => _Template.GraphicOneTextLineOne;
+            public string GraphicOneTextLineTwo => _Template.GraphicOneTextLineTwo;
+            public string HexColor => _Template.HexColor;
+            public IEnumerable<string> ParameterIds => _Template.ParameterIds;
+            public IEnumerable<IBitParameter> BitParameters => _Template.BitParameters;
+            public Dictionary<string, int> HiddenParameterIdsAndValues => _Template.HiddenParameterIdsAndValues;
+            public Dictionary<string, int> AnalogOutputParameterIdsAndValues => _Template.AnalogOutputParameterIdsAndValues;
             public byte[] Image => null;
             public Point Position => new Point();
-            public bool IsCommentSynced => template.IsCommentSynced;
-            public int? BlockPairGroupId => template.BlockPairGroupId;
-            public bool RequiresProMode => template.RequiresProMode;
-            public string HelpFileLink => template.HelpFileLink;
-            public bool SimulatedInputEnabled => template.SimulatedInputEnabled;
+            public bool IsCommentSynced => _Template.IsCommentSynced;
+            public int? BlockPairGroupId => _Template.BlockPairGroupId;
+            public bool RequiresProMode => _Template.RequiresProMode;
+            public string HelpFileLink => _Template.HelpFileLink;
+            public bool SimulatedInputEnabled => _Template.SimulatedInputEnabled;
         }
     }
 }
