@@ -14,18 +14,18 @@ namespace FenriRix.Tests
     public class CompilationEngineTests
     {
         // Template blocks: two monitors (outputs only), an operation block, three output blocks.
-        static readonly TestBlock Speed = Template(1, "Speed", false, Out(11, 0x101));
-        static readonly TestBlock Add = Template(2, "Add", true, In(21, 0x201, 1), In(22, 0x202, 2), Out(23, 0x203));
-        static readonly TestBlock Torque = Template(3, "Torque", false, Out(31, 0x301));
-        static readonly TestBlock Limit = Template(4, "Limit", true, In(41, 0x401, 1));
-        static readonly TestBlock Ref = Template(5, "Ref", false, In(51, 0x501, 1));
-        static readonly TestBlock Gain = Template(6, "Gain", false, In(61, 0x601, 1));
-        static readonly SubroutinePortInfo Sub = new SubroutinePortInfo(-1001, 1,
+        private static readonly TestBlock Speed = Template(1, "Speed", false, Out(11, 0x101));
+        private static readonly TestBlock Add = Template(2, "Add", true, In(21, 0x201, 1), In(22, 0x202, 2), Out(23, 0x203));
+        private static readonly TestBlock Torque = Template(3, "Torque", false, Out(31, 0x301));
+        private static readonly TestBlock Limit = Template(4, "Limit", true, In(41, 0x401, 1));
+        private static readonly TestBlock Ref = Template(5, "Ref", false, In(51, 0x501, 1));
+        private static readonly TestBlock Gain = Template(6, "Gain", false, In(61, 0x601, 1));
+        private static readonly SubroutinePortInfo Sub = new SubroutinePortInfo(-1001, 1,
             new TestPort(-2, 0x7001, PortType.SubroutineEnd, 1), new TestPort(-3, 0x7002, PortType.NumericOutput, 1));
-        static readonly TestSpecial Temp = new TestSpecial { Id = 7, WriteValue = 0x7F01, ReadValue = 0x7F02 };
-        static readonly List<string> Params = Enumerable.Range(1, 16).Select(i => $"Q1-{i:00}").ToList();
+        private static readonly TestSpecial Temp = new TestSpecial { Id = 7, WriteValue = 0x7F01, ReadValue = 0x7F02 };
+        private static readonly List<string> Params = Enumerable.Range(1, 16).Select(i => $"Q1-{i:00}").ToList();
 
-        CompilationEngine NewEngine(IEnumerable<ISpecialConnection> temps = null, int parameters = 16)
+        private CompilationEngine NewEngine(IEnumerable<ISpecialConnection> temps = null, int parameters = 16)
         {
             var engine = new CompilationEngine();
             engine.Initialize(new[] { Speed, Add, Torque, Limit, Ref, Gain }, temps ?? new[] { Temp }, Params.Take(parameters));
@@ -36,12 +36,17 @@ namespace FenriRix.Tests
         /// Subroutine page: Torque -> output. Page 1: Speed, SUB1 -> Add -> Limit and Ref (fan-out
         /// through the temporary register). Page 2: Torque -> Gain.
         /// </summary>
-        static List<BlockGroup> Program()
+        private static List<BlockGroup> Program()
         {
-            var sTorque = Torque.Place(1); var sOut = new TestBlock { Id = -2, Number = 2, UseOnce = true, Ports = new[] { Sub.InternalOutputPort } };
-            var speed = Speed.Place(1); var add = Add.Place(2); var call = new TestBlock { Id = Sub.Id, Number = 3, Ports = new[] { Sub.ExternalOutputPort } };
-            var limit = Limit.Place(4); var reff = Ref.Place(5);
-            var torque = Torque.Place(1); var gain = Gain.Place(2);
+            var sTorque = Torque.Place(1);
+            var sOut = new TestBlock { Id = -2, Number = 2, UseOnce = true, Ports = new[] { Sub.InternalOutputPort } };
+            var speed = Speed.Place(1);
+            var add = Add.Place(2);
+            var call = new TestBlock { Id = Sub.Id, Number = 3, Ports = new[] { Sub.ExternalOutputPort } };
+            var limit = Limit.Place(4);
+            var reff = Ref.Place(5);
+            var torque = Torque.Place(1);
+            var gain = Gain.Place(2);
             return new List<BlockGroup>
             {
                 Group(1, false, new[] { speed, add, call, limit, reff }, Link(add, 23, limit, 41), Link(speed, 11, add, 21), Link(call, -3, add, 22), Link(add, 23, reff, 51)),
@@ -104,7 +109,8 @@ namespace FenriRix.Tests
         public void PreCompileFindsAUseOnceBlockUsedTwice()
         {
             var groups = Program();
-            var torque = Torque.Place(1); var secondLimit = Limit.Place(2);
+            var torque = Torque.Place(1);
+            var secondLimit = Limit.Place(2);
             groups[1] = Group(2, false, new[] { torque, secondLimit }, Link(torque, 31, secondLimit, 41));
 
             var error = NewEngine().PreCompile(groups).Single();
@@ -114,7 +120,9 @@ namespace FenriRix.Tests
         [Fact]
         public void PreCompileFindsAnUnconnectedInput()
         {
-            var speed = Speed.Place(1); var add = Add.Place(2); var limit = Limit.Place(3);
+            var speed = Speed.Place(1);
+            var add = Add.Place(2);
+            var limit = Limit.Place(3);
             var groups = new List<BlockGroup> { Group(4, false, new[] { speed, add, limit }, Link(speed, 11, add, 22), Link(add, 23, limit, 41)) };
 
             var error = NewEngine().PreCompile(groups).Single();
@@ -139,7 +147,9 @@ namespace FenriRix.Tests
         [Fact]
         public void CompileRefusesACycle()
         {
-            var add = Add.Place(1); var limit = Limit.Place(2); var speed = Speed.Place(3);
+            var add = Add.Place(1);
+            var limit = Limit.Place(2);
+            var speed = Speed.Place(3);
             var groups = new List<BlockGroup> { Group(1, false, new[] { add, limit, speed },
                 Link(add, 23, limit, 41), Link(add, 23, add, 21), Link(speed, 11, add, 22)) };
 
@@ -150,27 +160,34 @@ namespace FenriRix.Tests
             Assert.Contains("Cycle", result.ErrorMessage);
         }
 
-        static IEnumerable<string> Describe(UploadedGroup group)
+        private static IEnumerable<string> Describe(UploadedGroup group)
         {
             Func<int, int> id = number => group.Blocks.Single(b => b.Number == number).Id;
             return group.Links.Select(l => $"{id(l.SourceBlockNumber)}:{l.SourcePortId}->{id(l.TargetBlockNumber)}:{l.TargetPortId}");
         }
 
-        static TestBlock Template(int id, string name, bool useOnce, params TestPort[] ports) =>
+        private static TestBlock Template(int id, string name, bool useOnce, params TestPort[] ports) =>
             new TestBlock { Id = id, DisplayName = name, UseOnce = useOnce, Ports = ports };
-        static TestPort In(int id, int value, int number) => new TestPort(id, value, PortType.NumericInput, number);
-        static TestPort Out(int id, int value) => new TestPort(id, value, PortType.NumericOutput, 1);
-        static BlockGroup Group(int page, bool isSubroutine, IEnumerable<IBlock> blocks, params IBlockLink[] links) =>
+        private static TestPort In(int id, int value, int number) => new TestPort(id, value, PortType.NumericInput, number);
+        private static TestPort Out(int id, int value) => new TestPort(id, value, PortType.NumericOutput, 1);
+        private static BlockGroup Group(int page, bool isSubroutine, IEnumerable<IBlock> blocks, params IBlockLink[] links) =>
             new BlockGroup(page, isSubroutine, blocks.ToList(), links);
-        static TestLink Link(IBlock source, int sourcePort, IBlock target, int targetPort) => new TestLink
+        private static TestLink Link(IBlock source, int sourcePort, IBlock target, int targetPort) => new TestLink
         {
             SourceBlock = source, SourcePort = source.Ports.Single(p => p.Id == sourcePort),
             TargetBlock = target, TargetPort = target.Ports.Single(p => p.Id == targetPort)
         };
 
-        class TestPort : IPort
+        private class TestPort : IPort
         {
-            public TestPort(int id, int value, PortType type, int number) { Id = id; Value = value; Type = type; Number = number; }
+            public TestPort(int id, int value, PortType type, int number)
+            {
+                Id = id;
+                Value = value;
+                Type = type;
+                Number = number;
+            }
+
             public int Id { get; }
             public int Value { get; }
             public PortType Type { get; set; }
@@ -180,7 +197,7 @@ namespace FenriRix.Tests
             public string DisplayedDescription { get; set; }
         }
 
-        class TestBlock : IBlock
+        private class TestBlock : IBlock
         {
             public int Id { get; set; }
             public int Number { get; set; }
@@ -219,7 +236,7 @@ namespace FenriRix.Tests
             public string LiveData { get; set; }
         }
 
-        class TestSpecial : ISpecialConnection
+        private class TestSpecial : ISpecialConnection
         {
             public int Id { get; set; }
             public SpecialConnectionType Type => SpecialConnectionType.TemporaryRegister;

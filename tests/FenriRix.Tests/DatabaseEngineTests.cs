@@ -24,7 +24,7 @@ namespace FenriRix.Tests
         /// </summary>
         public sealed class SqliteFactAttribute : FactAttribute
         {
-            private static readonly Lazy<string> skipReason = new Lazy<string>(() =>
+            private static readonly Lazy<string> SkipReason = new Lazy<string>(() =>
             {
                 try
                 {
@@ -40,7 +40,7 @@ namespace FenriRix.Tests
 
             public SqliteFactAttribute()
             {
-                this.Skip = skipReason.Value;
+                this.Skip = SkipReason.Value;
             }
         }
 

@@ -65,17 +65,46 @@ namespace FenriRix.Tests
             string file = Path.Combine(_Folder, "Old" + LegacyFileManager.LEGACY_FILE_EXTENSION);
             using (var writer = new BinaryWriter(File.Create(file)))
             {
-                void Text(string s) { writer.Write((byte)s.Length); writer.Write(Encoding.ASCII.GetBytes(s)); }
-                writer.Write(2);                                     // version
-                Text("01234567"); Text("QZ300"); writer.Write(42);   // user, drive type, software id
-                writer.Write(0);                                     // size of the properties
-                Text("Ann"); Text("Acme"); Text("Press"); Text("Lift"); Text("note");
-                for (int i = 0; i < 5; i++) writer.Write(i);         // timestamp, ids, versions
-                writer.Write((ushort)1); writer.Write(30);           // blocks used
-                writer.Write(2); Text("Start"); Text("Stop");        // pages
-                writer.Write(1); Text("Scale");                      // one subroutine on the 16-bit block
-                writer.Write(6); writer.Write((ushort)0); writer.Write(0); writer.Write(0);
-                writer.Write(0); writer.Write(1); writer.Write(0);   // no connections
+                void Text(string s)
+                {
+                    writer.Write((byte)s.Length);
+                    writer.Write(Encoding.ASCII.GetBytes(s));
+                }
+
+                // version
+                writer.Write(2);
+                // user, drive type, software id
+                Text("01234567");
+                Text("QZ300");
+                writer.Write(42);
+                // size of the properties
+                writer.Write(0);
+                Text("Ann");
+                Text("Acme");
+                Text("Press");
+                Text("Lift");
+                Text("note");
+                // timestamp, ids, versions
+                for (int i = 0; i < 5; i++)
+                    writer.Write(i);
+                // blocks used
+                writer.Write((ushort)1);
+                writer.Write(30);
+                // pages
+                writer.Write(2);
+                Text("Start");
+                Text("Stop");
+                // one subroutine on the 16-bit block
+                writer.Write(1);
+                Text("Scale");
+                writer.Write(6);
+                writer.Write((ushort)0);
+                writer.Write(0);
+                writer.Write(0);
+                // no connections
+                writer.Write(0);
+                writer.Write(1);
+                writer.Write(0);
             }
             File.WriteAllLines(Path.Combine(_Folder, "Old" + LegacyFileManager.LEGACY_PARM_FILE_EXTENSION), new[] { "A1-02,7", "", "b5-01,x", "C1-01,300" });
 

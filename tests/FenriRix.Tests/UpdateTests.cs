@@ -88,7 +88,14 @@ namespace FenriRix.Tests
         {
             await Check(_Engine, new Version(Current.Major + 1, 0));
             bool cancelled = false;
-            _Engine.DownloadProgressUpdated += (s, e) => { if (!cancelled) { cancelled = true; _Engine.CancelDownload(); } };
+            _Engine.DownloadProgressUpdated += (s, e) =>
+            {
+                if (!cancelled)
+                {
+                    cancelled = true;
+                    _Engine.CancelDownload();
+                }
+            };
             Assert.Null(await _Engine.DownloadUpdate(false));
             Assert.True(_Engine.WasCancelled);
         }
