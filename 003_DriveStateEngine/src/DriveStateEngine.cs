@@ -719,22 +719,10 @@ namespace DriveState.Engine
             if (driveState == DriveState.Monitoring || driveState == DriveState.Idle)
                 if (ReadLiveParameterValue(parameter, false, out var paramValue))
                 {
-                    if (parameter.ValueDisplayType == ValueDisplayType.SignedInteger)
-                    {
-                        // Signed values are compared after casting the raw word to short. For
-                        // example 0xFFFF compares as -1.
-                        if (Convert.ToInt16((short) paramValue) == parameter.CurrentValue)
-                            return true;
-                    }
-                    else if (parameter.ValueDisplayType == ValueDisplayType.Decimal)
-                    {
-                        if (Math.Abs(Convert.ToInt16((short) paramValue) - parameter.CurrentValue) < 0.01)
-                            return true;
-                    }
-                    else if (paramValue == parameter.CurrentValue)
-                    {
+                    // Signed values are compared after casting the raw word to short. For
+                    // example 0xFFFF compares as -1.
+                    if (ToParameterValue(parameter, paramValue) == parameter.CurrentValue)
                         return true;
-                    }
                 }
 
             return false;
@@ -745,23 +733,12 @@ namespace DriveState.Engine
             if (driveState == DriveState.Monitoring || driveState == DriveState.Idle)
                 if (ReadLiveParameterValue(parameter, false, out var paramValue))
                 {
-                    if (parameter.ValueDisplayType == ValueDisplayType.SignedInteger)
-                    {
-                        if (Convert.ToInt16((short) paramValue) == parameter.CurrentValue)
-                            return;
-                    }
-                    else if (parameter.ValueDisplayType == ValueDisplayType.Decimal)
-                    {
-                        if (Math.Abs(Convert.ToInt16((short) paramValue) - parameter.CurrentValue) < 0.01)
-                            return;
-                    }
-                    else if (paramValue == parameter.CurrentValue)
-                    {
+                    var value = ToParameterValue(parameter, paramValue);
+                    if (value == parameter.CurrentValue)
                         return;
-                    }
 
-                    ParameterEngine.SetParameterValue(parameter.Name, ToParameterValue(parameter, paramValue));
-                    parameter.CurrentValue = ToParameterValue(parameter, paramValue);
+                    ParameterEngine.SetParameterValue(parameter.Name, value);
+                    parameter.CurrentValue = value;
                 }
         }
 
@@ -1494,8 +1471,8 @@ namespace DriveState.Engine
         }
 
         /// <summary>
-        /// A register's word as the parameter's value: the signed types, which the sync checks
-        /// compare as short, take it as a signed 16-bit number (0xF448 is -3000).
+        /// A register's word as the parameter's value: the signed types (SignedInteger, Decimal)
+        /// take it as a signed 16-bit number (0xF448 is -3000), the others as it is.
         /// </summary>
         private static int ToParameterValue(IParameter parameter, ushort word)
         {
