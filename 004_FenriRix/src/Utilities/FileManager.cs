@@ -167,8 +167,9 @@ namespace FenriRix.Utilities
         public static string RemoveMissingBlocks(string serializedDiagram, IEnumerable<int> missingBlocks)
         {
             XDocument document = XDocument.Parse(serializedDiagram);
+            var missingShapes = document.Descendants(BLOCK_SHAPE_ELEMENT).Where(n => missingBlocks.Contains(int.Parse(n.Attribute(BLOCK_ID_ELEMENT).Value))).ToList();
             // A connection names its source and target shapes by their diagram ids.
-            var missingShapeIds = document.Descendants(BLOCK_SHAPE_ELEMENT).Where(n => missingBlocks.Contains(int.Parse(n.Attribute(BLOCK_ID_ELEMENT).Value))).Select(n => n.Attribute(ID_ATTRIBUTE).Value).ToList();
+            var missingShapeIds = missingShapes.Select(n => n.Attribute(ID_ATTRIBUTE).Value).ToList();
 
             foreach (var element in document.Descendants(BLOCK_CONNECTION_ELEMENT).ToList())
             {
@@ -183,7 +184,7 @@ namespace FenriRix.Utilities
 
             //Remove shape (block) elements whose id is one of the missing blocks.
             //This runs after block connections are removed above.
-            document.Descendants(BLOCK_SHAPE_ELEMENT).Where(n => missingBlocks.Contains(int.Parse(n.Attribute(BLOCK_ID_ELEMENT).Value))).Remove();
+            missingShapes.Remove();
 
             return document.ToString();
         }
