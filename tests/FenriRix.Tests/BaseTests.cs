@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml.Serialization;
 using FenriRix.Base;
+using FenriRix.Base.Data;
 using FenriRix.Base.Utilities;
 using Xunit;
 
@@ -35,6 +37,20 @@ namespace FenriRix.Tests
             Assert.False(FileUtilities.VerifyInstaller(installer, ""));
             Assert.False(FileUtilities.VerifyInstaller("missing.exe", hash));
             File.Delete(path);
+        }
+
+        [Fact]
+        public void UsageDataKeepsItsProjectCountsThroughXml()
+        {
+            var project = Guid.NewGuid();
+            var usage = new UsageData();
+            usage.ProjectList.Add(project, 3);
+            var serializer = new XmlSerializer(typeof(UsageData));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, usage);
+
+            var read = (UsageData)serializer.Deserialize(new StringReader(writer.ToString()));
+            Assert.Equal(3, read.ProjectList[project]);
         }
     }
 }

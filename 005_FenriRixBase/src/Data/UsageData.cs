@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
@@ -14,16 +15,16 @@ namespace FenriRix.Base.Data
     {
         public Guid ApplicationGuid { get; set; }
         /// <summary>
-        /// The getter returns a new list, so edits to it do not reach ProjectList. The setter
+        /// The getter returns a new array, so edits to it do not reach ProjectList. The setter
         /// replaces all entries, and a duplicate Guid makes Dictionary.Add throw.
         /// </summary>
-        public List<KeyValuePair<Guid, int>> Projects
+        public DictionaryEntry[] Projects
         {
-            get { return ProjectList?.ToList() ?? new List<KeyValuePair<Guid, int>>(); }
+            get { return ProjectList?.Select(p => new DictionaryEntry(p.Key, p.Value)).ToArray() ?? new DictionaryEntry[0]; }
             set
             {
                ProjectList.Clear();
-                value.ForEach(p => ProjectList.Add(p.Key, p.Value));
+                value.ToList().ForEach(p => ProjectList.Add((Guid)p.Key, (int)p.Value));
             }
         }
 
