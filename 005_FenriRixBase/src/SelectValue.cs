@@ -46,9 +46,8 @@ namespace FenriRix.Base
                     case ValueDisplayType.UnsignedInteger:
                         return Value.ToString();
                     case ValueDisplayType.SignedInteger:
-                        // Value must lie in -32768..32767; Convert.ToInt16 checks the range rather
-                        // than wrapping, so 40000 throws OverflowException.
-                        return Convert.ToInt16(Value).ToString();
+                        // The 16-bit register word read as signed, so 65535 shows as -1.
+                        return ((short)Value).ToString();
                     case ValueDisplayType.Hexadecimal:
                         // Uppercase hexadecimal without a prefix or padding, e.g. 26 gives "1A".
                         return Value.ToString("X");

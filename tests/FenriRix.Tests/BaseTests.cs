@@ -52,5 +52,13 @@ namespace FenriRix.Tests
             var read = (UsageData)serializer.Deserialize(new StringReader(writer.ToString()));
             Assert.Equal(3, read.ProjectList[project]);
         }
+
+        [Fact]
+        public void SignedSelectValueShowsARegisterWordAsItsNegativeValue()
+        {
+            var select = new SelectValue { Value = 65535, Text = "Reverse", ValueDisplayType = ValueDisplayType.SignedInteger };
+            Assert.Equal("-1", select.ShortValue);
+            Assert.Equal("-1: Reverse", select.LongValue);
+        }
     }
 }
