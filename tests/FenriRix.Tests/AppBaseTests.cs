@@ -21,5 +21,13 @@ namespace FenriRix.Tests
             Assert.Equal("project.dwz", await received.Task);
             first.Exit();
         }
+
+        [Fact]
+        public async Task SendGivesUpWhenNoFirstInstanceListens()
+        {
+            var send = Task.Run(() => new IpcManager(Guid.NewGuid()).Send("project.dwz"));
+            Assert.Same(send, await Task.WhenAny(send, Task.Delay(10000)));
+            Assert.False(await send);
+        }
     }
 }

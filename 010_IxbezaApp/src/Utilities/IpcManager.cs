@@ -50,12 +50,12 @@ namespace Ixbeza.App.Utilities
         {
             try
             {
-                // Connect has no timeout, so Send waits until the first copy's server end is
-                // available.
+                // Connect waits at most 3 s for the first copy's server end; after that Send
+                // returns false.
                 using (var pipeClient = new NamedPipeClientStream(".", _PipeName, PipeDirection.Out))
                 using (var streamWriter = new StreamWriter(pipeClient))
                 {
-                    pipeClient.Connect(); // <-- Blocking operation here..
+                    pipeClient.Connect(3000); // <-- Blocking operation here..
                     streamWriter.AutoFlush = true;
                     streamWriter.WriteLine(message);
 
@@ -68,6 +68,11 @@ namespace Ixbeza.App.Utilities
                 return false;
             }
             catch (InvalidOperationException ex)
+            {
+                LogWarn($"Failed to message existing instance {ex}");
+                return false;
+            }
+            catch (TimeoutException ex)
             {
                 LogWarn($"Failed to message existing instance {ex}");
                 return false;
