@@ -54,8 +54,9 @@ namespace Database.Engine
 		public bool Initialize(string folderPath, string databaseName, string platform)
 		{
 			// Cleared first so that every early return leaves the engine reporting no database
-			// loaded.
+			// loaded and holding no data of the previous one.
 			this.activeConnectionString = null;
+			this.modelData = null;
 
 			SqlCeConnectionStringBuilder sqlCeConnectionStringBuilder = new SqlCeConnectionStringBuilder();
 
@@ -107,14 +108,13 @@ namespace Database.Engine
 
 			this.activeConnectionString = entityConnectionStringBuilder.ToString();
 
-			// The model data object is reused across calls to Initialize. Every Lazy below is
-			// replaced, so values cached from the previous database are dropped.
+			// Every Lazy below is new, so no value cached from the previous database is kept.
 			if (this.modelData == null)
 			{
 				this.modelData = new DwezModelData();
 			}
 
-			this.InitializeTextResourceDictionary();
+			this.InitializeTextResourceDictionary(forceInitialize: true);
 			this.InitializeLazyProperties();
 
 			return true;
@@ -461,7 +461,10 @@ namespace Database.Engine
 		public DriveModel GetDriveModelInfo()
 		{
 			// Since the drive model may have switched because of the platform, we need to reinitialize our text resources.
-			this.InitializeTextResourceDictionary(forceInitialize: true);
+			if (this.IsDatabaseLoaded)
+			{
+				this.InitializeTextResourceDictionary(forceInitialize: true);
+			}
 			return this.modelData?.DriveModel?.Value;
 		}
 		public string GetDriveModelDirectory()
