@@ -52,13 +52,14 @@ namespace Ixbeza.App.Utilities
         public static void FocusOnOldestInstance()
         {
             // Throws if the current process is not in the list. When no other process remains,
-            // FocusOn receives null.
+            // nothing is focused.
             var procs = Process.GetProcessesByName(Assembly.GetEntryAssembly().GetName().Name).ToList();
 
             var currentProcess = Process.GetCurrentProcess();
             procs.Remove(procs.First(p => p.Id == currentProcess.Id));
 
-            FocusOn(procs.OrderBy(p => p.StartTime).FirstOrDefault());
+            var oldest = procs.OrderBy(p => p.StartTime).FirstOrDefault();
+            if (oldest != null) FocusOn(oldest);
         }
     }
 }
