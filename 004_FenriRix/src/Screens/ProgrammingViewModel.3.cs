@@ -478,8 +478,6 @@ namespace FenriRix.Screens
 
             // Clear state, or re-initialize in place
 
-            DatabaseEngine.Deinitialize();
-
             ConsoleExpanded = false;
             SelectedTab = null;
             CompilationStatus = CompilationStatus.Uncompiled;
