@@ -159,6 +159,7 @@ namespace FenriRix.Screens
                         }
                     }
 
+                    var missingBlockNumbers = new List<int>();
                     foreach (var block in uploadedGroup.Blocks.Where(b => b.Id > 0).OrderBy(b => b.Number))
                     {
                         var templateBlock = TemplateBlocks.FirstOrDefault(tb => tb.BlockId == block.Id);
@@ -169,6 +170,13 @@ namespace FenriRix.Screens
                             int templateBlockId = LegacyFileManager.SearchForBlock(block.Id);
                             templateBlock = TemplateBlocks.FirstOrDefault(tb => tb.BlockId == templateBlockId);
                         }
+                        // A block unknown to both is left out, with its links below, as
+                        // FileManager.RemoveMissingBlocks does.
+                        if (templateBlock == null)
+                        {
+                            missingBlockNumbers.Add(block.Number);
+                            continue;
+                        }
                         var blockModel = new BlockModel(templateBlock) { Number = block.Number };
                         blockModels.Add(blockModel);
                     }
@@ -178,6 +186,11 @@ namespace FenriRix.Screens
                     {
                         foreach (var link in subGroup.Links)
                         {
+                            if (missingBlockNumbers.Contains(link.SourceBlockNumber) || missingBlockNumbers.Contains(link.TargetBlockNumber))
+                            {
+                                continue;
+                            }
+
                             var source = blockModels.FirstOrDefault(b => b.Number == link.SourceBlockNumber);
                             // When the target number matches no block here, the link falls back to
                             // the first block already on the active page, such as a subroutine's
