@@ -166,7 +166,10 @@ namespace FenriRix.Screens
         private void RemoveBlockFromUndoRedoStack(SubroutineTemplateBlock correspondingTemplateBlock)
         {
             // Only the active diagram's undo/redo service is searched, so commands held elsewhere
-            // are not touched.
+            // are not touched. A forced delete without an active diagram has none to search.
+            if (ActiveBlockDiagram == null)
+                return;
+
             IUndoRedoService undoRedoService = ActiveBlockDiagram.UndoRedoService;
 
             // Use a new collection to avoid issues when iterating over the undo stack.
