@@ -738,8 +738,8 @@ namespace FenriRix.Screens
         decimal maxSupportedConnections = DriveStateEngine?.GetMaxSupportedConnections() ?? -1;
 
         // With no drive state engine the limit falls back to -1, and the usage reads 0 instead of
-        // dividing.
-        if (maxSupportedConnections <= 0)
+        // dividing; so it does while no connections are allowed (no logged-in user).
+        if (maxSupportedConnections <= 0 || MaxAllowedConnections <= 0)
         {
           return 0;
         }
