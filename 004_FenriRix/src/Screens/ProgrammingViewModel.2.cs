@@ -706,14 +706,17 @@ namespace FenriRix.Screens
                 EventLog.LogError("Failed to save project to file. Exception: {0}", ex);
                 OutputConsole.Print(CultureManager.GetLocalizedString("ProjectSave_Failed_Exception") + $" {ex}");
             }
+            finally
+            {
+                // Also when the save returns early without writing a file.
+                if (monitorStopped)
+                {
+                    MonitorActive = monitorStopped;
+                }
+            }
 
             // Indicate we have no unsaved changes (not done in file manager because it is called without a UI)
             MainWindowViewModel.HasUnsavedChanges = (int)IsProjectModified(false) >= 1;
-
-            if (monitorStopped)
-            {
-                MonitorActive = monitorStopped;
-            }
         }
 
         #endregion Private Methods
