@@ -279,15 +279,15 @@ namespace FenriRix.Screens
             {
                 // Path.Combine is called only to trigger ArgumentException on illegal path
                 // characters; its result is discarded.
-                Path.Combine(Session.ProjectInfo.Directory, Session.ProjectInfo.Name + ".ydwz");
+                Path.Combine(projectInfo.Directory, projectInfo.Name + ".ydwz");
             }
             catch (ArgumentException)
             {
                 invalidPathOrNameEntered = true;
             }
 
-            // This checks the current session name and directory, not the incoming projectInfo.
-            if (invalidPathOrNameEntered || Session.ProjectInfo.Name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            // This checks the incoming name and directory, which the save below uses.
+            if (invalidPathOrNameEntered || projectInfo.Name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {
                 MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.InvalidProjectName);
 
