@@ -239,9 +239,9 @@ namespace FenriRix.Screens
         /// </summary>
         private void SelectLatestPlatform()
         {
-            // Select the latest available platform
+            // Select the latest available platform, compared as numbers so that "10" is above "9"
             Session.PlatformCollection.TryGetValue(CommunicationSetupViewModel.DriveSeries, out var driveSeriesPlatformCollection);
-            CommunicationSetupViewModel.Platform = driveSeriesPlatformCollection?.Max() ?? CommunicationSetupViewModel.Platform;
+            CommunicationSetupViewModel.Platform = driveSeriesPlatformCollection?.OrderByDescending(s => Convert.ToInt32(s)).FirstOrDefault() ?? CommunicationSetupViewModel.Platform;
         }
 
         /// <summary>
