@@ -426,10 +426,10 @@ namespace FenriRix.Screens
         {
             if (liveData == CultureManager.GetLocalizedString("Boolean_False")) return 0.0;
             if (liveData == CultureManager.GetLocalizedString("Boolean_True")) return 1.0;
-            // Strips every character except digits and '.', so a sign is dropped and unit text or
-            // labels are removed, e.g. "-12.5 Hz" parses as 12.5. If parsing fails, d stays 0. The
-            // result is scaled by 100, so 12.5 becomes 1250.
-            double.TryParse(Regex.Replace(liveData ?? string.Empty, "[^0-9.]", ""), out double d);
+            // Strips every character except digits, '.' and '-', so unit text or labels are
+            // removed, e.g. "-12.5 Hz" parses as -12.5. If parsing fails, d stays 0. The result is
+            // scaled by 100, so 12.5 becomes 1250.
+            double.TryParse(Regex.Replace(liveData ?? string.Empty, "[^0-9.-]", ""), out double d);
             return d * 100.0;
         }
     }
