@@ -631,12 +631,12 @@ namespace FenriRix.Screens
     {
       get
       {
-        return _MonitorActive;
+        return _StopMonitorActive;
       }
       set
       {
         if (value)
-          _MonitorActive = false;
+          MonitorActive = false;
 
         SetProperty(ref _StopMonitorActive, value, nameof(StopMonitorActive));
       }
