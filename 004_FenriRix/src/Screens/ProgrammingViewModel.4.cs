@@ -91,17 +91,15 @@ namespace FenriRix.Screens
         /// </summary>
         public void LoadProject()
         {
+            // Re-entry guard: a second load request while one is running returns at once and
+            // leaves the first load untouched, its path and flag included.
+            if (_IsLoadingProject)
+            {
+                return;
+            }
+
             try
             {
-                // Re-entry guard: a second load request while one is running returns at once and
-                // leaves the first load untouched. The finally block still clears ProjectToOpen
-                // and the flag, so an ignored request also wipes the path the running load was
-                // given.
-                if (_IsLoadingProject)
-                {
-                    return;
-                }
-
                 _IsLoadingProject = true;
                 Session.ShowBusy = true;
 
@@ -129,8 +127,8 @@ namespace FenriRix.Screens
             }
             finally
             {
-                // Always cleared, on success, failure or an ignored re-entry, so a later
-                // LoadProjectCommand never reopens a stale path.
+                // Always cleared, on success or failure, so a later LoadProjectCommand never
+                // reopens a stale path.
                 this.ProjectToOpen = "";
                 this._IsLoadingProject = false;
             }
