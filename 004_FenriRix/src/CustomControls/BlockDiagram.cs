@@ -1038,13 +1038,16 @@ namespace FenriRix.CustomControls
 
                 // A selected link that shares this output port or this input port is removed
                 // before the IsConnected check. Otherwise re-dragging that link onto the same
-                // input would be rejected as already occupied.
+                // input would be rejected as already occupied. It is put back when no link is
+                // made, and the link command below replaces it, so undo restores it.
+                List<BlockLinkModel> replacedLinks = new List<BlockLinkModel>();
                 if (this.SelectedItem is BlockLinkModel)
                 {
                     BlockLinkModel existingLink = (BlockLinkModel)this.SelectedItem;
                     if ((existingLink.SourcePort.Id == outputConnector.PortId && existingLink.Source == outputConnector.DataContext) ||
                         (existingLink.TargetPort.Id == inputConnector.PortId && existingLink.Target == inputConnector.DataContext))
                     {
+                        replacedLinks.Add(existingLink);
                         page.GraphSource.RemoveLink(existingLink);
                     }
                 }
@@ -1052,6 +1055,7 @@ namespace FenriRix.CustomControls
                 // Make sure the target has no existing connection.
                 if (this.IsConnected(inputConnector))
                 {
+                    replacedLinks.ForEach(l => page.GraphSource.AddLink(l));
                     return;
                 }
 
@@ -1060,6 +1064,7 @@ namespace FenriRix.CustomControls
                 {
                     if (this.IsOperationBlock(inputConnector.DataContext as BlockModel))
                     {
+                        replacedLinks.ForEach(l => page.GraphSource.AddLink(l));
                         return;
                     }
                 }
@@ -1089,6 +1094,7 @@ namespace FenriRix.CustomControls
                         }
                         else
                         {
+                            replacedLinks.ForEach(l => page.GraphSource.AddLink(l));
                             return;
                         }
                     }
@@ -1099,12 +1105,14 @@ namespace FenriRix.CustomControls
                 BlockLinkModel blockLink = new BlockLinkModel((outputConnector.DataContext as BlockModel), (inputConnector.DataContext as BlockModel), outputConnector.PortId, inputConnector.PortId);
                 Action<object> redoExecute = (x) =>
                 {
+                    replacedLinks.ForEach(l => page.GraphSource.RemoveLink(l));
                     page.GraphSource.AddLink(blockLink);
                 };
 
                 Action<object> undoExecute = (x) =>
                 {
                     page.GraphSource.RemoveLink(blockLink);
+                    replacedLinks.ForEach(l => page.GraphSource.AddLink(l));
                 };
 
                 StackConnectionCommand command = new StackConnectionCommand("addConnectionCommand", redoExecute,
