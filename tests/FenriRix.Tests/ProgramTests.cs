@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using FenriRix.Base;
 using FenriRix.Base.Serialize;
 using FenriRix.Models;
+using FenriRix.Popups;
 using FenriRix.Utilities;
 using FenriRix.Utilities.LegacyFileFormat;
 using Xunit;
@@ -14,7 +15,7 @@ using Xunit;
 namespace FenriRix.Tests
 {
     /// <summary>
-    /// The program's own file and licence code (004), run without any WPF control.
+    /// The program's own file, licence and popup code (004), run without any WPF control.
     /// </summary>
     public class ProgramTests : IDisposable
     {
@@ -153,6 +154,18 @@ namespace FenriRix.Tests
             Assert.False(users.IsProUser);
             Assert.False(StaticMethods.IsAnyUserPro(users));
             Assert.False(StaticMethods.IsProUser("1234567"));
+        }
+
+        [Fact]
+        public void TheSubroutinePopupKeepsAnEmptyNameAsAnErrorUntilAValidNameIsTyped()
+        {
+            var popup = new ImportExportSubroutineViewModel();
+
+            popup.FileName = "";
+            Assert.True(popup.HasValidationErrors);
+
+            popup.FileName = "Scale";
+            Assert.False(popup.HasValidationErrors);
         }
     }
 }

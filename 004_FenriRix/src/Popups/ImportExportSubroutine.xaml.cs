@@ -50,16 +50,13 @@ namespace FenriRix.Popups
             get { return _FileName; }
             set
             {
-                // IndexOfAny returns 0 for an invalid character in the first position, so "> 0"
-                // lets such a name through; the "/" test is separate.
-                if (string.IsNullOrEmpty(value) || value.StartsWith("/") || value.IndexOfAny(Path.GetInvalidFileNameChars()) > 0)
+                if (string.IsNullOrEmpty(value) || value.StartsWith("/") || value.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
                 {
                     validationErrors.Add("FileName");
                     FirePropertyChanged("SaveIsEnabled");
                 }
-                // This runs after the block above, so an error added there is removed at once and
-                // HasValidationErrors stays false for FileName.
-                if (validationErrors.Contains("FileName"))
+                // A valid name clears an earlier error, so Save is enabled again.
+                else if (validationErrors.Contains("FileName"))
                 {
                     validationErrors.Remove("FileName");
                 }
@@ -240,7 +237,7 @@ namespace FenriRix.Popups
             catch (ArgumentException) { directoryIsInvalid = true; }
 
             // Ensure the path and file name are usable
-            if (directoryIsInvalid || string.IsNullOrEmpty(FileName) || FileName.IndexOfAny(Path.GetInvalidFileNameChars()) > 0)
+            if (directoryIsInvalid || string.IsNullOrEmpty(FileName) || FileName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {
                 MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.SubroutinePopup_CannotSaveFileNameAndOrPath);
                 return false;
@@ -261,12 +258,12 @@ namespace FenriRix.Popups
             // Attempt to create the directory
             try
             {
-                // Only export creates the target folder; other IO failures besides IOException,
-                // such as access denied, are not caught here.
+                // Only export creates the target folder; any failure, such as access denied, is
+                // reported.
                 if (IsExportCommand && !System.IO.Directory.Exists(Directory))
                     System.IO.Directory.CreateDirectory(Directory);
             }
-            catch (IOException)
+            catch (Exception)
             {
 
                 MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.SubroutinePopup_CantCreateDirectory);
