@@ -167,5 +167,18 @@ namespace FenriRix.Tests
             popup.FileName = "Scale";
             Assert.False(popup.HasValidationErrors);
         }
+
+        [Fact]
+        public void TheExportPopupsOpenForAProjectWithoutANameWithSaveDisabled()
+        {
+            var excelPopup = new ExcelExportPopupViewModel();
+            var exportPopup = new ExportPopupViewModel();
+
+            excelPopup.Initialize();
+            exportPopup.Initialize();
+
+            Assert.False(excelPopup.SaveIsEnabled);
+            Assert.False(exportPopup.SaveIsEnabled);
+        }
     }
 }

@@ -39,7 +39,7 @@ namespace FenriRix.Popups
         private IList<string> _FileExtensionOptions;
         private string _Directory;
         private string _PageRange;
-        private string _RadioButtonSelection = CultureManager.GetLocalizedString("Export_Excel");
+        private string _RadioButtonSelection = "Excel";
 
         /// <summary>
         /// collection of errors that must be resolved before saving
@@ -186,10 +186,8 @@ namespace FenriRix.Popups
                     {
                         System.IO.Directory.CreateDirectory(Directory);
                     }
-                    catch(System.IO.IOException ex)
+                    catch(Exception ex)
                     {
-                        // Only IOException is reported to the user; other errors fall through to
-                        // the outer catch and are just logged.
                         MainWindowViewModel?.ShowNotificationPopup(FenriRix.Base.NotificationPopupType.DirectoryNamedInvalid);
                         return;
                     }
@@ -216,8 +214,9 @@ namespace FenriRix.Popups
                 FileExtension = this.FileExtensionOptions[0];
             }
             this.Directory = this.Session?.ProjectInfo?.Directory;
-            // A null project name makes this setter throw, and Initialize stops here.
-            this.ExportFileName = this.Session?.ProjectInfo?.Name;
+            // Set past the setter's check, so a null or empty project name leaves Save disabled
+            // instead of throwing out of Initialize.
+            SetProperty(ref _ExportFileName, this.Session?.ProjectInfo?.Name, nameof(ExportFileName));
 
             //this is for validating input, so it must be cleared before validation
             this.validationErrors = new HashSet<string>();

@@ -55,7 +55,7 @@ namespace FenriRix.Popups
             {
                 // Unlike the subroutine popup, an invalid name throws, so WPF binding validation
                 // can show the localized message; the field keeps its previous value.
-                if (string.IsNullOrEmpty(value) || value.StartsWith("/") || value.IndexOfAny(Path.GetInvalidFileNameChars()) > 0)
+                if (string.IsNullOrEmpty(value) || value.StartsWith("/") || value.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
                 {
                     validationErrors.Add("ExportFileName");
                     FirePropertyChanged("SaveIsEnabled");
@@ -165,9 +165,9 @@ namespace FenriRix.Popups
             }
 
             Directory = Session?.ProjectInfo?.Directory;
-            // A null or empty project name makes the setter throw here, because Initialize is not
-            // called through a binding.
-            ExportFileName = Session?.ProjectInfo?.Name;
+            // Set past the setter's check, so a null or empty project name leaves Save disabled
+            // instead of throwing out of Initialize, which is not called through a binding.
+            SetProperty(ref _ExportFileName, Session?.ProjectInfo?.Name, "ExportFileName");
 
             // Resets errors from prefilling so Save depends only on the empty checks until the
             // user edits.
