@@ -242,9 +242,10 @@ namespace FenriRix.Popups
                 {
                     UserData temp = new UserData();
 
-                    // temp points to the same object as Session.UserInfo, so this removal already
-                    // changes the live user list before the user answers the warning.
-                    temp = Session.UserInfo;
+                    // temp is a copy of Session.UserInfo, so this removal leaves the live user list
+                    // unchanged until the removal goes ahead.
+                    temp.PrimaryUser = Session.UserInfo.PrimaryUser;
+                    temp.SecondaryUsers.AddRange(Session.UserInfo.SecondaryUsers);
                     temp.RemoveSecondaryUser(Session.UserToRemove);
                     // If no pro user would remain, the user must confirm before the change is
                     // saved; answering No leaves the popup open.
@@ -270,8 +271,7 @@ namespace FenriRix.Popups
 
         private void PermanentlyDeleteUser(object obj)
         {
-            // Removing the same user a second time after the check above is expected to be
-            // harmless to the list.
+            // The user leaves the live list only here, after any warning was accepted.
             Session.UserInfo.RemoveSecondaryUser(Session.UserToRemove);
             //if the user we are removing is the current primary user
             if (Session.IsProjectOpen && !StaticMethods.IsAnyUserPro(Session.UserInfo)
