@@ -409,12 +409,11 @@ namespace FenriRix.Popups
             DeviceAddressString = Properties.Settings.Default.DeviceAddress.ToString("X");
             SelectedComPort = Properties.Settings.Default.SelectedComPort;
             DeviceAdapterId = Properties.Settings.Default.DeviceAdapterID;
-            // An invalid saved IP throws and also skips the Timeout line, so the timeout keeps its
-            // default of 3000.
+            Timeout = Properties.Settings.Default.Timeout;
+            // An invalid saved IP throws, and the address keeps its default.
             try
             {
                 DriveIpAddress = Properties.Settings.Default.DriveIPAddress;
-                Timeout = Properties.Settings.Default.Timeout;
             }
             catch (ArgumentException)
             {
