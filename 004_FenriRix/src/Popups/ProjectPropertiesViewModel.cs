@@ -118,9 +118,8 @@ namespace FenriRix.Popups
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     var itemCollection = new SynchronizedObservableCollection<string>();
-                    // Indexing throws KeyNotFoundException when the chosen series has no entry in
-                    // Session.PlatformCollection.
-                    itemCollection.AddRange(Session.PlatformCollection[value]);
+                    // A series with no entry in Session.PlatformCollection gets an empty list.
+                    itemCollection.AddRange(Session.PlatformCollection.Where(p => p.Key == value).SelectMany(p => p.Value));
                     this.PlatformCollection = itemCollection;
                     // Max is an ordinal string comparison, so "10" sorts before "9"; on an empty
                     // list it returns null rather than throwing.
@@ -327,9 +326,8 @@ namespace FenriRix.Popups
             if (Session != null && Session.PlatformCollection != null)
             {
                 List<string> platforms;
-                // TryGetValue leaves platforms null for an unknown series, and AddRange then
-                // receives null.
-                Session.PlatformCollection.TryGetValue(this.DriveModel, out platforms);
+                // An unknown or missing series gives an empty list.
+                platforms = Session.PlatformCollection.Where(p => p.Key == this.DriveModel).SelectMany(p => p.Value).ToList();
 
                 var itemCollection = new SynchronizedObservableCollection<string>();
                 itemCollection.AddRange(platforms);
@@ -358,7 +356,7 @@ namespace FenriRix.Popups
 
         private void BrowseForDirectory()
         {
-            var folderBrowser = new System.Windows.Forms.FolderBrowserDialog
+            using var folderBrowser = new System.Windows.Forms.FolderBrowserDialog
             {
                 SelectedPath = this.Directory
             };
