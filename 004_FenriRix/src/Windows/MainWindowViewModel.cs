@@ -39,8 +39,8 @@ namespace FenriRix.Windows
 		public Window MainWindow;
 
 		/// <summary>
-		/// Window bounds as last read from Settings; on close they are written back when the window
-		/// is not maximized.
+		/// Window bounds as last read from Settings; on close the window's own bounds are written
+		/// back when it is not maximized.
 		/// </summary>
 		private double Top, Left, Height, Width;
 		private bool IsMaximized;
@@ -258,10 +258,10 @@ namespace FenriRix.Windows
 			// Resets the stored bounds when the window would lie wholly outside the virtual
 			// screen, for example after a monitor is removed. Each test compares against the far
 			// edge, so a window still partly visible keeps its place.
-			if ((Left <= SystemParameters.VirtualScreenLeft - Width) ||
-				(Top <= SystemParameters.VirtualScreenTop - Height) ||
-				(SystemParameters.VirtualScreenLeft + ScreenWidth <= Left) ||
-				(SystemParameters.VirtualScreenTop + ScreenHeight <= Top))
+			if ((Settings.Default.Left <= SystemParameters.VirtualScreenLeft - Settings.Default.Width) ||
+				(Settings.Default.Top <= SystemParameters.VirtualScreenTop - Settings.Default.Height) ||
+				(SystemParameters.VirtualScreenLeft + ScreenWidth <= Settings.Default.Left) ||
+				(SystemParameters.VirtualScreenTop + ScreenHeight <= Settings.Default.Top))
 			{
 				Settings.Default.Top = SystemParameters.VirtualScreenTop;
 				Settings.Default.Left = SystemParameters.VirtualScreenLeft;
@@ -937,10 +937,10 @@ namespace FenriRix.Windows
 			}
 			else
 			{
-				Settings.Default.Top = Top;
-				Settings.Default.Left = Left;
-				Settings.Default.Height = Height;
-				Settings.Default.Width = Width;
+				Settings.Default.Top = MainWindow.Top;
+				Settings.Default.Left = MainWindow.Left;
+				Settings.Default.Height = MainWindow.Height;
+				Settings.Default.Width = MainWindow.Width;
 				Settings.Default.IsMaximized = false;
 			}
 
