@@ -221,7 +221,7 @@ namespace FenriRix.Popups
 
         private void BrowseForDirectory()
         {
-            FolderBrowserDialog folderBrowser = new FolderBrowserDialog();
+            using FolderBrowserDialog folderBrowser = new FolderBrowserDialog();
             folderBrowser.SelectedPath = ProjectInfo.Directory;
 
             if (folderBrowser.ShowDialog() == DialogResult.OK)
@@ -289,12 +289,12 @@ namespace FenriRix.Popups
                 return;
             }
 
-            // Only IOException is handled here, so a permission failure propagates to the caller.
+            // Any failure, such as missing permission, is reported as in Initialize.
             try
             {
                 Directory.CreateDirectory(ProjectInfo.Directory);
             }
-            catch (IOException)
+            catch (Exception)
             {
                 MainWindowViewModel?.ShowNotificationPopup(NotificationPopupType.DirectoryCreateFail);
                 return;
