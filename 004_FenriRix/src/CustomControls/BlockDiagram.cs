@@ -732,12 +732,12 @@ namespace FenriRix.CustomControls
 
                 int blockIndex = 0;
                 // Each copy is placed on the position an original held before the drag started.
-                // The copies stay behind while the dragged originals move. ElementAtOrDefault
-                // gives (0,0) for an index past the end of the list.
+                // The copies stay behind while the dragged originals move. A copy past the end of
+                // the list keeps its pasted position.
                 newBlocks.ForEach(n =>
                 {
                     Point position;
-                    if (shapePositions.Count >= blockIndex)
+                    if (shapePositions.Count > blockIndex)
                     {
                         position = shapePositions.ElementAtOrDefault(blockIndex);
                         n.Position = new System.Windows.Point(position.X, position.Y);

@@ -18,9 +18,12 @@ namespace FenriRix.CustomControls
             get { return (bool)GetValue(IsInEditModeProperty); }
             set
             {
-                // The text is captured on every change of mode, so Escape can restore the value
-                // from when editing began.
-                oldText = textBox?.Text ?? "";
+                // The text is captured only while not already editing, so Escape can restore the
+                // value from when editing began.
+                if (!IsInEditMode)
+                {
+                    oldText = textBox?.Text ?? "";
+                }
                 SetValue(IsInEditModeProperty, value);
             }
         }

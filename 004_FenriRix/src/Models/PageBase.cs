@@ -162,10 +162,14 @@ namespace FenriRix.Models
             get { return _GraphSource; }
             set
             {
+                // The replaced source drops this page's handler, so it no longer holds the page.
+                if (_GraphSource != null)
+                {
+                    _GraphSource.NumConnectionsChanged -= GraphSource_NumConnectionsChanged;
+                }
                 SetProperty(ref _GraphSource, value);
                 // Removing before adding keeps exactly one handler on this page if the same source
-                // is assigned twice. A handler on a replaced source is never removed here. A null
-                // value throws after the field has already been stored.
+                // is assigned twice. A null value throws after the field has already been stored.
                 _GraphSource.NumConnectionsChanged -= GraphSource_NumConnectionsChanged;
                 _GraphSource.NumConnectionsChanged += GraphSource_NumConnectionsChanged;
             }

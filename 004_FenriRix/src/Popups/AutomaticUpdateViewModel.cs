@@ -157,9 +157,13 @@ namespace FenriRix.Popups
             // UpdateMetadata is null this line throws.
             if ((DateTime.Now.Subtract(UpdateMetadata.Retrieved)) > MetadataTimeout)
             {
-                // Setting UpdateMetadata here runs the setter again, which may change CurrentState
-                // before the download state below replaces it.
+                // Setting UpdateMetadata here runs the setter again; the download goes ahead only
+                // while it still finds an update available.
                 UpdateMetadata = await this.UpdateEngine.GetUpdateMetadata(Session.UserInfo.PrimaryUser, Session.UsageData, FenriRix.Properties.Settings.Default.UseBetaVersion, Session.SelectedLanguage, supressNotifications: false);
+                if (CurrentState != AutomaticUpdateState.UpdateAvailable)
+                {
+                    return;
+                }
             }
             CurrentState = AutomaticUpdateState.UpdateDownloading;
             var result = await UpdateEngine.DownloadUpdate(useBetaVersion: FenriRix.Properties.Settings.Default.UseBetaVersion);

@@ -95,7 +95,7 @@ namespace FenriRix.Utilities.Networking
                     reqBuffer[i] = destination[i];
                 }
 
-                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                using Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 byte[] adapterBuffer = new byte[reqBuffer.Length];
                 s.IOControl(IOControlCode.RoutingInterfaceQuery, reqBuffer, adapterBuffer);
                 for (int i = 0; i < destination.Size; i++)
