@@ -53,10 +53,9 @@ namespace FenriRix.Popups
                 SetProperty(ref _DriveModel, value);
                 ProjectInfo.DriveModel = value;
                 // Selecting a model replaces the platform list and picks its highest entry by
-                // default ordering, so the newest platform is preselected. Max() throws if the
-                // model has no platforms.
+                // number, so the newest platform is preselected ("10" above "9").
                 DriveModelPlatforms = Session.PlatformCollection[value];
-                ProjectInfo.SelectedPlatform = DriveModelPlatforms.Max();
+                ProjectInfo.SelectedPlatform = DriveModelPlatforms.OrderByDescending(s => Convert.ToInt32(s)).FirstOrDefault();
             }
         }
 
@@ -212,7 +211,7 @@ namespace FenriRix.Popups
             // The DriveModel setter has already filled these; they are set again from
             // ProjectInfo.DriveModel.
             DriveModelPlatforms = Session.PlatformCollection[ProjectInfo.DriveModel];
-            ProjectInfo.SelectedPlatform = DriveModelPlatforms.Max();
+            ProjectInfo.SelectedPlatform = DriveModelPlatforms.OrderByDescending(s => Convert.ToInt32(s)).FirstOrDefault();
         }
 
         #endregion

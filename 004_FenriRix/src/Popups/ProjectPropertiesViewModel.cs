@@ -121,9 +121,9 @@ namespace FenriRix.Popups
                     // A series with no entry in Session.PlatformCollection gets an empty list.
                     itemCollection.AddRange(Session.PlatformCollection.Where(p => p.Key == value).SelectMany(p => p.Value));
                     this.PlatformCollection = itemCollection;
-                    // Max is an ordinal string comparison, so "10" sorts before "9"; on an empty
-                    // list it returns null rather than throwing.
-                    this.Platform = this.PlatformCollection.Max();
+                    // The highest platform by number, so "10" is above "9"; an empty list gives
+                    // null rather than throwing.
+                    this.Platform = this.PlatformCollection.OrderByDescending(s => Convert.ToInt32(s)).FirstOrDefault();
                 });
                 // ProjectInfo must already exist, so this setter throws if used before Initialize
                 // or after Deinitialize.

@@ -369,7 +369,7 @@ namespace FenriRix.Windows
 				string dbPath = Session.DatabaseNames.First();
 				// Initializes and then deinitializes at once on the first database found; nothing
 				// stays open afterwards. An empty list skips this step.
-				DatabaseEngine.Initialize(newPath, dbPath, Session.PlatformCollection.TryGetValue(dbPath, out var platforms) ? platforms?.Max() : null);
+				DatabaseEngine.Initialize(newPath, dbPath, Session.PlatformCollection.TryGetValue(dbPath, out var platforms) ? platforms?.OrderByDescending(s => Convert.ToInt32(s)).FirstOrDefault() : null);
 				DatabaseEngine.Deinitialize();
 			}
 
