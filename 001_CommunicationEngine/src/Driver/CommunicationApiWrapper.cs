@@ -731,12 +731,12 @@ namespace Communication.Engine.Driver
                 userMessageReq.SendSize = (uint) sendBuffer.Length;
                 userMessageReq.SendBuffer = sendBufferPtr;
 
-                // The native layer is told the buffer holds 200 bytes, but only response.Length
-                // bytes are allocated; the callers use 100.
+                // The native layer is told the size allocated here, response.Length; the callers
+                // use 100.
                 var receiveBufferPtr = Marshal.AllocCoTaskMem(response.Length);
 
                 userMessageAns.ReceiveBuffer = receiveBufferPtr;
-                userMessageAns.RecieveBufferSize = 200;
+                userMessageAns.RecieveBufferSize = (uint) response.Length;
                 userMessageAns.ResponseSize = 37;
 
                 var userMessageReqPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(userMessageReq));
