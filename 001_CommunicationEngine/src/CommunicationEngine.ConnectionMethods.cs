@@ -19,8 +19,8 @@ namespace Communication.Engine
     public partial class CommunicationEngine
     {
         /// <summary>
-        /// Assigned only through the ConnectionMethod setter, so it always follows the current
-        /// method.
+        /// Assigned through the ConnectionMethod setter, so it follows the current method, and
+        /// cleared by Deinitialize.
         /// </summary>
         private CommunicationApiWrapperBase ActiveApiWrapper;
 
@@ -207,13 +207,14 @@ namespace Communication.Engine
 
         public void Deinitialize()
         {
-            // Disposes both wrappers. ActiveApiWrapper still points at the disposed one until the
-            // method is set again.
+            // Disposes both wrappers and drops ActiveApiWrapper with them, until the method is set
+            // again.
             CommunicationApiWrapper?.Dispose();
             CommunicationApiWrapper = null;
 
             SimulatedCommunicationApiWrapper?.Dispose();
             SimulatedCommunicationApiWrapper = null;
+            ActiveApiWrapper = null;
         }
 
         private DriveConnection DriveConnection { get; set; } = new DriveConnection();

@@ -246,6 +246,16 @@ namespace FenriRix.Tests
             Assert.False(_Communication.GetIsConnected());
         }
 
+        [Fact]
+        public void AfterDeinitializeTheCommunicationApiIsNoLongerInitialized()
+        {
+            Assert.Equal(ConnectResult.Success, Connect(ConnectionMethod.Simulation));
+            Assert.True(_Drive.Disconnect());
+
+            _Communication.Deinitialize();
+            Assert.False(_Communication.IsApiInitialized());
+        }
+
         /// <summary>A template block placed on a page under a number, as the program's block model.</summary>
         private class Placed : IBlock
         {
