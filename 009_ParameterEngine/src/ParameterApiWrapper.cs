@@ -426,9 +426,8 @@ namespace Parameter.Engine
 		public uint RestoreEeprom(byte[] eepromData)
 		{
 			Restore_EEPROMTable RestoreEeprom = GetUnmanagedDelegate<Restore_EEPROMTable>();
-			// Only 4096 bytes are declared for restore, while backup returns 8192 bytes. Data past
-			// 4096 bytes is not declared to the native side.
-			return RestoreEeprom(eepromData, 4096);
+			// The whole buffer is declared, as long as the backup it came from (8192 bytes).
+			return RestoreEeprom(eepromData, (uint)eepromData.Length);
 		}
 
 		#endregion
