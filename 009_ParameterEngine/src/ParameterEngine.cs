@@ -306,11 +306,13 @@ namespace Parameter.Engine
 			{
 				// The leading letter is replaced by its alphabet position (A=1), and the remaining
 				// characters are appended as digits. For example, "L01-23" filters to "L0123", and
-				// L=12 gives "120123". If the text does not parse as an int, result stays -1, but
-				// TryParse sets it to 0.
-				int.TryParse(
+				// L=12 gives "120123". If the text does not parse as an int, result is -1.
+				if (!int.TryParse(
 					(Char.ToUpper(nameToChars[0]) - 64) + new string(nameToChars.Skip(1).ToArray()), 
-					out result);
+					out result))
+				{
+					result = -1;
+				}
 			}
 
 			return result;

@@ -134,6 +134,22 @@ namespace FenriRix.Tests
             }
         }
 
+        [Fact]
+        public void ANameWithLettersAfterItsLeadingLetterIsNoParameter()
+        {
+            var engine = new ParameterEngine();
+            Assert.True(engine.Initialize(ModelFolder, "QZ300Param.dll"));
+            try
+            {
+                // "Hold" gives "8old", no number: it names no parameter, not parameter 0.
+                Assert.Null(engine.GetParameterInfo("Hold"));
+            }
+            finally
+            {
+                engine.Deinitialize();
+            }
+        }
+
         /// <summary>
         /// A drive reduced to its register memory, as the drive state engine sees it through
         /// ICommunicationEngine; it counts as a simulation, so the engine skips its waits.
