@@ -1551,10 +1551,10 @@ namespace DriveState.Engine
                         byteValues = byteValues.Concat(bitValues.Reverse()).ToArray();
                     }
 
-                    // The write result is not checked, and the method still returns true once all
-                    // groups are sent.
-                    WriteContinuousRegisterValues(group.StartAddress, (uint) byteValues.Length,
-                        true, byteValues);
+                    // A group the drive does not take fails the whole write.
+                    if (!WriteContinuousRegisterValues(group.StartAddress, (uint) byteValues.Length,
+                        true, byteValues))
+                        return false;
 
                     EventHelper.FireEvent(this, DownloadProgressChanged,
                         (1 / (double) sortedRegisterGroups.Count) * downloadProgressFraction);

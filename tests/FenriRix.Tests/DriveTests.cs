@@ -256,6 +256,17 @@ namespace FenriRix.Tests
             Assert.False(_Communication.IsApiInitialized());
         }
 
+        [Fact]
+        public void ADownloadWhoseConnectionsTheDriveRefusesFails()
+        {
+            Assert.Equal(ConnectResult.Success, Connect(ConnectionMethod.Simulation));
+            // A connection on a monitor register: the drive answers its write with 23h.
+            var connectors = new[] { new CompiledConnector(1, "U1-21", 0x1234, "", 3, 1, 1) };
+            _Drive.SaveCompilationData(new CompilationResult(connectors, new CompiledConnection[0], new CompiledConnection[0], new byte[16], null), new IParameter[0]);
+
+            Assert.Equal(DownloadResult.WriteConnectionParametersFailed, _Drive.Download(DownloadOption.ProgramOnly, true));
+        }
+
         /// <summary>A template block placed on a page under a number, as the program's block model.</summary>
         private class Placed : IBlock
         {
