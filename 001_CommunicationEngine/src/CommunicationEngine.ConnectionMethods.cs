@@ -87,12 +87,12 @@ namespace Communication.Engine
                     }
 
                     SimulatedCommunicationApiWrapper = new SimulatedCommunicationApiWrapper(simDllPtr);
-                    // A failed DLL initialization is only logged; Initialize still goes on and can
-                    // return Success.
+                    // A failed DLL initialization ends in the catch below, which returns Error.
                     if (!SimulatedCommunicationApiWrapper.InitializeDll())
                     {
                         var errorCode = Marshal.GetLastWin32Error().ToString();
                         EventLog.LogError("Failed to initialize simulation dll from {0}. Error Code: {1}", ApplicationBin, errorCode);
+                        throw new Exception();
                     }
                 }
             }

@@ -297,8 +297,9 @@ namespace DriveState.Engine
                 if (connectionProperties.ConnectionMethod != ConnectionMethod.LocalSimulator)
                     Thread.Sleep(3000); //Sleep some time
 
-                //Open connection to drive device (through OS driver settings)
-                if (!CommunicationEngine.Connect(new ConnectionInfo(
+                //Open connection to drive device (through OS driver settings); a failed
+                //communication initialization opens none
+                if (enableCommResult == CommunicationInitializeResult.Error || !CommunicationEngine.Connect(new ConnectionInfo(
                     connectionProperties.DriveIpAddress,
                     connectionProperties.DeviceAddress,
                     connectionProperties.Timeout)))

@@ -267,6 +267,28 @@ namespace FenriRix.Tests
             Assert.Equal(DownloadResult.WriteConnectionParametersFailed, _Drive.Download(DownloadOption.ProgramOnly, true));
         }
 
+        [Fact]
+        public void ASimulatorThatFailsToStartGivesNoConnection()
+        {
+            // A drive model folder with the simulator but without the parameter table it starts from.
+            var platform = Guid.NewGuid().ToString("N");
+            var folder = Path.Combine(Directories.GetAppDriveModelsDirectoryPath(), "QZ300 " + platform);
+            Directory.CreateDirectory(folder);
+            File.Copy(Path.Combine(Output, "DriveModels", "QZ300 1", "GEM.dll"), Path.Combine(folder, "GEM.dll"));
+            try
+            {
+                Assert.Equal(ConnectResult.OpenCommunicationFailed, _Drive.Connect(new ConnectionInitializationProperties
+                {
+                    ConnectionMethod = ConnectionMethod.Simulation, DriveSeries = "QZ300", Platform = platform, DeviceAddress = 1, Timeout = 300
+                }, new List<string>()));
+                Assert.False(_Communication.IsSimulationActive);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
         /// <summary>A template block placed on a page under a number, as the program's block model.</summary>
         private class Placed : IBlock
         {
