@@ -6,6 +6,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using Communication.Engine.Driver;
+using Communication.Engine.Driver.DataStructures;
 using Communication.Engine.Driver.DataStructures.PortInfoSerialization;
 using Communication.Engine.Driver.Utilities;
 using DriveState.Engine;
@@ -148,6 +149,19 @@ namespace FenriRix.Tests
             {
                 engine.Deinitialize();
             }
+        }
+
+        [Fact]
+        public void AConnectionThroughOneRelayOpens()
+        {
+            var platform = Path.Combine(Output, "CommPlatform");
+            var wrapper = new CommunicationApiWrapper(platform, NativeMethods.LoadLibrary(Path.Combine(platform, "CMIF.dll")));
+            var settings = new DriveConnectionSettings { RelayCount = 1 };
+            settings.RelayPathList.Add(new RelayParameters { LineNumber = 1, DeviceId = 2, ModuleAddress = 3 });
+
+            var connection = wrapper.OpenConnection(settings);
+            Assert.NotEqual(IntPtr.Zero, connection.ConnectionHandle);
+            Assert.True(wrapper.CloseConnection(ref connection));
         }
 
         /// <summary>

@@ -50,9 +50,8 @@ namespace Communication.Engine.Driver.DataStructures
             var relayStructLists = new RelayParametersStruct[Dwez_Defines.MaxRelayCount];
             for (var i = 0; i < Dwez_Defines.MaxRelayCount; i++)
             {
-                // This relies on every slot being filled; a partly filled list leaves null slots
-                // here.
-                relayStructLists[i] = relayLists[i].ToStruct();
+                // A slot left null by a partly filled list gives an all-zero relay entry.
+                relayStructLists[i] = relayLists[i]?.ToStruct() ?? new RelayParametersStruct();
             }
 
             // The uint fields are cut to ushort, so values above 65535 wrap around.
