@@ -1652,20 +1652,21 @@ namespace DriveState.Engine
             if (ReadLiveRegisterValue(lastSystemCon.RegisterNumber, false, out var dwezEnableValue, true))
                 return noOfSysCon;
 
-            return SupportedConnectionsBinarySearch(0, noOfSysCon);
+            return SupportedConnectionsBinarySearch(1, noOfSysCon);
         }
 
         public int SupportedConnectionsBinarySearch(int start, int end)
         {
-            // Binary search for the highest readable CON register in 0..end. Each probe is a
-            // suppressed-error read, and a successful read moves the search up.
+            // Binary search for the highest readable CON register in start..end, those below start
+            // being readable; 0 when none is. Each probe is a suppressed-error read, and a
+            // successful read moves the search up.
             var mid = (start + end) / 2;
             if (end < start)
-                return 0;
+                return end;
 
             var currentSysCon = StatusRegisters["CON" + mid];
             if (mid == end)
-                return mid;
+                return ReadLiveRegisterValue(currentSysCon.RegisterNumber, false, out _, true) ? mid : mid - 1;
             if (ReadLiveRegisterValue(currentSysCon.RegisterNumber, false, out var dwezEnableValue, true))
                 return SupportedConnectionsBinarySearch(mid + 1, end);
             return SupportedConnectionsBinarySearch(start, mid - 1);

@@ -289,6 +289,27 @@ namespace FenriRix.Tests
             }
         }
 
+        [Fact]
+        public void ADriveWithFewerConnectionsThanItsModelCountsTheOnesItHas()
+        {
+            Assert.Equal(ConnectResult.Success, Connect(ConnectionMethod.Simulation));
+            // This drive has 14 of the model's 16 connections: CON15 and CON16 are registers it doesn't have.
+            var statusRegisters = _Database.GetStatusParameterNames().ToDictionary(s => s.Key,
+                s => int.TryParse(s.Value, out var register) ? new ParameterInfo { RegisterNumber = register } : (IParameter)_Parameters.GetParameterInfo(s.Value));
+            statusRegisters["CON15"] = new ParameterInfo { RegisterNumber = 0x3015 };
+            statusRegisters["CON16"] = new ParameterInfo { RegisterNumber = 0x3016 };
+            _Drive.Initialize(_Database.GetDriveModelInfo(), statusRegisters);
+
+            Assert.Equal(ConnectResult.Success, _Drive.VerifyConnection(new List<string>(), false));
+            Assert.Equal(14, _Drive.GetMaxSupportedConnections());
+
+            // With 15 of them, only CON16 is missing.
+            statusRegisters["CON15"] = _Parameters.GetParameterInfo("Q1-15");
+            _Drive.Initialize(_Database.GetDriveModelInfo(), statusRegisters);
+            Assert.Equal(ConnectResult.Success, _Drive.VerifyConnection(new List<string>(), false));
+            Assert.Equal(15, _Drive.GetMaxSupportedConnections());
+        }
+
         /// <summary>A template block placed on a page under a number, as the program's block model.</summary>
         private class Placed : IBlock
         {
