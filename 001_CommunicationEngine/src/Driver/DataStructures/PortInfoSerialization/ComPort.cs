@@ -21,9 +21,8 @@ namespace Communication.Engine.Driver.DataStructures.PortInfoSerialization
 
         public override int GetHashCode()
         {
-            // The hash also uses Name, so two ports that are equal can hash differently, and a
-            // null Name throws.
-            return Name.GetHashCode() ^ Number.GetHashCode();
+            // Number alone, as Equals compares.
+            return Number.GetHashCode();
         }
     }
 }
