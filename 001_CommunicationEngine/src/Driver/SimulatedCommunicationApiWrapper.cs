@@ -53,7 +53,7 @@ namespace Communication.Engine.Driver
                 // The native value is a long, so the int cast can overflow, which is why
                 // OverflowException is caught.
                 result = (int)GetUnmanagedDelegate<Dwez_SimulateStatus>()(portValue, out _, out var data);
-                return (int)data;
+                return checked((int)data);
             }
             catch (Exception exception) when (exception is InvalidCastException || exception is OverflowException)
             {
