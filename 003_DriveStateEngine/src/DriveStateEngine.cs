@@ -291,7 +291,10 @@ namespace DriveState.Engine
                 }
                 
                 if (enableCommResult == CommunicationInitializeResult.ConnectionMethodValidationFailed)
+                {
+                    driveState = DriveState.Offline;
                     return ConnectResult.ConnectionMethodValidationFailed;
+                }
                 
                 //Wait until connection is enabled (otherwise an error might be thrown)
                 if (connectionProperties.ConnectionMethod != ConnectionMethod.LocalSimulator)
