@@ -1610,9 +1610,9 @@ namespace DriveState.Engine
 
         private bool WriteCompileMd5()
         {
-            // Its write result is ignored, so this step always reports success.
+            // Without a compiled checksum there is nothing to write, which counts as success.
             if (CompiledCheckSum != null)
-                WriteContinuousRegisterValues(StatusRegisters["CHKSUM"].RegisterNumber, DriveModel.ChecksumLength,
+                return WriteContinuousRegisterValues(StatusRegisters["CHKSUM"].RegisterNumber, DriveModel.ChecksumLength,
                     true, TruncateChecksum());
             return true;
         }
