@@ -8,6 +8,7 @@ using FenriRix.Base;
 using FenriRix.Base.Serialize;
 using FenriRix.Models;
 using FenriRix.Popups;
+using FenriRix.UIHelperClasses;
 using FenriRix.Utilities;
 using FenriRix.Utilities.LegacyFileFormat;
 using Xunit;
@@ -179,6 +180,14 @@ namespace FenriRix.Tests
 
             Assert.False(excelPopup.SaveIsEnabled);
             Assert.False(exportPopup.SaveIsEnabled);
+        }
+
+        [Fact]
+        public void ParameterNamesDifferingOnlyInCaseAreOneParameterInAHashedSet()
+        {
+            var parameters = new[] { new RegularParameter { Name = "A1-02" }, new RegularParameter { Name = "a1-02" } };
+
+            Assert.Single(parameters.Distinct(new ParameterEqualityComparer()));
         }
     }
 }

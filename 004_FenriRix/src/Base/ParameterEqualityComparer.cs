@@ -19,9 +19,9 @@ namespace FenriRix.Base
 
         public int GetHashCode(RegularParameter obj)
         {
-            // Sums each character code XOR 2, e.g. "A1" gives 67 + 51 = 118; codes above 255
-            // throw.
-            return obj.Name.ToCharArray().Select(c => Convert.ToByte(c)).Sum(b => Convert.ToInt32(b) ^ 2);
+            // Sums each character code of the upper-cased name XOR 2, so names that Equals
+            // matches hash alike, e.g. "A1" and "a1" give 67 + 51 = 118; codes above 255 throw.
+            return obj.Name.ToUpperInvariant().ToCharArray().Select(c => Convert.ToByte(c)).Sum(b => Convert.ToInt32(b) ^ 2);
         }
     }
 }
