@@ -189,5 +189,24 @@ namespace FenriRix.Tests
 
             Assert.Single(parameters.Distinct(new ParameterEqualityComparer()));
         }
+
+        [Fact]
+        public void ARegularParameterShowsAndTakesItsValueByItsDisplayType()
+        {
+            var signed = new RegularParameter { ValueDisplayType = ValueDisplayType.SignedInteger, CurrentValue = 65535 };
+            Assert.Equal("-1", signed.DisplayValue);
+
+            var hex = new RegularParameter { ValueDisplayType = ValueDisplayType.HexLiteral };
+            hex.DisplayValue = "1G";
+            Assert.False(hex.IsInputValid);
+
+            var choice = new SelectValue { Value = 10 };
+            var scaled = new RegularParameter { ValueDisplayType = ValueDisplayType.DecimalPoint, DecimalPlace = 1, SelectValues = new List<SelectValue> { choice } };
+            scaled.SelectedValue = choice;
+            Assert.Equal(10, scaled.CurrentValue);
+            hex.SelectValues = new List<SelectValue> { choice };
+            hex.SelectedValue = choice;
+            Assert.Equal(10, hex.CurrentValue);
+        }
     }
 }

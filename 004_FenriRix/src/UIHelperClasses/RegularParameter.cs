@@ -40,9 +40,9 @@ namespace FenriRix.UIHelperClasses
 				// Gives null when no choice matches the current value.
 				return SelectValues.FirstOrDefault(s => s.Value == CurrentValue);
 			}
-			// The value goes through the same parsing as typed text, so it follows the rules of
-			// the display type.
-			set { SetFormattedValue(value.Value.ToString()); }
+			// A choice holds the stored value itself, so it is taken as it is, not parsed as
+			// display text.
+			set { CurrentValue = value.Value; }
 		}
 
 		public override bool HasSelectValues
@@ -257,8 +257,9 @@ namespace FenriRix.UIHelperClasses
 				case ValueDisplayType.RegularDecimal:
 					return value.ToString();
 				case ValueDisplayType.SignedInteger:
-					// The value must fit in a 16-bit signed integer, or ToInt16 throws.
-					return System.Convert.ToInt16(value).ToString();
+					// The value is read as a 16-bit signed integer, so the register value 65535
+					// shows as "-1".
+					return ((short)value).ToString();
 				case ValueDisplayType.DecimalPoint:
 				{
 					// The stored integer is scaled down: with DecimalPlace 2, the value 1234 shows
@@ -361,9 +362,19 @@ namespace FenriRix.UIHelperClasses
 					break;
 				}
 				case ValueDisplayType.HexLiteral:
-					// Hex input does not update IsInputValid and throws on text that is not hex.
-					CurrentValue = System.Convert.ToInt32(value, 16);
+				{
+					if (int.TryParse(value, System.Globalization.NumberStyles.HexNumber, null, out var result6))
+					{
+						CurrentValue = result6;
+						IsInputValid = true;
+					}
+					else
+					{
+						CurrentValue = 0;
+						IsInputValid = false;
+					}
 					break;
+				}
 				default:
 				{
 					if (uint.TryParse(value, out var result5))
