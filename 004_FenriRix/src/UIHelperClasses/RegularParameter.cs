@@ -315,8 +315,7 @@ namespace FenriRix.UIHelperClasses
 				}
 				case ValueDisplayType.DecimalPoint:
 				{
-					// Negative or unparsable input keeps result3 at what it was, so CurrentValue
-					// may still change below while IsInputValid is false.
+					// Negative or unparsable input stores 0 and marks the input invalid.
 					if (decimal.TryParse(value, out var result3) && result3 >= 0.0m)
 					{
 						// With DecimalPlace 2, "12.345" becomes 1234.5 and is floored to 1234.
@@ -325,6 +324,7 @@ namespace FenriRix.UIHelperClasses
 					}
 					else
 					{
+						result3 = default(decimal);
 						IsInputValid = false;
 					}
 					if (result3 >= 0m)
