@@ -5,7 +5,9 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 using FenriRix.Base;
+using FenriRix.Base.Data;
 using FenriRix.Base.Serialize;
+using FenriRix.CustomControls;
 using FenriRix.Models;
 using FenriRix.Popups;
 using FenriRix.UIHelperClasses;
@@ -207,6 +209,21 @@ namespace FenriRix.Tests
             hex.SelectValues = new List<SelectValue> { choice };
             hex.SelectedValue = choice;
             Assert.Equal(10, hex.CurrentValue);
+        }
+
+        [Fact]
+        public void ATemplateBlockKeepsItsSimulatedValueAndUseOnceText()
+        {
+            var block = new TemplateBlock(new List<IPort>());
+
+            block.SimulatedValue = 0.29;
+            Assert.Equal(0.29, block.SimulatedValue);
+            block.SimulatedValue = -12.349;
+            Assert.Equal(-12.34, block.SimulatedValue);
+
+            block.UseOnceString = CultureManager.GetLocalizedString("GeneralText_Yes");
+            Assert.True(block.UseOnce);
+            Assert.Equal(CultureManager.GetLocalizedString("GeneralText_Yes"), block.UseOnceString);
         }
     }
 }

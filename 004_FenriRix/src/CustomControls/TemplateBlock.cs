@@ -109,8 +109,9 @@ namespace FenriRix.CustomControls
             set
             {
                 // Logic blocks keep the raw value. Numeric values are cut toward zero to two
-                // decimals, so 12.349 becomes 12.34 and -12.349 becomes -12.34.
-                var newValue = IsLogicBlock ? value : value >= 0 ? Math.Floor(value*100) / 100 : Math.Ceiling(value*100) / 100;
+                // decimals, so 12.349 becomes 12.34 and -12.349 becomes -12.34. value*100 is first
+                // rounded to six places, so 0.29 (28.999999999999996 in binary) stays 0.29.
+                var newValue = IsLogicBlock ? value : value >= 0 ? Math.Floor(Math.Round(value*100, 6)) / 100 : Math.Ceiling(Math.Round(value*100, 6)) / 100;
 
                 // Clamp so that value*100 still fits in an int when it is converted below.
                 if (newValue > Convert.ToDouble(int.MaxValue) / 100)
@@ -194,8 +195,9 @@ namespace FenriRix.CustomControls
             }
             set
             {
-                //Converting blank text to null if a 'Blanked' TurnInternalDisplayOn of block occurs
-                UseOnceString = value != BLANK_TEXT ? value : null;
+                // The text shows UseOnce, so setting the localized "Yes" sets it and any other
+                // text clears it.
+                UseOnce = value == CultureManager.GetLocalizedString("GeneralText_Yes");
                 OnPropertyChanged("UseOnceString");
             }
         }
