@@ -13,6 +13,7 @@ using FenriRix.Popups;
 using FenriRix.UIHelperClasses;
 using FenriRix.Utilities;
 using FenriRix.Utilities.LegacyFileFormat;
+using RenvarelLib.Threading;
 using Xunit;
 
 namespace FenriRix.Tests
@@ -224,6 +225,36 @@ namespace FenriRix.Tests
             block.UseOnceString = CultureManager.GetLocalizedString("GeneralText_Yes");
             Assert.True(block.UseOnce);
             Assert.Equal(CultureManager.GetLocalizedString("GeneralText_Yes"), block.UseOnceString);
+        }
+
+        [Fact]
+        public void AnAnalogOutputBlockShowsItsBitParameters()
+        {
+            var bit = new BitParameter(new BitInfo());
+            var block = new TemplateBlock(new List<IPort>())
+            {
+                AnalogOutputParameterIdsAndValues = new Dictionary<string, int> { { "H4-01", 100 } },
+                AnalogOutputSelectValues = new SynchronizedObservableCollection<AnalogOutputSelectValue> { new AnalogOutputSelectValue(CultureManager.GetLocalizedString("BlockProperties_DefaultSendTo"), 1) },
+                AnalogOutputParameterRelationships = new List<AnalogOutputParameterRelationshipInfo>(),
+                Parameters = new SynchronizedObservableCollection<UIHelperClasses.Parameter> { new RegularParameter { Name = "H4-01", IsAnalogOutputParameter = true }, bit }
+            };
+
+            Assert.Equal(new UIHelperClasses.Parameter[] { bit }, block.DisplayParameters);
+        }
+
+        private class BitInfo : IBitParameter
+        {
+            public int Id => 1;
+
+            public string BaseParameterName => "H4-02";
+
+            public string Name => "H4-02 Inversion";
+
+            public string BitMask => "0001";
+
+            public string Description => "Inversion";
+
+            public IEnumerable<IBitParameterSelection> Selections => new IBitParameterSelection[0];
         }
     }
 }

@@ -369,7 +369,7 @@ namespace FenriRix.CustomControls
 
                     //Now get the block only parameters
                     foreach (var param in _Parameters)
-                        if (!IsAnalogOutputRelatedParameter(param) && !((RegularParameter)param).IsAnalogOutputParameter)
+                        if (!IsAnalogOutputRelatedParameter(param) && !(param is RegularParameter regular && regular.IsAnalogOutputParameter))
                             retValue.Add(param);
 
                     return retValue;
