@@ -150,11 +150,11 @@ namespace FenriRix.Screens
                 else
                 {
                     // After the force is released, the block shows the value read back from the
-                    // drive rather than the last forced value.
+                    // drive rather than the last forced value. The value is the return (the out
+                    // value is the status), in hundredths for all but logic blocks.
                     CommunicationEngine.ResetSimulatedValue(port.Value);
-                    int v;
-                    CommunicationEngine.GetSimulatedValue(port.Value, out v);
-                    block.SimulatedValue = v;
+                    int v = CommunicationEngine.GetSimulatedValue(port.Value, out _);
+                    block.SimulatedValue = block.IsLogicBlock ? v : v / 100.0;
                 }
             }
         }
