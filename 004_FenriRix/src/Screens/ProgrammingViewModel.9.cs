@@ -541,7 +541,9 @@ namespace FenriRix.Screens
                             {
                                 String pageName = CleanFileName(page.Name);
 
-                                var image = System.Drawing.Image.FromStream(stream);
+                                // The image reads its own copy of the bytes, which it keeps, since
+                                // the PDF is drawn from it after this stream is disposed.
+                                var image = System.Drawing.Image.FromStream(new MemoryStream(stream.ToArray()));
                                 // images is keyed by page name, so two pages with the same name
                                 // make Add throw. The catch below logs that, and the second page
                                 // is left out.
