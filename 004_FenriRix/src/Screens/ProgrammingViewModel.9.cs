@@ -173,9 +173,8 @@ namespace FenriRix.Screens
 
                 if (param.CurrentValue != param.DefaultValue)
                 {
-                    // Matching checks the key and the value separately, so a block holding this
-                    // value under a different output id can still match.
-                    TemplateBlock block = TemplateBlocks.FirstOrDefault(t => t.IsAnalogOutputAssignable && t.AnalogOutputParameterIdsAndValues.ContainsKey(id) && t.AnalogOutputParameterIdsAndValues.ContainsValue(param.CurrentValue));
+                    // The block must hold this value under this output id.
+                    TemplateBlock block = TemplateBlocks.FirstOrDefault(t => t.IsAnalogOutputAssignable && t.AnalogOutputParameterIdsAndValues.ContainsKey(id) && t.AnalogOutputParameterIdsAndValues[id] == param.CurrentValue);
                     if (block != null)
                     {
                         block.AnalogOutputSelectedValue = block.AnalogOutputSelectValues.FirstOrDefault(a => a.Value == DatabaseEngine.GetAnalogOutputSelectValue(id));
