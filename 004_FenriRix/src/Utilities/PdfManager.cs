@@ -121,6 +121,7 @@ namespace FenriRix.Utilities
                         size.Height = bitmap.Height;
                     }
                     #endregion
+                    bitmap.Dispose();
 
                     ImageInline imageInline = new ImageInline(stream, size, ImageFormat.Png.ToString());
 
