@@ -705,6 +705,9 @@ namespace FenriRix.Screens
             {
                 EventLog.LogError("Failed to save project to file. Exception: {0}", ex);
                 OutputConsole.Print(CultureManager.GetLocalizedString("ProjectSave_Failed_Exception") + $" {ex}");
+                // The changes stay unsaved. IsProjectModified would save again a project whose
+                // file is missing, and fail again, without end.
+                return;
             }
             finally
             {
