@@ -133,6 +133,11 @@ namespace FenriRix.Utilities
                     section = null;
                 }
             }
+            // With no images the cover section is still to be added.
+            if (section != null)
+            {
+                document.Sections.Add(section);
+            }
             PdfFormatProvider provider = new PdfFormatProvider();
             using (Stream s = new FileStream(fileName, FileMode.Create))
             {
