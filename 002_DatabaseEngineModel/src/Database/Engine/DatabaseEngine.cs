@@ -109,10 +109,7 @@ namespace Database.Engine
 			this.activeConnectionString = entityConnectionStringBuilder.ToString();
 
 			// Every Lazy below is new, so no value cached from the previous database is kept.
-			if (this.modelData == null)
-			{
-				this.modelData = new DwezModelData();
-			}
+			this.modelData = new DwezModelData();
 
 			this.InitializeTextResourceDictionary(forceInitialize: true);
 			this.InitializeLazyProperties();
