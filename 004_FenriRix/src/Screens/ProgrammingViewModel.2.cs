@@ -624,7 +624,7 @@ namespace FenriRix.Screens
                     }
                 }
 
-                properties.PublicMessageAlreadyDisplayed = false;
+                properties.PublicMessageAlreadyDisplayed = true;
             }
 
             return projectInfo;
