@@ -315,8 +315,10 @@ namespace FenriRix.UIHelperClasses
 				}
 				case ValueDisplayType.DecimalPoint:
 				{
-					// Negative or unparsable input stores 0 and marks the input invalid.
-					if (decimal.TryParse(value, out var result3) && result3 >= 0.0m)
+					// Negative, unparsable or, once scaled, out of int range input stores 0 and marks
+					// the input invalid.
+					if (decimal.TryParse(value, out var result3) && result3 >= 0.0m
+						&& result3 <= int.MaxValue / (decimal)Math.Pow(10.0, DecimalPlace))
 					{
 						// With DecimalPlace 2, "12.345" becomes 1234.5 and is floored to 1234.
 						result3 *= (decimal)Math.Pow(10.0, DecimalPlace);
@@ -339,7 +341,9 @@ namespace FenriRix.UIHelperClasses
 				}
 				case ValueDisplayType.DecimalPointSignedValue:
 				{
-					if (decimal.TryParse(value, out var result4))
+					// Input that, once scaled, is out of int range stores 0 and marks the input invalid.
+					if (decimal.TryParse(value, out var result4)
+						&& Math.Abs(result4) <= int.MaxValue / (decimal)Math.Pow(10.0, DecimalPlace))
 					{
 						result4 *= (decimal)Math.Pow(10.0, DecimalPlace);
 						IsInputValid = true;
