@@ -425,7 +425,9 @@ namespace DriveState.Engine
             var savedState = driveState;
             // Download state blocks the state machine during the disconnect attempt.
             driveState = DriveState.Download; //Block any further state transitions
-            var result = CommunicationEngine.Disconnect();
+            // If the disconnect fails but the drive is no longer reachable, it is treated as
+            // disconnected. Otherwise the earlier state is restored.
+            var result = CommunicationEngine.Disconnect() || !CheckDriveConnection();
             if (result)
             {
                 driveState = DriveState.Offline;
@@ -435,12 +437,7 @@ namespace DriveState.Engine
             }
             else
             {
-                // If the disconnect fails but the drive is no longer reachable, it is treated as
-                // disconnected. Otherwise the earlier state is restored.
-                if (CheckDriveConnection())
-                    driveState = savedState;
-                else
-                    result = true;
+                driveState = savedState;
             }
 
             return result;
