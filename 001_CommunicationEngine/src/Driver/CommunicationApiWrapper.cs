@@ -688,6 +688,7 @@ namespace Communication.Engine.Driver
             if (!ConnectionActive)
                 return 1;
 
+            IntPtr sendBufferPtr = IntPtr.Zero, receiveBufferPtr = IntPtr.Zero, userMessageReqPtr = IntPtr.Zero, userMessageAnsPtr = IntPtr.Zero;
             try
             {
                 /* As this is a general function, we need to wrap the message in the required
@@ -724,7 +725,7 @@ namespace Communication.Engine.Driver
                     Buffer.BlockCopy(crcBuffer, 0, sendBuffer, message.Length, crcBuffer.Length);
                 }
 
-                var sendBufferPtr = Marshal.AllocCoTaskMem(sendBuffer.Length);
+                sendBufferPtr = Marshal.AllocCoTaskMem(sendBuffer.Length);
                 Marshal.Copy(sendBuffer, 0, sendBufferPtr, sendBuffer.Length);
 
                 userMessageReq.ProtocolId = 0;
@@ -733,14 +734,14 @@ namespace Communication.Engine.Driver
 
                 // The native layer is told the size allocated here, response.Length; the callers
                 // use 100.
-                var receiveBufferPtr = Marshal.AllocCoTaskMem(response.Length);
+                receiveBufferPtr = Marshal.AllocCoTaskMem(response.Length);
 
                 userMessageAns.ReceiveBuffer = receiveBufferPtr;
                 userMessageAns.RecieveBufferSize = (uint) response.Length;
                 userMessageAns.ResponseSize = 37;
 
-                var userMessageReqPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(userMessageReq));
-                var userMessageAnsPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(userMessageAns));
+                userMessageReqPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(userMessageReq));
+                userMessageAnsPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(userMessageAns));
 
                 Marshal.StructureToPtr(userMessageReq, userMessageReqPtr, false);
                 Marshal.StructureToPtr(userMessageAns, userMessageAnsPtr, false);
@@ -776,12 +777,6 @@ namespace Communication.Engine.Driver
                 else
                     Marshal.Copy(userMessageAns.ReceiveBuffer, response, 0, (int) userMessageAns.ResponseSize);
 
-                // These frees are skipped when an exception is thrown above.
-                Marshal.FreeCoTaskMem(sendBufferPtr);
-                Marshal.FreeCoTaskMem(receiveBufferPtr);
-                Marshal.FreeCoTaskMem(userMessageAnsPtr);
-                Marshal.FreeCoTaskMem(userMessageReqPtr);
-                
                 return _error;
             }
             catch (Exception ex) when (ex is ConnectionTimeoutException)
@@ -793,6 +788,13 @@ namespace Communication.Engine.Driver
             catch (Exception)
             {
                 return 1;
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(sendBufferPtr);
+                Marshal.FreeCoTaskMem(receiveBufferPtr);
+                Marshal.FreeCoTaskMem(userMessageAnsPtr);
+                Marshal.FreeCoTaskMem(userMessageReqPtr);
             }
         }
         #endregion Write/Read Methods
