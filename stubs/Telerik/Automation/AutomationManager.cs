@@ -1,4 +1,4 @@
-// Stand-in for Telerik UI for WPF (UI automation switch), written from the calls 004_FenriRix makes.
+// Stand-in for Telerik UI for WPF (UI automation switch), written from the calls FenriRix makes.
 // With AutomationMode.Disabled the stand-in controls give UI automation no peers.
 namespace Telerik.Windows.Automation.Peers
 {

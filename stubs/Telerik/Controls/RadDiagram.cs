@@ -1,4 +1,4 @@
-// Stand-in for Telerik UI for WPF (the diagram control), written from the calls 004_FenriRix makes.
+// Stand-in for Telerik UI for WPF (the diagram control), written from the calls FenriRix makes.
 // RadDiagram shows the nodes and links of its GraphSource as shapes and connections on a canvas
 // it pans and zooms, and lets the user select, move and connect them, draw with its tools, copy,
 // paste, delete, undo and redo. Save/Load and Copy/Paste write the items as XML through the graph

@@ -1,4 +1,4 @@
-// Stand-in for Telerik UI for WPF (diagram connection), written from the calls 004_FenriRix makes.
+// Stand-in for Telerik UI for WPF (diagram connection), written from the calls FenriRix makes.
 // A connection runs from its source connector through ConnectionPoints to its target connector and
 // draws that line itself; a template (if any) is laid over it, in coordinates relative to Position.
 using System;

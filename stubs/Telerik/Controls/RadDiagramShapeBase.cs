@@ -1,4 +1,4 @@
-// Stand-in for Telerik UI for WPF (diagram shapes and connectors), written from the calls 004_FenriRix makes.
+// Stand-in for Telerik UI for WPF (diagram shapes and connectors), written from the calls FenriRix makes.
 // A shape is a ContentControl placed on the diagram at Position; its connectors sit at Offset
 // (fractions of its width and height).
 using System.Collections.Specialized;

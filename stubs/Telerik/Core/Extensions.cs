@@ -1,4 +1,4 @@
-// Stand-in for Telerik UI for WPF (diagram core helpers), written from the calls 004_FenriRix makes.
+// Stand-in for Telerik UI for WPF (diagram core helpers), written from the calls FenriRix makes.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for Telerik UI for WPF (diagram services), written from the calls 004_FenriRix makes:
+// Stand-in for Telerik UI for WPF (diagram services), written from the calls FenriRix makes:
 // a service locator, undo/redo stacks running undoable commands, routing, tools, selection,
 // snapping and dragging for RadDiagram.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for Telerik UI for WPF (flow document model), written from the calls 004_FenriRix makes.
+// Stand-in for Telerik UI for WPF (flow document model), written from the calls FenriRix makes.
 // Sizes are in device-independent pixels (1/96 inch).
 using System.Collections.ObjectModel;
 using System.IO;

@@ -1,5 +1,5 @@
 // Stand-in for Telerik UI for WPF (PDF export of the document model), written from the calls
-// 004_FenriRix makes. Lays the document out page by page and writes it with PDFsharp.
+// FenriRix makes. Lays the document out page by page and writes it with PDFsharp.
 using System;
 using System.Collections.Generic;
 using System.IO;

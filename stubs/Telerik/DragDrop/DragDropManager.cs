@@ -1,4 +1,4 @@
-// Stand-in for Telerik UI for WPF (drag-drop), written from the calls 004_FenriRix makes: handlers
+// Stand-in for Telerik UI for WPF (drag-drop), written from the calls FenriRix makes: handlers
 // for WPF's own drag-and-drop events on an element, with the drop data and pointer position.
 using System;
 using System.Windows;

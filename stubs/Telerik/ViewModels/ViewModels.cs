@@ -1,5 +1,5 @@
 // Stand-in for Telerik UI for WPF (diagram view-model bases and graph sources), written from the
-// calls 004_FenriRix makes. The graph sources keep their nodes and links; RadDiagram shows them and
+// calls FenriRix makes. The graph sources keep their nodes and links; RadDiagram shows them and
 // saves, loads, copies and pastes them through SerializationInfo.
 using System;
 using System.Collections;

@@ -1,4 +1,4 @@
-// Stand-in for WPFLocalizeExtension's LocalizeDictionary, written from the calls 004_FenriRix makes:
+// Stand-in for WPFLocalizeExtension's LocalizeDictionary, written from the calls FenriRix makes:
 // the current localization culture, and lookups in a named assembly's resource dictionary (its
 // "<assembly>.<dictionary>" .resources, e.g. FenriRix.Text) through a ResourceManager, which falls
 // back from a specific culture to its neutral culture and then to the neutral resources.
