@@ -9,7 +9,7 @@ namespace FenriRix.Tests
     public class ComposerTests
     {
         /// <summary>
-        /// In place of 004's OutputConsole, which the program composes as a part: it imports ProgrammingViewModel,
+        /// In place of the program's OutputConsole, which the program composes as a part: it imports ProgrammingViewModel,
         /// whose fields are WPF types (PresentationFramework), so Mono can't load the part it imports.
         /// </summary>
         public class TestOutputConsole : IOutputConsole

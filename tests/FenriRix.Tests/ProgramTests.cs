@@ -19,7 +19,7 @@ using Xunit;
 namespace FenriRix.Tests
 {
     /// <summary>
-    /// The program's own file, licence and popup code (004), run without any WPF control.
+    /// The program's own file, licence and popup code, run without any WPF control.
     /// </summary>
     public class ProgramTests : IDisposable
     {
