@@ -448,8 +448,7 @@ namespace DriveState.Engine
             _downloadInProgress = true;
             try
             {
-                var result = DownloadInternal(option, overwriteProgram);
-                return result;
+                return DownloadInternal(option, overwriteProgram);
             }
             finally
             {
