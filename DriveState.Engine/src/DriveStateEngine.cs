@@ -1648,7 +1648,7 @@ namespace DriveState.Engine
             // If the top connection register is readable, every system connection is supported,
             // and the search is skipped.
             var lastSystemCon = StatusRegisters["CON" + noOfSysCon];
-            if (ReadLiveRegisterValue(lastSystemCon.RegisterNumber, false, out var dwezEnableValue, true))
+            if (ReadLiveRegisterValue(lastSystemCon.RegisterNumber, false, out _, true))
                 return noOfSysCon;
 
             return SupportedConnectionsBinarySearch(1, noOfSysCon);
@@ -1666,7 +1666,7 @@ namespace DriveState.Engine
             var currentSysCon = StatusRegisters["CON" + mid];
             if (mid == end)
                 return ReadLiveRegisterValue(currentSysCon.RegisterNumber, false, out _, true) ? mid : mid - 1;
-            if (ReadLiveRegisterValue(currentSysCon.RegisterNumber, false, out var dwezEnableValue, true))
+            if (ReadLiveRegisterValue(currentSysCon.RegisterNumber, false, out _, true))
                 return SupportedConnectionsBinarySearch(mid + 1, end);
             return SupportedConnectionsBinarySearch(start, mid - 1);
         }
