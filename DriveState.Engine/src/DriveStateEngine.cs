@@ -1160,11 +1160,11 @@ namespace DriveState.Engine
                 for (var i = 0; i < data.Length; i += 4)
                     if (data.Length > i + 3)
                     {
-                        var hiByte = (ushort) ((data[i] << 8) + data[i + 1]);
-                        var loByte = (ushort) ((data[i + 2] << 8) + data[i + 3]);
+                        var hiWord = (ushort) ((data[i] << 8) + data[i + 1]);
+                        var loWord = (ushort) ((data[i + 2] << 8) + data[i + 3]);
                         // Each monitor takes 4 bytes: two big-endian 16-bit words, high word
                         // first. For example bytes 00 01 00 02 give (1 << 16) + 2 = 65538.
-                        monitors[i / 4] = (hiByte << CHECK_SUM_BYTES) + loByte;
+                        monitors[i / 4] = (hiWord << CHECK_SUM_BYTES) + loWord;
                     }
 
                 values = monitors;
