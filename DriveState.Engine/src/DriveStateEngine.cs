@@ -1271,20 +1271,20 @@ namespace DriveState.Engine
                 
                 if (result)
                 {
-                    var temp = new byte[rawProduct.Length * 2];
+                    var productCodeBytes = new byte[rawProduct.Length * 2];
                     // Copies ushorts in host order. The swap below turns each word big-endian, so
                     // the first register's high byte comes first in the ASCII code.
-                    Buffer.BlockCopy(rawProduct, 0, temp, 0, temp.Length);
+                    Buffer.BlockCopy(rawProduct, 0, productCodeBytes, 0, productCodeBytes.Length);
 
                     if (BitConverter.IsLittleEndian)
-                        for (var i = 0; i < temp.Length; i += 2)
+                        for (var i = 0; i < productCodeBytes.Length; i += 2)
                         {
-                            var t = temp[i];
-                            temp[i] = temp[i + 1];
-                            temp[i + 1] = t;
+                            var t = productCodeBytes[i];
+                            productCodeBytes[i] = productCodeBytes[i + 1];
+                            productCodeBytes[i + 1] = t;
                         }
 
-                    ProductCode = Encoding.ASCII.GetString(temp);
+                    ProductCode = Encoding.ASCII.GetString(productCodeBytes);
                     Platform = dwezPlatform;
                 }
             }
