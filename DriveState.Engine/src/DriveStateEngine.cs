@@ -1544,11 +1544,11 @@ namespace DriveState.Engine
 
                     foreach (var value in registerValues)
                     {
-                        var bitValues = BitConverter.GetBytes(value);
+                        var valueBytes = BitConverter.GetBytes(value);
                         // BitConverter gives host order, which is little-endian on typical hosts.
                         // Reversing each pair makes it big-endian on the wire. For example 0x1234
                         // is sent as 12 34.
-                        byteValues = byteValues.Concat(bitValues.Reverse()).ToArray();
+                        byteValues = byteValues.Concat(valueBytes.Reverse()).ToArray();
                     }
 
                     // A group the drive does not take fails the whole write.
