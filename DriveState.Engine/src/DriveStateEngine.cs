@@ -1131,9 +1131,8 @@ namespace DriveState.Engine
                 ReadLiveRegisterValue(registerAddress + 1, false, out var r1, false))
             {
                 // Two 16-bit registers form one 32-bit monitor value: high word r0 shifted by 16,
-                // plus low word r1. For example r0=1, r1=2 gives 65538. The shift count reuses
-                // CHECK_SUM_BYTES only because both equal 16.
-                value = (r0 << CHECK_SUM_BYTES) + r1;
+                // plus low word r1. For example r0=1, r1=2 gives 65538.
+                value = (r0 << 16) + r1;
                 return true;
             }
 
@@ -1164,7 +1163,7 @@ namespace DriveState.Engine
                         var loWord = (ushort) ((data[i + 2] << 8) + data[i + 3]);
                         // Each monitor takes 4 bytes: two big-endian 16-bit words, high word
                         // first. For example bytes 00 01 00 02 give (1 << 16) + 2 = 65538.
-                        monitors[i / 4] = (hiWord << CHECK_SUM_BYTES) + loWord;
+                        monitors[i / 4] = (hiWord << 16) + loWord;
                     }
 
                 values = monitors;
