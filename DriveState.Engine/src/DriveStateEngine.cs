@@ -1444,7 +1444,7 @@ namespace DriveState.Engine
             // This gives the related-parameter share of a 100-unit progress total. For example 10
             // related and 30 connections give 25, so each parameter reports 2.5. If both lists are
             // empty, this divides 0 by 0 and gives NaN.
-            var downloadProgressFraction = (double)(STATE_MACHINE_INTERVAL * RelatedParameters.Count) / (RelatedParameters.Count + ConnectionParameters.Count);
+            var downloadProgressFraction = (double)(100 * RelatedParameters.Count) / (RelatedParameters.Count + ConnectionParameters.Count);
 
             var uploadSuccess = true;
 
@@ -1485,7 +1485,7 @@ namespace DriveState.Engine
             if (RelatedParameters == null)
                 return false;
 
-            var downloadProgressFraction = (double) (STATE_MACHINE_INTERVAL * RelatedParameters.Count) /
+            var downloadProgressFraction = (double) (100 * RelatedParameters.Count) /
                                            (RelatedParameters.Count + ConnectionParameters.Count);
 
             foreach (var parameter in RelatedParameters)
@@ -1517,10 +1517,10 @@ namespace DriveState.Engine
         {
             if (ConnectionParameters.Count > 0)
             {
-                // The progress budget is STATE_MACHINE_INTERVAL (100) split between related and
+                // The progress budget of 100 is split between related and
                 // connection parameters by count. For example 10 related and 30 connections give
                 // 75 for this phase. In a logic-only download connections get the full 100.
-                var downloadProgressFraction = (double) (STATE_MACHINE_INTERVAL * ConnectionParameters.Count) /
+                var downloadProgressFraction = (double) (100 * ConnectionParameters.Count) /
                     ((isProgramOnlyDownload ? 0 : RelatedParameters.Count) + ConnectionParameters.Count);
 
                 var parameterRegisterValues = new Dictionary<int, ushort>();
