@@ -307,7 +307,7 @@ namespace DriveState.Engine
                     connectionProperties.DeviceAddress,
                     connectionProperties.Timeout)))
                 {
-                    //Don't notify connection lost as is it is not a pre-established connection
+                    //Don't notify connection lost as it is not a pre-established connection
                     ConnectionOpenFailedEvent?.Invoke(this, null);
                     driveState = DriveState.Offline;
                     return ConnectResult.OpenCommunicationFailed;
@@ -1402,7 +1402,7 @@ namespace DriveState.Engine
 
         private bool MatchRelatedParameters()
         {
-            //If we don't have any related params, return true since there are no diferences
+            //If we don't have any related params, return true since there are no differences
             if (RelatedParameters == null || RelatedParameters.Count == 0)
                 return true;
 
