@@ -177,7 +177,7 @@ namespace Ixbeza.App
         {
             Start();
 
-            // Wait until splash has been vissible for .5 sec
+            // Wait until splash has been visible for .5 sec
             if (_splashScreen != null)
             {
                 while (_splashTimer.Elapsed.TotalSeconds <= 0.5)
@@ -198,7 +198,7 @@ namespace Ixbeza.App
         }
 
         /// <summary>
-        /// This method is meant to be overriden with logic that needs to run before
+        /// This method is meant to be overridden with logic that needs to run before
         /// the App is initialized. Return true to continue with initialization
         /// or return false to quit the app before initializing
         /// </summary>

@@ -38,7 +38,7 @@ namespace Ixbeza.App.Utilities
             if (!_Listening) return;
             _ListenerControl.Cancel();
 
-            // Clear subscribers to RecieveMessage
+            // Clear subscribers to RecievedMessage
             if (RecievedMessage == null) return;
             foreach (var @delegate in RecievedMessage.GetInvocationList())
             {
