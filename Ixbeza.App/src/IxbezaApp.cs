@@ -217,7 +217,7 @@ namespace Ixbeza.App
             var viewsAndViewModels = Resources.Values
                 .OfType<UserControl>()
                 .Where(uc => uc.DataContext != null)
-                .Select(uc => (object)uc.DataContext)
+                .Select(uc => uc.DataContext)
                 .ToList();
 
             GetPartsToCompose()
