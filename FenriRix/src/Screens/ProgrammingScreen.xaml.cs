@@ -17,9 +17,9 @@ using Telerik.Windows.Diagrams.Core;
 namespace FenriRix.Screens
 {
     /// <summary>
-    /// Interaction logic for ProgrammingScreen.xaml (ProgrammingScreen.xaml.cs holds a piece of
-    /// its view model). The screen owns one BlockDiagram per page; only the active page's diagram
-    /// is shown, and it is handed to the view model as ActiveBlockDiagram.
+    /// Interaction logic for ProgrammingScreen.xaml. The screen owns one BlockDiagram per page;
+    /// only the active page's diagram is shown, and it is handed to the view model as
+    /// ActiveBlockDiagram.
     /// </summary>
     public partial class ProgrammingScreen : UserControl
     {
