@@ -406,7 +406,7 @@ namespace FenriRix.Screens
             CompilationEngine.UploadDescriptionChanged += UpdateProgressDescription;
 
             Session.LanguageChanged += Session_LanguageChanged;
-            _UpdateEngine.DownloadProgressUpdated += UpdateAutoUpdateProgress;
+            UpdateEngine.DownloadProgressUpdated += UpdateAutoUpdateProgress;
 
             // Re-raises ConnectionMethod from the setup view model so bindings on this view model
             // refresh.
@@ -452,7 +452,7 @@ namespace FenriRix.Screens
 
         /// <summary>
         /// Every subscription added in Initialize is removed here except
-        /// _UpdateEngine.DownloadProgressUpdated and the lambda on
+        /// UpdateEngine.DownloadProgressUpdated and the lambda on
         /// CommunicationSetupViewModel.PropertyChanged.
         /// </summary>
         public override void Deinitialize()

@@ -65,7 +65,7 @@ namespace FenriRix.Screens
     protected ProjectPropertiesViewModel ProjectPropertiesViewModel { get; private set; }
 
     [Import]
-    private IUpdateEngine _UpdateEngine { get; set; }
+    private IUpdateEngine UpdateEngine { get; set; }
 
     #endregion Imports
 
