@@ -207,11 +207,11 @@ namespace FenriRix.Screens
         private bool ResetParameters()
         {
             var driveSeries = CommunicationSetupViewModel?.DriveSeries;
-            var driveType = CommunicationSetupViewModel?.Platform;
+            var platform = CommunicationSetupViewModel?.Platform;
 
             // The parameter database is loaded again for the connected series and platform, so the
             // list of parameters to reset matches this drive.
-            if (DatabaseEngine.Initialize(Directories.GetAppDriveModelsDirectoryPath(), driveSeries, driveType))
+            if (DatabaseEngine.Initialize(Directories.GetAppDriveModelsDirectoryPath(), driveSeries, platform))
             {
                 var isSuccess = true;
                 // A failure in any step clears isSuccess, but the loop keeps going so the
@@ -706,9 +706,9 @@ namespace FenriRix.Screens
 
         #region EventHandlers
 
-        private void ProgrammingViewModel_UpdateMonitoringModeEnabled(object sender, bool b)
+        private void ProgrammingViewModel_UpdateMonitoringModeEnabled(object sender, bool isEnabled)
         {
-            MonitorActive = b;
+            MonitorActive = isEnabled;
         }
 
         public void ProgrammingViewModel_SearchCommand(object sender, EventArgs e, string searchText,
