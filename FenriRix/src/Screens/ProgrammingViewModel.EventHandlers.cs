@@ -153,8 +153,8 @@ namespace FenriRix.Screens
                     // drive rather than the last forced value. The value is the return (the out
                     // value is the status), in hundredths for all but logic blocks.
                     CommunicationEngine.ResetSimulatedValue(port.Value);
-                    int v = CommunicationEngine.GetSimulatedValue(port.Value, out _);
-                    block.SimulatedValue = block.IsLogicBlock ? v : v / 100.0;
+                    int simulatedValue = CommunicationEngine.GetSimulatedValue(port.Value, out _);
+                    block.SimulatedValue = block.IsLogicBlock ? simulatedValue : simulatedValue / 100.0;
                 }
             }
         }
@@ -328,15 +328,15 @@ namespace FenriRix.Screens
             SelectedUserIndex = -1;
         }
 
-        private void UpdateCpuLoad(object sender, double d)
+        private void UpdateCpuLoad(object sender, double cpuLoad)
         {
-            CpuLoad = d;
+            CpuLoad = cpuLoad;
         }
 
-        private void UpdateIsConnected(object sender, Boolean b)
+        private void UpdateIsConnected(object sender, Boolean isConnected)
         {
-            IsConnected = b;
-            if(b == true)
+            IsConnected = isConnected;
+            if(isConnected == true)
             {
                 MonitorActive = true;
             }
@@ -350,9 +350,9 @@ namespace FenriRix.Screens
         /// Progress arrives as increments, not totals, so it has to be reset through
         /// ResetDownloadProgress before each transfer.
         /// </summary>
-        private void UpdateDownloadProgress(object sender, double d)
+        private void UpdateDownloadProgress(object sender, double increment)
         {
-            MainWindowViewModel.DownloadProgress += d;
+            MainWindowViewModel.DownloadProgress += increment;
         }
 
         private void UpdateAutoUpdateProgress(object sender, DownloadProgressEventArgs e)
@@ -362,9 +362,9 @@ namespace FenriRix.Screens
             AutoUpdateInProgress = 0 < e.ProgressValue && e.ProgressValue < 100;
         }
 
-        private void UpdateUploadProgress(object sender, double d)
+        private void UpdateUploadProgress(object sender, double increment)
         {
-            MainWindowViewModel.UploadProgress += d;
+            MainWindowViewModel.UploadProgress += increment;
         }
 
         /// <summary>
