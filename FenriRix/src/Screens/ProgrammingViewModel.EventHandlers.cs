@@ -777,14 +777,14 @@ namespace FenriRix.Screens
 
         public bool IsScanTimeVisible()
         {
-            var driveMode = DatabaseEngine.GetDriveModelInfo();
+            var driveModelInfo = DatabaseEngine.GetDriveModelInfo();
             var connectionLimits = Session.ProjectInfo?.Properties?.ScanTimeConnectionLimits;
-            if (driveMode == null || connectionLimits == null)
+            if (driveModelInfo == null || connectionLimits == null)
             {
                 return false;
             }
             // Scan time is shown only when there is more than one connection-limit option.
-            return driveMode.IsScantimeEnabled && connectionLimits.Count() > 1;
+            return driveModelInfo.IsScantimeEnabled && connectionLimits.Count() > 1;
         }
     }
 }
