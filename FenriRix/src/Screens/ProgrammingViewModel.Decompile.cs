@@ -231,9 +231,9 @@ namespace FenriRix.Screens
 
                     // Parameters are collected from every block on the page and deduplicated by
                     // name, so each one is synced from the drive only once per page.
-                    var selections = ActivePage.GetAllBlocks().Select(blockGroup => blockGroup.TemplateBlock).ToList().SelectMany(tb => tb.Parameters).ToList().GroupBy(p => p.Name).Select(s => s.First());
-                    var parameters = selections.OfType<RegularParameter>().Select(s => ParameterEngine.GetParameterInfo(s.Name));
-                    var bitParameters = selections.OfType<BitParameter>();
+                    var pageParameters = ActivePage.GetAllBlocks().Select(blockModel => blockModel.TemplateBlock).ToList().SelectMany(tb => tb.Parameters).ToList().GroupBy(p => p.Name).Select(s => s.First());
+                    var parameters = pageParameters.OfType<RegularParameter>().Select(s => ParameterEngine.GetParameterInfo(s.Name));
+                    var bitParameters = pageParameters.OfType<BitParameter>();
 
                     DriveStateEngine.SetRelatedParameters(parameters);
                     // The related parameters must be uploaded before the bit parameters are
