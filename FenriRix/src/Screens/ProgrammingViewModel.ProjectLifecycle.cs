@@ -498,7 +498,7 @@ namespace FenriRix.Screens
             // If the source drive model contained more online/offline subroutines than the target, 
             // ask the user if they want to remove some parameters...
 
-            var tempPrevSubCount = availableSubroutines.Count;
+            var previousSubroutineCount = availableSubroutines.Count;
             // The false argument is passed where CreateNewProject passes none; the returned
             // success flag is not checked here.
             InitializeProjectEnvironment(targetDriveModel, targetPlatform, false);
@@ -506,12 +506,12 @@ namespace FenriRix.Screens
             var blocksRemoved = false;
             // remove subroutines from the Page the user is currently on.
 
-            if (tempPrevSubCount > availableSubroutines.Count)
+            if (previousSubroutineCount > availableSubroutines.Count)
             {
                 // remove pages containing the missing subroutines.  These pages could contain other stuff
                 // that can't be removed in-place, so the best option is to remove these pages.
                 
-                for (int i = tempPrevSubCount; i > availableSubroutines.Count;)
+                for (int i = previousSubroutineCount; i > availableSubroutines.Count;)
                 {
                     // The IO configuration page is never chosen. If only that page is left,
                     // nothing is deleted but the counter still moves down, so the loop always
