@@ -101,7 +101,7 @@ namespace FenriRix.Screens
             {
                 if (page is Page)
                 {
-                    ((Page)page).GraphSource.InternalLinks.Where(link => link.SourcePort == outputPort).ToList().ForEach(c => page.GraphSource.RemoveLink(c));
+                    page.GraphSource.InternalLinks.Where(link => link.SourcePort == outputPort).ToList().ForEach(c => page.GraphSource.RemoveLink(c));
                 }
             }
         }
