@@ -98,7 +98,7 @@ namespace FenriRix.Screens
         #region Constructors
 
         /// <summary>
-        /// Constructor for the drive parameter view model. Set up the required commands.
+        /// Constructor for the programming view model. Set up the required commands.
         /// </summary>
         public ProgrammingViewModel()
         {
