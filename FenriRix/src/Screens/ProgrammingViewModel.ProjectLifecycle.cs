@@ -325,7 +325,7 @@ namespace FenriRix.Screens
             {
                 // A missing SoftwareId is sent as -1. A negative ScanTime means unset and is not
                 // sent, since the ushort cast would wrap it.
-                DriveStateEngine.SetSoftwareId((int)(projectInfo.Properties.SoftwareId ?? -1));
+                DriveStateEngine.SetSoftwareId(projectInfo.Properties.SoftwareId ?? -1);
                 
                 if(projectInfo.Properties.ScanTime >= 0)
                     DriveStateEngine.SetScanTime((ushort)projectInfo.Properties.ScanTime);
