@@ -526,11 +526,9 @@ namespace FenriRix.Screens
                         {
                             enclosingBounds.Height = enclosingBounds.Height + 30;
                         }
-                        var rectable = enclosingBounds;
-
                         //The scaling factor is the ratio of the device pixel resolution to the 96 DPI resolution
                         var dpiScalingFactor = 96;
-                        diagram.ExportToImage(stream, new BmpBitmapEncoder(), rectable, new System.Windows.Size(0, 0), System.Windows.Media.Brushes.White, new Thickness(20), dpiScalingFactor);
+                        diagram.ExportToImage(stream, new BmpBitmapEncoder(), enclosingBounds, new System.Windows.Size(0, 0), System.Windows.Media.Brushes.White, new Thickness(20), dpiScalingFactor);
 
                         try
                         {
