@@ -206,8 +206,7 @@ namespace FenriRix.Screens
                             if (link.TargetPortId < 0 && ActivePage is SubroutinePage)
                             {
                                 var subroutinePage = (ActivePage as SubroutinePage);
-                                var type = source.TemplateBlock.OutputPorts.FirstOrDefault().Type;
-                                subroutinePage.OutputType = type;
+                                subroutinePage.OutputType = source.TemplateBlock.OutputPorts.FirstOrDefault().Type;
                             }
 
                             blockLinks.Add(new BlockLinkModel(source, target, sourcePortId, targetPortId));
