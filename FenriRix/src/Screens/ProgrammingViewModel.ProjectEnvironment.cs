@@ -367,8 +367,7 @@ namespace FenriRix.Screens
             // their own numbering. For pages numbered 1 and 2, the suggested name is the localized
             // page word followed by the next number.
             int newPageNumber = ListManager.GetNextNumber(Pages.Where(p=>p is Page).Select(p => p.Number));
-            var number = string.Format("{0}", newPageNumber);
-            string name = string.Format("{0} {1}", CultureManager.GetLocalizedString("Info_Page"), number);
+            string name = string.Format("{0} {1}", CultureManager.GetLocalizedString("Info_Page"), newPageNumber);
             RenamePopup?.Invoke(this, new RenamePopupEventArgs()
             {
                 PopupType = RenamePopupType.Page,
