@@ -242,9 +242,7 @@ namespace FenriRix.Screens
                     // enabled; an existing value is otherwise kept.
                     if (!wasScanTimeEnabled && this.DatabaseEngine.GetDriveModelInfo().IsScantimeEnabled)
                     {
-                        var scanTime = this.DriveStateEngine.GetDefaultScantime();
-
-                        projectInfo.Properties.ScanTime = scanTime;
+                        projectInfo.Properties.ScanTime = this.DriveStateEngine.GetDefaultScantime();
                     }
                                      
                     SaveProjectProperties(projectInfo);
@@ -263,8 +261,7 @@ namespace FenriRix.Screens
         /// <returns></returns>
         public bool GetAnyScanTimeLimits()
         {
-            var scanTimeConnectionLimits = DatabaseEngine.GetScanTimeConnectionLimits();
-            return scanTimeConnectionLimits.Any();
+            return DatabaseEngine.GetScanTimeConnectionLimits().Any();
         }
 
         /// <summary>
