@@ -541,7 +541,7 @@ namespace FenriRix.Screens
 
                             // Update the diagram before using it. This will make sure the block and its page are in sync before adding it to the main window.
                             // This was done differently before deleting subroutine pages and opening a page with the same ID that was deleted would crash because
-                            // block ids were being reassigned everytime.
+                            // block ids were being reassigned every time.
                             newSerializedDiagram = FileManager.UpdateSubroutineDiagram(newSerializedDiagram, newSubroutine);
 
                             List<int> currentBlocks = DatabaseEngine.GetBlocks().Select(db => db.Id).ToList();

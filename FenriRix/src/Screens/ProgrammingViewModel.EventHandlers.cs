@@ -262,7 +262,7 @@ namespace FenriRix.Screens
                     // difference that survives it counts as needing recompilation.
                     if (String.Compare(oldPage, newPage, StringComparison.Ordinal) != 0)
                     {
-                        //found difference, now check if other than xml atribute order differences
+                        //found difference, now check if other than xml attribute order differences
                         String oldPage2 = StripSerializedPage(projectData.Pages.ElementAt(i).SerializedDiagram, true);
                         String newPage2 = StripSerializedPage(currentSerializedDiagrams.ElementAt(i).Value, true);
                         if (String.Compare(oldPage2, newPage2, StringComparison.Ordinal) != 0)

@@ -103,7 +103,7 @@ namespace FenriRix.Screens
                 _IsLoadingProject = true;
                 Session.ShowBusy = true;
 
-                //Before preceeding, try safely closing the current project.
+                //Before proceeding, try safely closing the current project.
                 TryCloseProject(NotificationPopupType.LoadNewProject).Wait();
                 // Start from an empty ProjectInfo so a load that throws partway never leaves the
                 // previous project's info in the session.
@@ -683,7 +683,7 @@ namespace FenriRix.Screens
 
         public void ProgrammingViewModel_LastBlockOfTypeDeleted(object sender, BlockModel e)
         {
-            //If the last copy of the Anlog Output block is removed, then restore default values.
+            //If the last copy of the Analog Output block is removed, then restore default values.
             var restoreKeys = analogOutputLinkages.Where(l => l.Value?.DisplayName == e.TemplateBlock.DisplayName).ToList();
             var parameterToRestore = this.DatabaseEngine.GetAnalogOutputParameterRelationships();
 

@@ -170,7 +170,7 @@ namespace FenriRix.Screens
 
         /// <summary>
         /// Re-maps the existing project with the new drive model and platform.
-        /// Prompts the user to save project it the project was already modified.
+        /// Prompts the user to save project if the project was already modified.
         /// Otherwise just saves the project.
         /// </summary>
         /// <param name="projectInfo">Object containing new project setup settings.</param>
