@@ -400,7 +400,7 @@ namespace FenriRix.Screens
         /// <summary>
         /// Upload stages reuse the download text keys.
         /// </summary>
-        private void UpdateProgressDescription(object sender, UploadStage stage)
+        private void UpdateUploadDescription(object sender, UploadStage stage)
         {
             string text = ""; 
             switch (stage)

@@ -403,7 +403,7 @@ namespace FenriRix.Screens
             CommunicationEngine.CmServerDeviceListNoUnavailableEvent += On_CommunicationEngine_CmServerDeviceListNoUnavailable;
 
             CompilationEngine.UploadProgressChanged += UpdateUploadProgress;
-            CompilationEngine.UploadDescriptionChanged += UpdateProgressDescription;
+            CompilationEngine.UploadDescriptionChanged += UpdateUploadDescription;
 
             Session.LanguageChanged += Session_LanguageChanged;
             UpdateEngine.DownloadProgressUpdated += UpdateAutoUpdateProgress;
@@ -477,7 +477,7 @@ namespace FenriRix.Screens
             CommunicationEngine.CmServerDeviceListNoUnavailableEvent -= On_CommunicationEngine_CmServerDeviceListNoUnavailable;
 
             CompilationEngine.UploadProgressChanged -= UpdateUploadProgress;
-            CompilationEngine.UploadDescriptionChanged -= UpdateProgressDescription;
+            CompilationEngine.UploadDescriptionChanged -= UpdateUploadDescription;
             Session.LanguageChanged -= Session_LanguageChanged;
 
             MainWindowViewModel.RecievedFileToOpen -= this.OnExternalFileRecieved;
