@@ -106,8 +106,7 @@ namespace Database.Engine.Model
                         if (File.Exists(filePath))
                         {
                             // Open the file and read as a byte[] array
-                            byte[] imageBuffer = File.ReadAllBytes(filePath);
-                            return imageBuffer;
+                            return File.ReadAllBytes(filePath);
                         }
                     }
                 }
