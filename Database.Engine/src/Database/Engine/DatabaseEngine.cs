@@ -253,7 +253,7 @@ namespace Database.Engine
 								case "CHECKSUMLEN":
 									// A value that does not parse as an unsigned integer gives a
 									// checksum length of 0.
-									driveModel.ChecksumLength = (uint)((uint.TryParse(systemIdentification.Value, out ui)) ? ui : 0); break;
+									driveModel.ChecksumLength = (uint.TryParse(systemIdentification.Value, out ui)) ? ui : 0; break;
 							}
 						}
 
@@ -332,7 +332,7 @@ namespace Database.Engine
 					connectionIds.AddRange(conIds);
 				}
 
-				((List<string>)connectionIds).Sort(new ParameterIdOrderComparer());
+				connectionIds.Sort(new ParameterIdOrderComparer());
 
 				return connectionIds;
 			});
