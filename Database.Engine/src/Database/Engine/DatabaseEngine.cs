@@ -155,10 +155,10 @@ namespace Database.Engine
 				using (DwezDataEntities context = new DwezDataEntities(this.activeConnectionString))
 				{
 					int subroutineNumber = 1;
-					// Only special connections of type 1 become subroutines. Entries missing
+					// Only special connections of type Subroutine become subroutines. Entries missing
 					// either the read or the write value are skipped and do not use up a
 					// subroutine number.
-					foreach (SpecialConnectionInfo specialConnectionInfo in context.SpecialConnectionInfoes.Where(sci => sci.SpecialConnectionTypeId == 1))
+					foreach (SpecialConnectionInfo specialConnectionInfo in context.SpecialConnectionInfoes.Where(sci => sci.SpecialConnectionTypeId == (int)SpecialConnectionType.Subroutine))
 					{
 						if (specialConnectionInfo.ReadConnectionValue.HasValue && specialConnectionInfo.WriteConnectionValue.HasValue)
 						{
@@ -173,14 +173,14 @@ namespace Database.Engine
 								Id = writePortId,
 								PortValue = specialConnectionInfo.WriteConnectionValue.Value,
 								PortNumber = 1,
-								PortTypeId = 5
+								PortTypeId = (int)FenriRix.Base.PortType.SubroutineEnd
 							};
 							Port readPort = new Port
 							{
 								Id = readPortId,
 								PortValue = specialConnectionInfo.ReadConnectionValue.Value,
 								PortNumber = 1,
-								PortTypeId = 0
+								PortTypeId = (int)FenriRix.Base.PortType.Unknown
 							};
 
 							// The subroutine id is offset the same way, so Id 3 becomes -1003. The
