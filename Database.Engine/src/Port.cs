@@ -67,26 +67,26 @@ namespace Database.Engine.Model
 
                 //preconstruct the (connection type) string
                 string ConnectionType = string.Empty;
-                // Types 1 and 3 are numeric, 2 and 4 are logical, and any other id leaves empty
-                // parentheses. For example: "3 (Logical): Run command".
+                // Numeric inputs and outputs are numeric, logic ones are logical, and any other id
+                // leaves empty parentheses. For example: "3 (Logical): Run command".
                 switch (this.PortTypeId)
                 {
-                    case 1:
+                    case (int)FenriRix.Base.PortType.NumericInput:
                         {
                             ConnectionType = "Numeric";
                             break;
                         }
-                    case 2:
+                    case (int)FenriRix.Base.PortType.LogicInput:
                         {
                             ConnectionType = "Logical";
                             break;
                         }
-                    case 3:
+                    case (int)FenriRix.Base.PortType.NumericOutput:
                         {
                             ConnectionType = "Numeric";
                             break;
                         }
-                    case 4:
+                    case (int)FenriRix.Base.PortType.LogicOutput:
                         {
                             ConnectionType = "Logical";
                             break;
