@@ -66,36 +66,36 @@ namespace Database.Engine.Model
                 //"Number (Connection Type): Description of Connection" 
 
                 //preconstruct the (connection type) string
-                string ConnectionType = string.Empty;
+                string connectionType = string.Empty;
                 // Numeric inputs and outputs are numeric, logic ones are logical, and any other id
                 // leaves empty parentheses. For example: "3 (Logical): Run command".
                 switch (this.PortTypeId)
                 {
                     case (int)FenriRix.Base.PortType.NumericInput:
                         {
-                            ConnectionType = "Numeric";
+                            connectionType = "Numeric";
                             break;
                         }
                     case (int)FenriRix.Base.PortType.LogicInput:
                         {
-                            ConnectionType = "Logical";
+                            connectionType = "Logical";
                             break;
                         }
                     case (int)FenriRix.Base.PortType.NumericOutput:
                         {
-                            ConnectionType = "Numeric";
+                            connectionType = "Numeric";
                             break;
                         }
                     case (int)FenriRix.Base.PortType.LogicOutput:
                         {
-                            ConnectionType = "Logical";
+                            connectionType = "Logical";
                             break;
                         }
                     default:
                         break;
                 }
 
-                return string.Format("{0} ({1}): {2}", this.PortNumber, ConnectionType, this.DetailedDescription);
+                return string.Format("{0} ({1}): {2}", this.PortNumber, connectionType, this.DetailedDescription);
             }
             set
             {
