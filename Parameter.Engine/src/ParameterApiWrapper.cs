@@ -298,10 +298,10 @@ namespace Parameter.Engine
 		/// </summary>
 		public uint MonitorGetRegisterNumber(int parameterId, out int registerNumber)
 		{
-			Mon_GetRegNo SelVal_GetValueCount = GetUnmanagedDelegate<Mon_GetRegNo>();
+			Mon_GetRegNo GetRegisterNumber = GetUnmanagedDelegate<Mon_GetRegNo>();
 
 			System.IntPtr vPtr;
-			uint ret = SelVal_GetValueCount(parameterId, out vPtr);
+			uint ret = GetRegisterNumber(parameterId, out vPtr);
 			registerNumber = vPtr.ToInt32();
 
 			return ret;
