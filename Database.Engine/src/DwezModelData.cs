@@ -19,9 +19,9 @@ namespace Database.Engine.Model
         public Lazy<List<SubroutinePortInfo>> SubroutinePorts { get; set; }
         public Lazy<DriveModel> DriveModel { get; set; }
         /// <summary>
-        /// A name lookup from one string to another, built on first use.
+        /// The status parameter names: each special parameter status key with its parameter id.
         /// </summary>
-        public Lazy<Dictionary<string, string>> ParameterNames { get; set; }
+        public Lazy<Dictionary<string, string>> StatusParameterNames { get; set; }
         public Lazy<List<DatabaseParameterInfo>> RegularParameters { get; set; }
         public Lazy<List<IScanTimeConnectionLimit>> ScanTimeConnectionLimits { get; set; }
         public Lazy<List<string>> ConnectionParameterIds { get; set; }

@@ -261,7 +261,7 @@ namespace Database.Engine
 				}
 				return driveModel;
 			});
-			this.modelData.ParameterNames = new Lazy<Dictionary<string, string>>(() =>
+			this.modelData.StatusParameterNames = new Lazy<Dictionary<string, string>>(() =>
 			{
 				Dictionary<string, string> statusParameterNames = new Dictionary<string, string>();
 				using (DwezDataEntities context = new DwezDataEntities(this.activeConnectionString))
@@ -472,7 +472,7 @@ namespace Database.Engine
 		}
 		public Dictionary<string, string> GetStatusParameterNames()
 		{
-			return this.modelData?.ParameterNames?.Value;
+			return this.modelData?.StatusParameterNames?.Value;
 		}
 		public IEnumerable<IScanTimeConnectionLimit> GetScanTimeConnectionLimits()
 		{
