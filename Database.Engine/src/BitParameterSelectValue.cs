@@ -60,9 +60,9 @@ namespace Database.Engine.Model
                     var lastIndexOf1 = bitMask.LastIndexOf('1');
                     if (lastIndexOf1 >= 0)
                     {
-                        var tempValue = 0;
-                        if (Int32.TryParse(this.BitSelectionValue.Substring(0, lastIndexOf1 + 1), out tempValue))
-                            return tempValue;
+                        var parsedValue = 0;
+                        if (Int32.TryParse(this.BitSelectionValue.Substring(0, lastIndexOf1 + 1), out parsedValue))
+                            return parsedValue;
                     }
                 }
 
