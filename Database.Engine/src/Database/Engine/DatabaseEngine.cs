@@ -43,10 +43,10 @@ namespace Database.Engine
 
 			foreach (string driveModel in driveModels)
 			{
-				List<string> values = DatabaseEngineUtilities.GetAvailablePlatforms(driveModel, folderPath) as List<string>;
+				List<string> platforms = DatabaseEngineUtilities.GetAvailablePlatforms(driveModel, folderPath) as List<string>;
 
 				// Add throws if the same drive model name appears twice in the input list.
-				driveModelPlatforms.Add(driveModel, values);
+				driveModelPlatforms.Add(driveModel, platforms);
 			}
 			return driveModelPlatforms;
 		}
