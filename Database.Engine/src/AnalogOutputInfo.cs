@@ -8,7 +8,8 @@ using RenvarelLib.Logging;
 namespace Database.Engine.Model
 {
     /// <summary>
-    /// An empty marker type. Anything IAnalogOutput requires has to be added here.
+    /// The analog output the engine hands out. All its members come from the IAnalogOutput
+    /// base class, which is a class and not an interface.
     /// </summary>
     public class AnalogOutputInfo : IAnalogOutput
     { }
