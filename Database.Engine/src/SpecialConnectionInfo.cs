@@ -20,7 +20,7 @@ namespace Database.Engine.Model
         // Navigation properties
         public virtual SpecialConnectionInfoType SpecialConnectionInfoType { get; set; }
 
-        #region ISpecialConnection inplementation
+        #region ISpecialConnection implementation
 
         /// <summary>
         /// The type of special connection.
