@@ -27,29 +27,29 @@ namespace FenriRix.Base
 
             // Major number is the leading digits after the type character; with none it counts as
             // 0.
-            bool sxResult = Int32.TryParse(Regex.Match(xStringPart, @"^\d+").ToString(), out xMajorNumber);
+            bool xMajorParsed = Int32.TryParse(Regex.Match(xStringPart, @"^\d+").ToString(), out xMajorNumber);
 
-            xMajorNumber = sxResult ? xMajorNumber : 0;
+            xMajorNumber = xMajorParsed ? xMajorNumber : 0;
 
             int yMajorNumber;
 
-            bool syResult = Int32.TryParse(Regex.Match(yStringPart, @"^\d+").ToString(), out yMajorNumber);
+            bool yMajorParsed = Int32.TryParse(Regex.Match(yStringPart, @"^\d+").ToString(), out yMajorNumber);
 
-            yMajorNumber = syResult ? yMajorNumber : 0;
+            yMajorNumber = yMajorParsed ? yMajorNumber : 0;
 
             int xMinorNumber;
 
             // With no "-", IndexOf gives -1, so the whole string is parsed, which fails for a
             // letter prefix and yields 0.
-            bool txResult = Int32.TryParse(x.Substring(x.IndexOf("-") + 1), out xMinorNumber);
+            bool xMinorParsed = Int32.TryParse(x.Substring(x.IndexOf("-") + 1), out xMinorNumber);
 
-            xMinorNumber = txResult ? xMinorNumber : 0;
+            xMinorNumber = xMinorParsed ? xMinorNumber : 0;
 
             int yMinorNumber;
 
-            bool tyResult = Int32.TryParse(y.Substring(y.IndexOf("-") + 1), out yMinorNumber);
+            bool yMinorParsed = Int32.TryParse(y.Substring(y.IndexOf("-") + 1), out yMinorNumber);
 
-            yMinorNumber = tyResult ? yMinorNumber : 0;
+            yMinorNumber = yMinorParsed ? yMinorNumber : 0;
 
 
             // Type characters compare by char code, so case matters ('B' sorts before 'a').
