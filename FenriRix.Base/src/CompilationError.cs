@@ -32,27 +32,27 @@ namespace FenriRix.Base
         /// </summary>
         /// <param name="pageNumber">The page number on which the failure occurred.</param>
         /// <param name="blockNumber">The block number of the failed block.</param>
-        /// <param name="errorMessage">The type of error that occurred.</param>
+        /// <param name="errorMessageType">The type of error that occurred.</param>
         /// <param name="errorData">The block or connection details.</param>
-        public CompilationError(int pageNumber, int blockNumber, CompilationErrorType errorMessage, string errorData)
+        public CompilationError(int pageNumber, int blockNumber, CompilationErrorType errorMessageType, string errorData)
         {
             // Page and block identify where the error is shown.
             PageNumber = pageNumber;
             BlockNumber = blockNumber;
-            ErrorMessageType = errorMessage;
+            ErrorMessageType = errorMessageType;
             ErrorData = errorData;
         }
 
         /// <summary>
         /// Constructor that initializes a CompilationError object.
         /// </summary>
-        /// <param name="errorMessage">The type of error that occurred.</param>
+        /// <param name="errorMessageType">The type of error that occurred.</param>
         /// <param name="errorData">The block or connection details.</param>
-        public CompilationError(CompilationErrorType errorMessage, string errorData)
+        public CompilationError(CompilationErrorType errorMessageType, string errorData)
         {
             // For errors not tied to a block, PageNumber and BlockNumber stay 0, so 0 cannot be
             // told apart from a real page or block 0.
-            ErrorMessageType = errorMessage;
+            ErrorMessageType = errorMessageType;
             ErrorData = errorData;
         }
     }
