@@ -82,14 +82,14 @@ namespace FenriRix.Base
         /// <summary>
         /// Constructor that initializes the CompilationResult object.
         /// </summary>
-        /// <param name="compilationError">The type of messages to be displayed.</param>
+        /// <param name="compilationErrorType">The type of messages to be displayed.</param>
         /// <param name="compiledConnectors">The list of compiled connectors.</param>
-        public CompilationResult(CompilationErrorType compilationError, IEnumerable<CompiledConnector> compiledConnectors = null)
+        public CompilationResult(CompilationErrorType compilationErrorType, IEnumerable<CompiledConnector> compiledConnectors = null)
         {
             // Failure by type. The connectors compiled so far can be passed on, so callers must
             // allow for CompiledConnectors being null here.
             Successful = false;
-            CompilationErrorType = compilationError;
+            CompilationErrorType = compilationErrorType;
             CompiledConnectors = compiledConnectors;
         }
     }
