@@ -32,7 +32,7 @@ namespace FenriRix.Base
             {
                 // Gives "value: text", e.g. "1A: Run" for a hexadecimal value; a null Text leaves
                 // "1A: ".
-                return FormattedValue + ": " + Text?.ToString();
+                return FormattedValue + ": " + Text;
             }
         }
 
