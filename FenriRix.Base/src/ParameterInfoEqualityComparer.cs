@@ -32,7 +32,7 @@ namespace FenriRix.Base
         public int GetHashCode(ParameterInfo obj)
         {
             // Get hash code for the Name field, ignoring case.
-            return obj.Name.ToLowerInvariant().ToCharArray().Select(c => Convert.ToByte(c)).Sum(b => Convert.ToInt32(b) ^ 0x02);
+            return obj.Name.ToLowerInvariant().ToCharArray().Select(c => Convert.ToByte(c)).Sum(b => b ^ 0x02);
         }
     }
 }
