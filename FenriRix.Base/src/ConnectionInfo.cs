@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Net;
 
 namespace FenriRix.Base
@@ -34,7 +33,7 @@ namespace FenriRix.Base
             // A string that does not parse leaves IpAddress at 0 with no error.
             if (IPAddress.TryParse(ipAddress, out var ip))
             {
-                IpAddress = BitConverter.ToUInt32(ip.GetAddressBytes().ToArray(), 0);
+                IpAddress = BitConverter.ToUInt32(ip.GetAddressBytes(), 0);
             }
             // Only the low byte is kept, e.g. 287 becomes 31.
             DeviceNo = Convert.ToByte(deviceNo & 0xFF);
