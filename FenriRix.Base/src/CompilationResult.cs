@@ -9,7 +9,7 @@ namespace FenriRix.Base
     public class CompilationResult
     {
         /// <summary>
-        /// Represents whether the the connection was made or not.
+        /// Represents whether the compilation succeeded or not.
         /// </summary>
         public bool Successful { get; private set; }
 
@@ -39,12 +39,12 @@ namespace FenriRix.Base
         public IEnumerable<CompiledConnection> CompiledConnections { get; private set; }
 
         /// <summary>
-        /// Temporary register to peform the PulseCount Sum operation.
+        /// Temporary register to perform the PulseCount Sum operation.
         /// </summary>
         public IEnumerable<CompiledConnection> TempRegisterConnections { get; private set; }
 
         /// <summary>
-        /// TThe checksum byte array.
+        /// The checksum byte array.
         /// </summary>
         public byte[] CheckSum { get; private set; }
 
@@ -53,7 +53,7 @@ namespace FenriRix.Base
         /// </summary>
         /// <param name="compiledConnectors">The list of connectors to be compiled.</param>
         /// <param name="compiledConnections">The list of connections among the blocks compiled.</param>
-        /// <param name="tempRegisterConnections">Temporary register to peform the PulseCount Sum operation.</param>
+        /// <param name="tempRegisterConnections">Temporary register to perform the PulseCount Sum operation.</param>
         /// <param name="checkSum">The checksum byte array.</param>
         /// <param name="nextRegister">The next available register.</param>
         public CompilationResult(IEnumerable<CompiledConnector> compiledConnectors, IEnumerable<CompiledConnection> compiledConnections, IEnumerable<CompiledConnection> tempRegisterConnections, byte[] checkSum, string nextRegister)

@@ -50,7 +50,7 @@ namespace FenriRix.Base
 		/// <summary>Hidden Flag Indication</summary>
 		public bool IsHidden { get; set; }
 
-		/// <summary>Is an analoug output select parameter</summary>
+		/// <summary>Is an analog output select parameter</summary>
 		public bool IsAnalogOutputParameter { get; set; }
 
         /// <summary>Contains the parameter last set value</summary>        
