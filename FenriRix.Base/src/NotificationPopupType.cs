@@ -99,7 +99,7 @@ namespace FenriRix.Base
         UpdateFileDeleted,
         UnauthorizedFileAccess,
         /// <summary>
-        /// The last of the original members. New members follow it, so the existing numbers stay.
+        /// Later members go after this one, so the numbers of the members above stay.
         /// </summary>
         ExcelExportFailed,
         WiFiNotYetInitialized,
