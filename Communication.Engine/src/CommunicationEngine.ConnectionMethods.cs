@@ -77,8 +77,8 @@ namespace Communication.Engine
                     // "A\GEM.dll".
                     var modelSpecificDrivePath = Path.Combine(Directories.GetAppDriveModelsDirectoryPath(), $"{connectionProperties.DriveSeries} {connectionProperties.Platform}", "GEM.dll");
                     var driveSeriesDrivePath = Path.Combine(Directories.GetAppDriveModelsDirectoryPath(), connectionProperties.DriveSeries, "GEM.dll");
-                    var ezDriveModelPath = File.Exists(modelSpecificDrivePath) ? modelSpecificDrivePath : driveSeriesDrivePath;
-                    var simDllPtr = NativeMethods.LoadLibrary(ezDriveModelPath);
+                    var simulationDllPath = File.Exists(modelSpecificDrivePath) ? modelSpecificDrivePath : driveSeriesDrivePath;
+                    var simDllPtr = NativeMethods.LoadLibrary(simulationDllPath);
                     if (simDllPtr == IntPtr.Zero)
                     {
                         var errorCode = Marshal.GetLastWin32Error().ToString();
