@@ -267,15 +267,15 @@ namespace Communication.Engine
         {
             value = 0;
             byte[] response;
-            int resultInt;
+            int errorCode;
             // A copy is passed by ref, so the wrapper cannot replace the stored connection.
             var driveConnection = DriveConnection;
-            if (!ActiveApiWrapper.ReadRegister(ref driveConnection, register, ConnectionMethod, isConnectionParameter, out response, out resultInt) || resultInt != 0)
+            if (!ActiveApiWrapper.ReadRegister(ref driveConnection, register, ConnectionMethod, isConnectionParameter, out response, out errorCode) || errorCode != 0)
             {
                 // A failed call with result code 0 raises no popup, because HandleCommErrorCode
                 // ignores 0.
                 if (!suppressComErrors)
-                    HandleCommErrorCode(resultInt);
+                    HandleCommErrorCode(errorCode);
                 return false;
             }
 
@@ -299,12 +299,12 @@ namespace Communication.Engine
             foreach (var register in registers)
             {
                 byte[] individualResponse = new byte[0];
-                int resultInt;
+                int errorCode;
                 // Stops at the first failed block. Blocks already read are discarded and
                 // returnData is left with only the earlier bytes.
-                if (!ActiveApiWrapper.ReadRegisters(ref driveConnection, register.Key, ConnectionMethod, register.Value, areConnectionParameters, out response, out resultInt) || resultInt != 0)
+                if (!ActiveApiWrapper.ReadRegisters(ref driveConnection, register.Key, ConnectionMethod, register.Value, areConnectionParameters, out response, out errorCode) || errorCode != 0)
                 {
-                    HandleCommErrorCode(resultInt);
+                    HandleCommErrorCode(errorCode);
                     return false;
                 }
 
@@ -322,11 +322,11 @@ namespace Communication.Engine
         {
             value = 0;
             byte[] response;
-            int resultInt;
+            int errorCode;
             var driveConnection = DriveConnection;
-            if (!ActiveApiWrapper.ReadRegister(ref driveConnection, parameter.RegisterNumber, ConnectionMethod, isConnectionParameter, out response, out resultInt) || resultInt != 0)
+            if (!ActiveApiWrapper.ReadRegister(ref driveConnection, parameter.RegisterNumber, ConnectionMethod, isConnectionParameter, out response, out errorCode) || errorCode != 0)
             {
-                HandleCommErrorCode(resultInt);
+                HandleCommErrorCode(errorCode);
                 return false;
             }
 
@@ -336,15 +336,15 @@ namespace Communication.Engine
 
         public bool SetRegisterValue(int register, bool isConnectionParameter, ushort value)
         {
-            int resultInt;
+            int errorCode;
             var driveConnection = DriveConnection;
-            var success = ActiveApiWrapper.WriteRegister(ref driveConnection, register, ConnectionMethod, isConnectionParameter, value, out resultInt);
-            if (!success || resultInt != 0)
+            var success = ActiveApiWrapper.WriteRegister(ref driveConnection, register, ConnectionMethod, isConnectionParameter, value, out errorCode);
+            if (!success || errorCode != 0)
             {
-                HandleCommErrorCode(resultInt);
+                HandleCommErrorCode(errorCode);
             }
 
-            return success && resultInt == 0;
+            return success && errorCode == 0;
         }
 
         public bool SetContinuousRegisterValues(int register, bool areConnectionParameters, byte[] data)
@@ -358,16 +358,16 @@ namespace Communication.Engine
 
             foreach (var individualRegister in registers)
             {
-                int resultInt;
+                int errorCode;
                 // Each block takes the next Value*2 bytes. The start index advances by the same
                 // amount, so the blocks cover data in order.
                 var individualData = new byte[individualRegister.Value * 2];
                 Array.Copy(data, dataStartIndex, individualData, 0, individualRegister.Value * 2);
                 dataStartIndex += (int) individualRegister.Value * 2;
                 // Blocks before a failed one stay written on the drive.
-                if (!ActiveApiWrapper.WriteRegisters(ref driveConnection, individualRegister.Key, ConnectionMethod, areConnectionParameters, individualData, out resultInt) || resultInt != 0)
+                if (!ActiveApiWrapper.WriteRegisters(ref driveConnection, individualRegister.Key, ConnectionMethod, areConnectionParameters, individualData, out errorCode) || errorCode != 0)
                 {
-                    HandleCommErrorCode(resultInt);
+                    HandleCommErrorCode(errorCode);
                     return false;
                 }
             }
@@ -377,12 +377,12 @@ namespace Communication.Engine
 
         public bool SetParameterValue(IParameter parameter, bool isConnectionParameter, ushort value)
         {
-            int resultInt;
+            int errorCode;
             var driveConnection = DriveConnection;
-            var success = ActiveApiWrapper.WriteRegister(ref driveConnection, parameter.RegisterNumber, ConnectionMethod, isConnectionParameter, value, out resultInt);
-            if (!success || resultInt != 0)
+            var success = ActiveApiWrapper.WriteRegister(ref driveConnection, parameter.RegisterNumber, ConnectionMethod, isConnectionParameter, value, out errorCode);
+            if (!success || errorCode != 0)
             {
-                HandleCommErrorCode(resultInt);
+                HandleCommErrorCode(errorCode);
                 return false;
             }
 
