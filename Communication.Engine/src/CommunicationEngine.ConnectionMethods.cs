@@ -512,9 +512,9 @@ namespace Communication.Engine
         {
             // Bytes arrive high byte first and are reversed for BitConverter. For example, count 2
             // with 0x12 0x34 gives 0x1234. With count 1 that single byte is returned.
-            var intResponse = (int) response[2];
-            var responseArray = new byte[intResponse];
-            for (int i = 0; i < intResponse; i++)
+            var byteCount = (int) response[2];
+            var responseArray = new byte[byteCount];
+            for (int i = 0; i < byteCount; i++)
             {
                 responseArray[i] = response[3 + i];
             }
