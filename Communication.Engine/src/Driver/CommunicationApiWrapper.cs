@@ -249,7 +249,7 @@ namespace Communication.Engine.Driver
         {
             var deviceListNo = 0;
             var port_com = 0;
-            var portNo = 0;
+            var socketPort = 0;
             var port_ip = "0";
             var ListNoBitArray = Enumerable.Repeat(0, CMSERVER_MAX_DEVICES).ToArray();
 
@@ -279,7 +279,7 @@ namespace Communication.Engine.Driver
                                 }
                                 else if (reader.Name.Equals("SocketPort"))
                                 {
-                                    portNo = reader.ReadElementContentAsInt();
+                                    socketPort = reader.ReadElementContentAsInt();
                                 }
                                 else if (reader.LocalName == "DeviceListNo")
                                 {
@@ -298,7 +298,7 @@ namespace Communication.Engine.Driver
                                         return tempListNo;
                                     }
 
-                                    if (port_ip == ipAddress && TCP_SOCKETPORT == portNo)
+                                    if (port_ip == ipAddress && TCP_SOCKETPORT == socketPort)
                                     {
                                         reader.Close();
                                         return tempListNo;
