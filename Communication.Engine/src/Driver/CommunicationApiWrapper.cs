@@ -161,13 +161,13 @@ namespace Communication.Engine.Driver
                 var CmGetLogicalPortSetting_ptr = GetUnmanagedDelegate<CmGetLogicalPortSetting>();
                 // Asks the native library to write the current port settings to PortInfo.xml; -1
                 // appears to request all ports. The file is only scanned if this call succeeds.
-                var _flag = CmGetLogicalPortSetting_ptr(Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), new IntPtr(-1)) != 0;
+                var portSettingsRead = CmGetLogicalPortSetting_ptr(Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), new IntPtr(-1)) != 0;
 
                 using (var reader = XmlReader.Create(Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml")))
                 {
                     // A null result from ReadToDescendant does not compare equal to true, so a
                     // file with no LogicalPort element skips the loop.
-                    if (_flag && reader?.ReadToDescendant("LogicalPort") == true)
+                    if (portSettingsRead && reader?.ReadToDescendant("LogicalPort") == true)
                     {
                         do
                         {
@@ -256,11 +256,11 @@ namespace Communication.Engine.Driver
             try
             {
                 var CmGetLogicalPortSetting_ptr = GetUnmanagedDelegate<CmGetLogicalPortSetting>();
-                var _flag = CmGetLogicalPortSetting_ptr(Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), new IntPtr(-1)) != 0;
+                var portSettingsRead = CmGetLogicalPortSetting_ptr(Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), new IntPtr(-1)) != 0;
 
                 using (var reader = XmlReader.Create(Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml")))
                 {
-                    if (_flag)
+                    if (portSettingsRead)
                     {
 
                         while (reader.Read())
@@ -344,11 +344,11 @@ namespace Communication.Engine.Driver
             try
             {
                 var CmGetLogicalPortSetting_ptr = GetUnmanagedDelegate<CmGetLogicalPortSetting>();
-                var _flag = CmGetLogicalPortSetting_ptr(Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), new IntPtr(-1)) != 0;
+                var portSettingsRead = CmGetLogicalPortSetting_ptr(Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), new IntPtr(-1)) != 0;
 
                 using (var reader = XmlReader.Create(Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml")))
                 {
-                    if (_flag)
+                    if (portSettingsRead)
                     {
                         while (reader.Read())
                         {
@@ -539,16 +539,16 @@ namespace Communication.Engine.Driver
 
             var CmSetLogicalPortSetting_ptr = GetUnmanagedDelegate<CmSetLogicalPortSetting>();
 
-            var _flag = CmSetLogicalPortSetting_ptr
+            var portSettingsSet = CmSetLogicalPortSetting_ptr
                 (Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), ptrOutMsg) != 0;
 
-            if (!_flag)
+            if (!portSettingsSet)
             {
-                _flag = CmSetLogicalPortSetting_ptr
+                portSettingsSet = CmSetLogicalPortSetting_ptr
                     (Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), ptrOutMsg) != 0;
             }
 
-            return _flag;
+            return portSettingsSet;
         }
 
         public bool RemoveLogicalPorts(IEnumerable<int> portDeleteList)
