@@ -513,7 +513,7 @@ namespace Communication.Engine.Driver
         /// </summary>
         public bool UpdateLogicalPorts(LocalConnectionSettings settings, int logicalPortNo)
         {
-            IntPtr ptrOutMsg = new IntPtr(logicalPortNo);
+            IntPtr logicalPortNoPtr = new IntPtr(logicalPortNo);
 
             XmlSerializer serializer = new XmlSerializer(typeof(LocalConnectionSettings));
 
@@ -540,12 +540,12 @@ namespace Communication.Engine.Driver
             var CmSetLogicalPortSetting_ptr = GetUnmanagedDelegate<CmSetLogicalPortSetting>();
 
             var portSettingsSet = CmSetLogicalPortSetting_ptr
-                (Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), ptrOutMsg) != 0;
+                (Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), logicalPortNoPtr) != 0;
 
             if (!portSettingsSet)
             {
                 portSettingsSet = CmSetLogicalPortSetting_ptr
-                    (Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), ptrOutMsg) != 0;
+                    (Path.Combine(Directories.GetAppDataDirectoryPath(), "PortInfo.xml"), logicalPortNoPtr) != 0;
             }
 
             return portSettingsSet;
