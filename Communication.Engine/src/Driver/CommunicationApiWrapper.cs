@@ -697,18 +697,18 @@ namespace Communication.Engine.Driver
                 var userMessageReq = new CmUserMessageReq();
                 var userMessageAns = new CmUserMessageAns();
 
-                var sizeToBuilder = 0;
+                var sendBufferSize = 0;
 
                 var header = new byte[4];
                 // The CRC is only appended to serial frames; TCP frames carry a header instead.
                 var crcBuffer = CRC16Calculator.calculate(message);
 
                 if (IsTcpLogicalPort(connMethod))
-                    sizeToBuilder = header.Length + 2 + message.Length;
+                    sendBufferSize = header.Length + 2 + message.Length;
                 else
-                    sizeToBuilder = message.Length + crcBuffer.Length;
+                    sendBufferSize = message.Length + crcBuffer.Length;
 
-                var sendBuffer = new byte[sizeToBuilder];
+                var sendBuffer = new byte[sendBufferSize];
 
                 if (IsTcpLogicalPort(connMethod))
                 {
