@@ -251,7 +251,7 @@ namespace Communication.Engine.Driver
             var port_com = 0;
             var socketPort = 0;
             var port_ip = "0";
-            var ListNoBitArray = Enumerable.Repeat(0, CMSERVER_MAX_DEVICES).ToArray();
+            var usedDeviceListNumbers = Enumerable.Repeat(0, CMSERVER_MAX_DEVICES).ToArray();
 
             try
             {
@@ -287,7 +287,7 @@ namespace Communication.Engine.Driver
                                     // A DeviceListNo outside 1..16 throws
                                     // IndexOutOfRangeException, which the catch turns into a
                                     // return of 0.
-                                    ListNoBitArray[tempListNo - 1] = tempListNo;
+                                    usedDeviceListNumbers[tempListNo - 1] = tempListNo;
 
                                     // port_com keeps its value from an earlier port until another
                                     // COM element is read, so a later Ethernet entry can still
@@ -310,7 +310,7 @@ namespace Communication.Engine.Driver
                     }
 
                     for (var i = 0; i < CMSERVER_MAX_DEVICES; i++)
-                        if (ListNoBitArray[i] == 0)
+                        if (usedDeviceListNumbers[i] == 0)
                         {
                             deviceListNo = i + 1;
 
@@ -339,7 +339,7 @@ namespace Communication.Engine.Driver
             var portNo = 0;
             int socketPort = 0;
             var port_ip = "0";
-            var ListNoBitArray = Enumerable.Repeat(0, CMSERVER_MAX_DEVICES).ToArray();
+            var usedPortNumbers = Enumerable.Repeat(0, CMSERVER_MAX_DEVICES).ToArray();
 
             try
             {
@@ -364,7 +364,7 @@ namespace Communication.Engine.Driver
                                         portNo = int.TryParse(reader.Value, out var number) ? number : 0;
                                         // A missing or unparsable No gives 0, and indexing slot -1
                                         // throws; the catch then returns that 0.
-                                        ListNoBitArray[portNo - 1] = portNo;
+                                        usedPortNumbers[portNo - 1] = portNo;
                                     }
                                 }
                             }
@@ -412,7 +412,7 @@ namespace Communication.Engine.Driver
                     case ConnectionMethod.TCP:
                         for (var i = 0; i < CMSERVER_TCP_MAX_PORT_NUMBER; i++)
                         {
-                            if (ListNoBitArray[i] == 0)
+                            if (usedPortNumbers[i] == 0)
                             {
                                 portNo = i + 1;
                                 break;
@@ -422,7 +422,7 @@ namespace Communication.Engine.Driver
                     case ConnectionMethod.RS485:
                         for (var i = CMSERVER_TCP_MAX_PORT_NUMBER; i < CMSERVER_SERIAL_MAX_PORT_NUMBER; i++)
                         {
-                            if (ListNoBitArray[i] == 0)
+                            if (usedPortNumbers[i] == 0)
                             {
                                 portNo = i + 1;
                                 break;
