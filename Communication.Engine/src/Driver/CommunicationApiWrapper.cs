@@ -572,8 +572,7 @@ namespace Communication.Engine.Driver
             // The unmanaged copy of the settings is needed only for the duration of CmPortOpen and
             // is freed below.
             var driveConnParamStructPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(ConnectionParametersStruct)));
-            var connectionToretrieve = driveConnectionSettings.ToStruct();
-            Marshal.StructureToPtr(connectionToretrieve, driveConnParamStructPtr, false);
+            Marshal.StructureToPtr(driveConnectionSettings.ToStruct(), driveConnParamStructPtr, false);
 
             var CmPortOpen_ptr = GetUnmanagedDelegate<CmPortOpen>();
 
