@@ -107,9 +107,7 @@ namespace Update.Engine
             }
 
             // use the web server assigned file name
-            DownloadInformation downloadInfo = await QueryWebServer<DownloadInformation>(null, HttpMethod.Post, $"download/{cust}/{applicationGuid}", useBetaVersion).ConfigureAwait(false);
-
-            this.downloadInfo = downloadInfo;
+            this.downloadInfo = await QueryWebServer<DownloadInformation>(null, HttpMethod.Post, $"download/{cust}/{applicationGuid}", useBetaVersion).ConfigureAwait(false);
 
             if (this.downloadInfo != null)
             {
