@@ -235,8 +235,7 @@ namespace Update.Engine
             }
             else
             {
-                var currentTime = DateTime.Now;
-                var timeSpan    = currentTime - DownloadStartTime;
+                var timeSpan = DateTime.Now - DownloadStartTime;
 
                 // Update after an interval of time
                 if (1d < timeSpan.TotalSeconds)
