@@ -156,7 +156,7 @@ namespace Update.Engine
                     Directory.CreateDirectory(directory);
                 }
 
-                // This call to is to retrieve the MD5 hash (as FileUtilities.VerifyInstaller computes it) for the latest installer from the webserver
+                // This call is to retrieve the MD5 hash (as FileUtilities.VerifyInstaller computes it) for the latest installer from the webserver
                 // This hash will be used to verify that we get a good download
                 byte[] installerHash = await QueryWebServer<byte[]>(null, HttpMethod.Post, "verify", useBetaVersion).ConfigureAwait(false);
 
