@@ -35,22 +35,22 @@ namespace FenriRix.CustomControls
         /// </summary>
         private static void OnConnectorsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            BaseBlockShape s = d as BaseBlockShape;
-            IEnumerable<ConnectorProxy> st = e.NewValue as IEnumerable<ConnectorProxy>;
+            BaseBlockShape shape = d as BaseBlockShape;
+            IEnumerable<ConnectorProxy> connectors = e.NewValue as IEnumerable<ConnectorProxy>;
 
-            if (s != null && st != null)
+            if (shape != null && connectors != null)
             {
                 // Clear first so reassigning the list replaces the ports instead of adding
                 // duplicates.
-                s.Connectors.Clear();
+                shape.Connectors.Clear();
                 // Every connector gets the larger of the vertical-side and horizontal-side port
                 // counts; for example 3 top/bottom and 5 left/right gives 5 on each.
-                int maxConnectorCount = Math.Max(st.Count(c => c.Type == PortType.Bottom || c.Type == PortType.Top),
-                    st.Count(c => c.Type == PortType.Right || c.Type == PortType.Left));
+                int maxConnectorCount = Math.Max(connectors.Count(c => c.Type == PortType.Bottom || c.Type == PortType.Top),
+                    connectors.Count(c => c.Type == PortType.Right || c.Type == PortType.Left));
 
-                foreach (var conn in st)
+                foreach (var conn in connectors)
                 {
-                    s.Connectors.Add(new BlockConnector
+                    shape.Connectors.Add(new BlockConnector
                     {
                         Name = conn.Name,
                         Offset = conn.Position,
