@@ -134,7 +134,7 @@ namespace FenriRix.CustomControls
                 {
                     Point point = route.Points[i];
                     Point nextPoint = route.Points[i + 1];
-                    bool isCornerPoint = false;
+                    bool movedToMiddle = false;
 
                     if (i > 0)
                     {
@@ -143,17 +143,17 @@ namespace FenriRix.CustomControls
                         // line is moved to their midpoint, so bends sit halfway.
                         if (Math.Abs(prevPoint.X - point.X) < double.Epsilon && Math.Abs(point.X - nextPoint.X) < double.Epsilon)
                         {
-                            isCornerPoint = true;
+                            movedToMiddle = true;
                             route.Points[i] = new Point(point.X, Middle(prevPoint.Y, nextPoint.Y));
                         }
                         else if (Math.Abs(prevPoint.Y - point.Y) < double.Epsilon && Math.Abs(point.Y - nextPoint.Y) < double.Epsilon)
                         {
-                            isCornerPoint = true;
+                            movedToMiddle = true;
                             route.Points[i] = new Point(Middle(prevPoint.X, nextPoint.X), point.Y);
                         }
                     }
 
-                    if (!isCornerPoint)
+                    if (!movedToMiddle)
                     {
                         if (Math.Abs(point.X - nextPoint.X) < double.Epsilon)
                         {
