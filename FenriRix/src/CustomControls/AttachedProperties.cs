@@ -280,11 +280,11 @@ namespace FenriRix.CustomControls
                     var modifiedMidPointY1Value = source.Y;
                     var modifiedMidPointY2Value = target.Y;
 
-                    // Despite the name this is true when the source is lower on screen; y4 is then
-                    // the vertical midpoint of source and target.
-                    bool sourceLessThanTarget = modifiedMidPointY1Value > modifiedMidPointY2Value;
+                    // True when the source is lower on screen; y4 is the vertical midpoint of
+                    // source and target.
+                    bool sourceBelowTarget = modifiedMidPointY1Value > modifiedMidPointY2Value;
                     var y3 = modifiedMidPointY1Value;
-                    var y4 = Math.Abs(modifiedMidPointY1Value - modifiedMidPointY2Value) / 2 + (sourceLessThanTarget ? modifiedMidPointY2Value : modifiedMidPointY1Value);
+                    var y4 = Math.Abs(modifiedMidPointY1Value - modifiedMidPointY2Value) / 2 + (sourceBelowTarget ? modifiedMidPointY2Value : modifiedMidPointY1Value);
                     var y5 = modifiedMidPointY2Value;
 
                     var mod1 = new Point(modifiedMidPointXValue, y3);
