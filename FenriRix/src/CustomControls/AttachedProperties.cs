@@ -314,13 +314,13 @@ namespace FenriRix.CustomControls
         {
             // Orders the endpoints so first holds the smaller coordinates, assuming the segment is
             // horizontal or vertical.
-            var sourceLessThanTarget = start.X > end.X || start.Y > end.Y;
+            var startAfterEnd = start.X > end.X || start.Y > end.Y;
 
-            var first = sourceLessThanTarget
+            var first = startAfterEnd
                 ? new Point(end.X, end.Y)
                 : new Point(start.X, start.Y);
 
-            var second = sourceLessThanTarget
+            var second = startAfterEnd
                 ? new Point(start.X, start.Y)
                 : new Point(end.X, end.Y);
 
@@ -332,24 +332,24 @@ namespace FenriRix.CustomControls
                 {
                     var shapeLocation = shape.Bounds;
 
-                    var sourceLessThanTarget2 = shapeLocation.Bottom > shapeLocation.Top;
-                    var sourceLessThanTarget3 = shapeLocation.Left > shapeLocation.Right;
+                    var bottomGreaterThanTop = shapeLocation.Bottom > shapeLocation.Top;
+                    var leftGreaterThanRight = shapeLocation.Left > shapeLocation.Right;
 
-                    // first2 holds the shape's vertical span as (larger, smaller) and first3 its
-                    // horizontal span as (smaller, larger).
-                    var first2 = sourceLessThanTarget2
+                    // verticalSpan holds the shape's top and bottom as (larger, smaller) and
+                    // horizontalSpan its left and right as (smaller, larger).
+                    var verticalSpan = bottomGreaterThanTop
                         ? new Point(shapeLocation.Bottom, shapeLocation.Top)
                         : new Point(shapeLocation.Top, shapeLocation.Bottom);
 
-                    var first3 = sourceLessThanTarget3
+                    var horizontalSpan = leftGreaterThanRight
                         ? new Point(shapeLocation.Right, shapeLocation.Left)
                         : new Point(shapeLocation.Left, shapeLocation.Right);
 
                     // Horizontal case: an endpoint lies strictly within the shape's height, and
                     // the segment crosses its left or right edge.
-                    if ((first.Y < first2.X && first.Y > first2.Y) || (second.Y < first2.X && second.Y > first2.Y))
+                    if ((first.Y < verticalSpan.X && first.Y > verticalSpan.Y) || (second.Y < verticalSpan.X && second.Y > verticalSpan.Y))
                     {
-                        if (first.X < first3.X && second.X > first3.X || first.X < first3.Y && second.X > first3.Y)
+                        if (first.X < horizontalSpan.X && second.X > horizontalSpan.X || first.X < horizontalSpan.Y && second.X > horizontalSpan.Y)
                         {
                             return true;
                         }
@@ -357,9 +357,9 @@ namespace FenriRix.CustomControls
 
                     // Vertical case: an endpoint lies strictly within the shape's width, and the
                     // segment crosses its top or bottom edge.
-                    if ((first.X > first3.X && first.X < first3.Y) || (second.X > first3.X && second.X < first3.Y))
+                    if ((first.X > horizontalSpan.X && first.X < horizontalSpan.Y) || (second.X > horizontalSpan.X && second.X < horizontalSpan.Y))
                     {
-                        if (first.Y < first2.Y && second.Y > first2.Y || first.Y < first2.X && second.Y > first2.X)
+                        if (first.Y < verticalSpan.Y && second.Y > verticalSpan.Y || first.Y < verticalSpan.X && second.Y > verticalSpan.X)
                         {
                             return true;
                         }
