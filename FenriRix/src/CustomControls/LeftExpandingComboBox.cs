@@ -10,10 +10,10 @@ namespace FenriRix.CustomControls
         {
             base.OnApplyTemplate();
 
-            var Popup = (Popup)Template.FindName("PART_Popup", this);
+            var popup = (Popup)Template.FindName("PART_Popup", this);
             // Custom placement makes WPF ask the callback below where the popup goes.
-            Popup.Placement = PlacementMode.Custom;
-            Popup.CustomPopupPlacementCallback += (popupSize, targetSize, offset) => new[] 
+            popup.Placement = PlacementMode.Custom;
+            popup.CustomPopupPlacementCallback += (popupSize, targetSize, offset) => new[] 
                                                                                       {
                                                                                           new CustomPopupPlacement
                                                                                               {
