@@ -39,7 +39,7 @@ namespace FenriRix.CustomControls
             {
                 textBox.KeyDown += textBox_KeyDown;
                 textBox.LostFocus += textBox_LostFocus;
-                this.MouseDoubleClick += EditableButton_MouseDoubleClick;
+                this.MouseDoubleClick += TabButton_MouseDoubleClick;
             }
 
         }
@@ -77,7 +77,7 @@ namespace FenriRix.CustomControls
             IsInEditMode = false;
         }
 
-        private void EditableButton_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void TabButton_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
