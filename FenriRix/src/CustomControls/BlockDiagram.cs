@@ -1180,12 +1180,12 @@ namespace FenriRix.CustomControls
         private bool IsConnectionLimitReached()
         {
             ProgrammingViewModel programmingVM = this.ParentOfType<UserControl>()?.DataContext as ProgrammingViewModel;
-            int? numChains = programmingVM?.NumConnections;
+            int? numConnections = programmingVM?.NumConnections;
             int? maxAllowed = programmingVM?.MaxAllowedConnections;
             // A nullable comparison with a null operand is false, so a missing view model or
             // missing values never block a connection. Example: 10 connections with a maximum of
             // 10 blocks any new link.
-            return numChains >= maxAllowed && numChains.HasValue && maxAllowed.HasValue;
+            return numConnections >= maxAllowed && numConnections.HasValue && maxAllowed.HasValue;
         }
 
         private bool selectedItemsDuplicated;
