@@ -1118,10 +1118,10 @@ namespace FenriRix.CustomControls
                 StackConnectionCommand command = new StackConnectionCommand("addConnectionCommand", redoExecute,
                     undoExecute, null, blockLink);
                 this.UndoRedoService.ExecuteCommand(command);
-                BlockConnection connection2 = e.Connection as BlockConnection;
-                if (connection2 != null)
+                BlockConnection manipulatedConnection = e.Connection as BlockConnection;
+                if (manipulatedConnection != null)
                 {
-                    connection2.ModifyMidPointEnabled = true;
+                    manipulatedConnection.ModifyMidPointEnabled = true;
                 }
             }
         }
