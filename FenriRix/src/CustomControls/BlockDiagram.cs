@@ -984,7 +984,7 @@ namespace FenriRix.CustomControls
                 // result, its target connector acts as the fixed end.
                 if (selectedLink != null && sourceConnector == null)
                 {
-                    IConnection connection = this.Connections.FirstOrDefault(c => c.Content is BlockLinkModel && c.Content == (BlockLinkModel)selectedLink);
+                    IConnection connection = this.Connections.FirstOrDefault(c => c.Content is BlockLinkModel && c.Content == selectedLink);
 
                     if (connection!=null)
                     {
