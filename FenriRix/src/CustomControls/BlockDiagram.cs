@@ -641,7 +641,7 @@ namespace FenriRix.CustomControls
 
             if (e.Items != null)
             {
-                // Duplicate the items here, then move them to the orginal position with modified midpoints 
+                // Duplicate the items here, then move them to the original position with modified midpoints 
                 if (Keyboard.IsKeyDown(Key.LeftCtrl))
                 {
 
@@ -912,7 +912,7 @@ namespace FenriRix.CustomControls
         {
             this.routingService.IsManipulation = false;
 
-            // Check if the has changed midpoints.
+            // Check whether the midpoints have changed.
             if (e.ManipulationStatus == ManipulationStatus.ManipulationCompleted &&
                 e.ManipulationPoint.Type == ManipulationPointType.Translate && this.points.Count == 3)
             {

@@ -317,7 +317,7 @@ namespace FenriRix.CustomControls
             {
                 _SyncedUserComment = value;
 
-                //Set the comment to the other block its paired to (if has one)
+                //Set the comment to the other block it is paired to (if it has one)
                 if (this is SubroutineTemplateBlock)
                 {
                     var subBlock = (SubroutineTemplateBlock) this;

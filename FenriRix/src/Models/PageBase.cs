@@ -255,7 +255,7 @@ namespace FenriRix.Models
             {
                 if (link.Target == null)
                 {
-                    //This is an output block.Return connected to false
+                    //This is an output block. Return connected to false
                     return false;
                 }
                 if (this.IsOperationBlock(link.Target))
@@ -269,7 +269,7 @@ namespace FenriRix.Models
             {
                 if (link.Source == null)
                 {
-                    //This is an input block.Return connected to false
+                    //This is an input block. Return connected to false
                     return false;
                 }
                 if (this.IsOperationBlock(link.Source))
