@@ -226,9 +226,9 @@ namespace FenriRix.Models
             searchedLinksList.AddRange(links);
 
             List<BlockModel> chainBlocks = new List<BlockModel>();
-            foreach (BlockModel temp in connectedBlocks)
+            foreach (BlockModel connectedBlock in connectedBlocks)
             {
-                chainBlocks.AddRange(GetBlocksInChain(temp, searchedLinksList));
+                chainBlocks.AddRange(GetBlocksInChain(connectedBlock, searchedLinksList));
             }
             connectedBlocks.AddRange(chainBlocks);
 
