@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace FenriRix.Popups
 {
     /// <summary>
-    /// Interaction logic for ExportPopup.xaml (ExportPopup.xaml.cs holds its view model).
+    /// Interaction logic for ExportPopup.xaml
     /// </summary>
     public partial class ExportPopup : UserControl
     {
