@@ -187,7 +187,7 @@ namespace FenriRix.Popups
 
             // Subscribed on every Initialize and removed in Deinitialize; without that pairing,
             // one Save would run the handler several times.
-            SaveOrLoadSubroutinePage += SaveSubroutineViewModel_SaveOrLoadSubroutinePage;
+            SaveOrLoadSubroutinePage += ImportExportSubroutineViewModel_SaveOrLoadSubroutinePage;
 
             // Errors collected while the prefilled values were set are dropped, so the popup opens
             // with Save depending only on the empty checks.
@@ -199,14 +199,14 @@ namespace FenriRix.Popups
         {
             base.Deinitialize();
 
-            SaveOrLoadSubroutinePage -= SaveSubroutineViewModel_SaveOrLoadSubroutinePage;
+            SaveOrLoadSubroutinePage -= ImportExportSubroutineViewModel_SaveOrLoadSubroutinePage;
         }
 
         /// <summary>
         /// async void because it is an event handler; the save or load runs only after validation,
         /// including a possible overwrite prompt.
         /// </summary>
-        private async void SaveSubroutineViewModel_SaveOrLoadSubroutinePage(object sender, EventArgs e)
+        private async void ImportExportSubroutineViewModel_SaveOrLoadSubroutinePage(object sender, EventArgs e)
         {
             // Import passes no page; for export the active page is passed only if it is a
             // SubroutinePage, otherwise null.
