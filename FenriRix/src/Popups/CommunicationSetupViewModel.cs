@@ -551,11 +551,11 @@ namespace FenriRix.Popups
 
             // Adapters are matched by Id; kept entries are refreshed in place rather than
             // replaced.
-            foreach (NetworkAdapterInfo oldadapter in NetworkAdapters.Where(adapter => adapters.All(a => a.Id != adapter.Id)).ToList())
-                NetworkAdapters.Remove(oldadapter);
+            foreach (NetworkAdapterInfo oldAdapter in NetworkAdapters.Where(adapter => adapters.All(a => a.Id != adapter.Id)).ToList())
+                NetworkAdapters.Remove(oldAdapter);
 
-            foreach (NetworkAdapterInfo cashedAdapter in NetworkAdapters)
-                cashedAdapter.RefreshAddress();
+            foreach (NetworkAdapterInfo cachedAdapter in NetworkAdapters)
+                cachedAdapter.RefreshAddress();
 
             foreach (NetworkAdapterInfo newAdapter in adapters.Where(adapter => NetworkAdapters.All(a => a.Id != adapter.Id)))
                 NetworkAdapters.Add(newAdapter);
