@@ -563,12 +563,12 @@ namespace FenriRix.Popups
 
         private void ScanForNewComPorts()
         {
-            bool first = false;
+            bool scannedOnce = false;
             // The first pass scans at once; after that each pass waits 5000 ms, and the loop ends
             // as soon as stop is set.
-            while (!first || !stop.WaitOne(COM_PORT_SCAN_RATE))    // If the wait returns true this means the handle has been set and we exit.
+            while (!scannedOnce || !stop.WaitOne(COM_PORT_SCAN_RATE))    // If the wait returns true this means the handle has been set and we exit.
             {
-                first = true;
+                scannedOnce = true;
                 List<ComPort> detectedPorts = StaticMethods.GetComPorts();
                 // Evaluated lazily, so ToList below runs the query before ports are added.
                 IEnumerable<ComPort> removedPorts =
