@@ -409,11 +409,11 @@ namespace FenriRix.Popups
         {
             // The command parameter is expected to be this view model; any other object is
             // ignored.
-            var proppertiesViewModel = viewModel as ProjectPropertiesViewModel;
-            if (proppertiesViewModel != null)
+            var propertiesViewModel = viewModel as ProjectPropertiesViewModel;
+            if (propertiesViewModel != null)
             {
-                if (proppertiesViewModel.ProjectInfo.Properties.IsProjectLocked == true)
-                    EventHelper.FireEvent(proppertiesViewModel, proppertiesViewModel.ProjectLocked);
+                if (propertiesViewModel.ProjectInfo.Properties.IsProjectLocked == true)
+                    EventHelper.FireEvent(propertiesViewModel, propertiesViewModel.ProjectLocked);
             }
         }
 
