@@ -747,7 +747,7 @@ namespace FenriRix.Popups
         /// Same as the two-button layout, plus a visible check box whose state the bound command
         /// reads.
         /// </summary>
-        private void TwoButtonPopup(string header, string body, string button1Text, ICommand button1Command, string button2Text, ICommand button2Command, string CheckBoxText)
+        private void TwoButtonPopup(string header, string body, string button1Text, ICommand button1Command, string button2Text, ICommand button2Command, string checkBoxText)
         {
             HeaderText = header;
             BodyText = body;
@@ -763,9 +763,7 @@ namespace FenriRix.Popups
             Button4Visible = false;
 
             CheckBoxVisible = true;
-            // The parameter has the same name as the property, so "this." is needed to assign the
-            // property rather than the parameter.
-            this.CheckBoxText = CheckBoxText;
+            CheckBoxText = checkBoxText;
         }
         
         /// <summary>
