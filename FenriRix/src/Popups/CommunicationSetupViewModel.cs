@@ -582,7 +582,7 @@ namespace FenriRix.Popups
                     .ForEach(p => ComPorts.Add(p));
 
 
-                // Remove previously deteted ports.
+                // Remove previously detected ports.
                 (from p in removedPorts select p).ToList().ForEach(p => ComPorts.Remove(ComPorts.FirstOrDefault(c => c.Number == p.Number)));
 
 

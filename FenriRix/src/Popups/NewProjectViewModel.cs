@@ -129,7 +129,7 @@ namespace FenriRix.Popups
         #region Events
 
         /// <summary>
-        /// Raised to notifiy that the user has submitted the new project wizard
+        /// Raised to notify that the user has submitted the new project wizard
         /// with the included project information
         /// </summary>
         public event EventHandler<ProjectInfo> ProjectInfoCreated;

@@ -153,7 +153,7 @@ namespace FenriRix.Popups
         {
             NotificationPopupType popupType = args.NotificationPopupType;
 
-            // Clear the event subscriptions from the view in preperation to update the method to use.
+            // Clear the event subscriptions from the view in preparation to update the method to use.
             if (NotificationClosed != null)
             {
                 // Removes each delegate one by one so no handler from an earlier notice hears the
