@@ -174,7 +174,6 @@ namespace FenriRix.Popups
                         // visibility flags keep whatever the previous build set.
                         if (args.Data != null)
                         {
-                            // No cast is used, so the Data property already has this type.
                             CustomNotificationPopupData custom = args.Data;
 
                             // The caller picks all texts, but the single button always reports OK.
