@@ -44,7 +44,7 @@ namespace FenriRix.Popups
         private string _AddOrRemoveUserHeaderText;
         private string _AddUserButtonVisibility = "Visible";
         private string _RemoveUserButtonVisibility = "Collapsed";
-        private bool _UserIDEnabled = true;
+        private bool _UserIDReadOnly = true;
 
         #endregion Private Members
 
@@ -98,15 +98,15 @@ namespace FenriRix.Popups
             }
         }
 
-        public bool UserIDEnabled
+        public bool UserIDReadOnly
         {
             get
             {
-                return _UserIDEnabled;
+                return _UserIDReadOnly;
             }
             set
             {
-                SetProperty(ref _UserIDEnabled, value);
+                SetProperty(ref _UserIDReadOnly, value);
             }
         }
 
@@ -159,7 +159,7 @@ namespace FenriRix.Popups
                 this.AddUserButtonVisibility = "Collapsed";
                 this.RemoveUserButtonVisibility = "Visible";
                 this.UserID = Session.UserToRemove;
-                this.UserIDEnabled = true;
+                this.UserIDReadOnly = true;
                 this.AddOrRemoveUserHeaderText = CultureManager.GetLocalizedString("User_RemoveHeader");
             }
             else
@@ -168,7 +168,7 @@ namespace FenriRix.Popups
                 this.RemoveUserButtonVisibility = "Collapsed";
                 // Add mode starts with an empty ID and shows only the add button.
                 this.UserID = "";
-                this.UserIDEnabled = false;
+                this.UserIDReadOnly = false;
                 AddOrRemoveUserHeaderText = CultureManager.GetLocalizedString("User_AddHeader");
             }
         }
