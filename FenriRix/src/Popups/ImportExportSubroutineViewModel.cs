@@ -230,7 +230,7 @@ namespace FenriRix.Popups
                 // On import, Directory holds the full path of the chosen file, not a folder (see
                 // BrowseForDirectory), so File.Exists is the check that fits.
                 if (IsExportCommand)
-                    fullPath = Path.Combine(Directory, FileName + ".ydwzs");
+                    fullPath = Path.Combine(Directory, FileName + FileManager.SUBROUTINE_FILE_EXTENSION);
                 else
                     directoryIsInvalid = !File.Exists(Directory);
             }
@@ -299,7 +299,7 @@ namespace FenriRix.Popups
 
                 var dialog = new Microsoft.Win32.OpenFileDialog()
                 {
-                    Filter = "DWEZ files (*.ydwzs)|*.ydwzs",
+                    Filter = FileManager.SUBROUTINE_FILE_TYPE_FILTER,
                     CheckPathExists = true,
                     CheckFileExists = true,
                     Multiselect = false,

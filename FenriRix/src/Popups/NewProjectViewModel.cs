@@ -238,7 +238,7 @@ namespace FenriRix.Popups
             {
                 // Path.Combine throws ArgumentException for illegal path characters; that case is
                 // reported as a name format error together with invalid file name characters.
-                filePath = Path.Combine(ProjectInfo.Directory, ProjectInfo.Name + ".ydwz");
+                filePath = Path.Combine(ProjectInfo.Directory, ProjectInfo.Name + FileManager.FILE_EXTENSION);
             }
             catch (ArgumentException)
             {

@@ -387,7 +387,7 @@ namespace FenriRix.Popups
             {
                 // Only run to catch the ArgumentException thrown for illegal path characters; the
                 // combined path itself is not kept.
-                Path.Combine(this.ProjectInfo.Directory, $"{this.ProjectInfo.Name}.ydwz");
+                Path.Combine(this.ProjectInfo.Directory, $"{this.ProjectInfo.Name}{FileManager.FILE_EXTENSION}");
             }
             catch (ArgumentException)
             {
