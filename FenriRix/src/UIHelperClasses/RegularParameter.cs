@@ -269,8 +269,8 @@ namespace FenriRix.UIHelperClasses
 				}
 				case ValueDisplayType.DecimalPointSignedValue:
 				{
-					var result2 = (double)value / Math.Pow(10.0, DecimalPlace);
-					return result2.ToString(string.Format("F" + DecimalPlace, new object[0]));
+					var result = (double)value / Math.Pow(10.0, DecimalPlace);
+					return result.ToString(string.Format("F" + DecimalPlace, new object[0]));
 				}
 				case ValueDisplayType.HexLiteral:
 					// Hex is shown with at least four upper-case digits, so 26 shows as "001A".
@@ -301,9 +301,9 @@ namespace FenriRix.UIHelperClasses
 				}
 				case ValueDisplayType.SignedInteger:
 				{
-					if (int.TryParse(value, out var result2))
+					if (int.TryParse(value, out var result))
 					{
-						CurrentValue = result2;
+						CurrentValue = result;
 						IsInputValid = true;
 					}
 					else
@@ -317,59 +317,59 @@ namespace FenriRix.UIHelperClasses
 				{
 					// Negative, unparsable or, once scaled, out of int range input stores 0 and marks
 					// the input invalid.
-					if (decimal.TryParse(value, out var result3) && result3 >= 0.0m
-						&& result3 <= int.MaxValue / (decimal)Math.Pow(10.0, DecimalPlace))
+					if (decimal.TryParse(value, out var result) && result >= 0.0m
+						&& result <= int.MaxValue / (decimal)Math.Pow(10.0, DecimalPlace))
 					{
 						// With DecimalPlace 2, "12.345" becomes 1234.5 and is floored to 1234.
-						result3 *= (decimal)Math.Pow(10.0, DecimalPlace);
+						result *= (decimal)Math.Pow(10.0, DecimalPlace);
 						IsInputValid = true;
 					}
 					else
 					{
-						result3 = default(decimal);
+						result = default(decimal);
 						IsInputValid = false;
 					}
-					if (result3 >= 0m)
+					if (result >= 0m)
 					{
-						CurrentValue = (int)Math.Floor(result3);
+						CurrentValue = (int)Math.Floor(result);
 					}
 					else
 					{
-						CurrentValue = (int)Math.Ceiling(result3);
+						CurrentValue = (int)Math.Ceiling(result);
 					}
 					break;
 				}
 				case ValueDisplayType.DecimalPointSignedValue:
 				{
 					// Input that, once scaled, is out of int range stores 0 and marks the input invalid.
-					if (decimal.TryParse(value, out var result4)
-						&& Math.Abs(result4) <= int.MaxValue / (decimal)Math.Pow(10.0, DecimalPlace))
+					if (decimal.TryParse(value, out var result)
+						&& Math.Abs(result) <= int.MaxValue / (decimal)Math.Pow(10.0, DecimalPlace))
 					{
-						result4 *= (decimal)Math.Pow(10.0, DecimalPlace);
+						result *= (decimal)Math.Pow(10.0, DecimalPlace);
 						IsInputValid = true;
 					}
 					else
 					{
-						result4 = default(decimal);
+						result = default(decimal);
 						IsInputValid = false;
 					}
 					// The value is truncated toward zero: with DecimalPlace 1, "-1.25" becomes
 					// -12.5 and is stored as -12.
-					if (result4 >= 0m)
+					if (result >= 0m)
 					{
-						CurrentValue = (int)Math.Floor(result4);
+						CurrentValue = (int)Math.Floor(result);
 					}
 					else
 					{
-						CurrentValue = (int)Math.Ceiling(result4);
+						CurrentValue = (int)Math.Ceiling(result);
 					}
 					break;
 				}
 				case ValueDisplayType.HexLiteral:
 				{
-					if (int.TryParse(value, System.Globalization.NumberStyles.HexNumber, null, out var result6))
+					if (int.TryParse(value, System.Globalization.NumberStyles.HexNumber, null, out var result))
 					{
-						CurrentValue = result6;
+						CurrentValue = result;
 						IsInputValid = true;
 					}
 					else
@@ -381,9 +381,9 @@ namespace FenriRix.UIHelperClasses
 				}
 				default:
 				{
-					if (uint.TryParse(value, out var result5))
+					if (uint.TryParse(value, out var result))
 					{
-						CurrentValue = (int)result5;
+						CurrentValue = (int)result;
 						IsInputValid = true;
 					}
 					else
