@@ -264,12 +264,12 @@ namespace FenriRix.UIHelperClasses
 				{
 					// The stored integer is scaled down: with DecimalPlace 2, the value 1234 shows
 					// as "12.34".
-					var result = (double)value / Math.Pow(10.0, DecimalPlace);
+					var result = value / Math.Pow(10.0, DecimalPlace);
 					return result.ToString(string.Format("F" + DecimalPlace, new object[0]));
 				}
 				case ValueDisplayType.DecimalPointSignedValue:
 				{
-					var result = (double)value / Math.Pow(10.0, DecimalPlace);
+					var result = value / Math.Pow(10.0, DecimalPlace);
 					return result.ToString(string.Format("F" + DecimalPlace, new object[0]));
 				}
 				case ValueDisplayType.HexLiteral:
