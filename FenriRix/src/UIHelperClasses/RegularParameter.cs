@@ -265,12 +265,12 @@ namespace FenriRix.UIHelperClasses
 					// The stored integer is scaled down: with DecimalPlace 2, the value 1234 shows
 					// as "12.34".
 					var result = value / Math.Pow(10.0, DecimalPlace);
-					return result.ToString(string.Format("F" + DecimalPlace, new object[0]));
+					return result.ToString("F" + DecimalPlace);
 				}
 				case ValueDisplayType.DecimalPointSignedValue:
 				{
 					var result = value / Math.Pow(10.0, DecimalPlace);
-					return result.ToString(string.Format("F" + DecimalPlace, new object[0]));
+					return result.ToString("F" + DecimalPlace);
 				}
 				case ValueDisplayType.HexLiteral:
 					// Hex is shown with at least four upper-case digits, so 26 shows as "001A".
