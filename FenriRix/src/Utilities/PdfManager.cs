@@ -99,21 +99,21 @@ namespace FenriRix.Utilities
                     // Correct image size so it fits into a page
                     bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
 
-                    double tempWidth = section.PageSize.Width - (section.PageMargin.Left + section.PageMargin.Right);
-                    double tempHeight = section.PageSize.Height - (section.PageMargin.Top + section.PageMargin.Bottom) - 75;
+                    double maxWidth = section.PageSize.Width - (section.PageMargin.Left + section.PageMargin.Right);
+                    double maxHeight = section.PageSize.Height - (section.PageMargin.Top + section.PageMargin.Bottom) - 75;
                     System.Windows.Size size = new System.Windows.Size();
 
-                    double newRatio = (1 - (bitmap.Width - tempWidth) / bitmap.Width) * bitmap.Height;
+                    double scaledHeight = (1 - (bitmap.Width - maxWidth) / bitmap.Width) * bitmap.Height;
 
-                    if (bitmap.Width > tempWidth && newRatio < tempHeight)
+                    if (bitmap.Width > maxWidth && scaledHeight < maxHeight)
                     {
-                        size.Width = tempWidth;
-                        size.Height = newRatio;
+                        size.Width = maxWidth;
+                        size.Height = scaledHeight;
                     }
-                    else if (bitmap.Height > tempHeight)
+                    else if (bitmap.Height > maxHeight)
                     {
-                        size.Width = ((1 - (bitmap.Height - tempHeight) / bitmap.Height) * bitmap.Width);
-                        size.Height = tempHeight;
+                        size.Width = ((1 - (bitmap.Height - maxHeight) / bitmap.Height) * bitmap.Width);
+                        size.Height = maxHeight;
                     }
                     else
                     {
