@@ -211,13 +211,13 @@ namespace FenriRix.Utilities
 
             document.Add(root);
 
-            string fileDirectory = directory + "\\" + fileName + SUBROUTINE_FILE_EXTENSION;
-            if (Directory.Exists(fileDirectory))
+            string filePath = directory + "\\" + fileName + SUBROUTINE_FILE_EXTENSION;
+            if (Directory.Exists(filePath))
             {
                 return false;
             }
 
-            using (var stream = GetEncryptedStream(fileDirectory))
+            using (var stream = GetEncryptedStream(filePath))
             {
                 byte[] toBytes = Encoding.Unicode.GetBytes(document.ToString());
                 stream.Write(toBytes, 0, toBytes.Length);
