@@ -143,11 +143,11 @@ namespace FenriRix.Utilities
                 }
             }
 
-            foreach (var blockShape in document.Descendants(BLOCK_CONNECTION_ELEMENT))
+            foreach (var blockConnection in document.Descendants(BLOCK_CONNECTION_ELEMENT))
             {
-                if (int.Parse(blockShape.Attribute(TARGET_PORT_ID_ELEMENT).Value) < 0)
+                if (int.Parse(blockConnection.Attribute(TARGET_PORT_ID_ELEMENT).Value) < 0)
                 {
-                    blockShape.SetAttributeValue(TARGET_PORT_ID_ELEMENT, outputID);
+                    blockConnection.SetAttributeValue(TARGET_PORT_ID_ELEMENT, outputID);
                 }
             }
 
