@@ -14,13 +14,13 @@ namespace FenriRix.Utilities
 		/// Covers threads created later, the current thread, and the localization engine that
 		/// refreshes bound text.
 		/// </summary>
-		public static void ChangeCulture(CultureInfo cultureCode)
+		public static void ChangeCulture(CultureInfo culture)
 		{
-			CultureInfo.DefaultThreadCurrentCulture = cultureCode;
-			CultureInfo.DefaultThreadCurrentUICulture = cultureCode;
-			Thread.CurrentThread.CurrentCulture = cultureCode;
-			Thread.CurrentThread.CurrentUICulture = cultureCode;
-			LocalizeDictionary.Instance.Culture = cultureCode;
+			CultureInfo.DefaultThreadCurrentCulture = culture;
+			CultureInfo.DefaultThreadCurrentUICulture = culture;
+			Thread.CurrentThread.CurrentCulture = culture;
+			Thread.CurrentThread.CurrentUICulture = culture;
+			LocalizeDictionary.Instance.Culture = culture;
 		}
 
 		public static string GetLocalizedString(string resourceKey)
