@@ -142,7 +142,7 @@ namespace FenriRix.Utilities.LegacyFileFormat
 
       uint v;
       Read(out v);
-      return (uint)v;
+      return v;
     }
 
     public List<uint> ReadDwordArray()
