@@ -135,7 +135,7 @@ namespace FenriRix.Utilities.LegacyFileFormat
                             double x = (block.Size.Right + block.Size.Left) / 2.0;
                             double y = Math.Abs((block.Size.Top + block.Size.Bottom) / 2.0);
 
-                            newBlock.Position = new Point((double)x / X_SCALE, (double)y / Y_SCALE);
+                            newBlock.Position = new Point(x / X_SCALE, y / Y_SCALE);
 
                             newBlock.UserComment = block.GetLabel();
 
