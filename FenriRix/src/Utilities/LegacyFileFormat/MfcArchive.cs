@@ -153,9 +153,9 @@ namespace FenriRix.Utilities.LegacyFileFormat
 
       for (int i = 0; i < count; i++)
       {
-        uint _tempInt;
-        Read(out _tempInt);
-        list.Add(_tempInt);
+        uint value;
+        Read(out value);
+        list.Add(value);
       }
 
       return list;
