@@ -20,13 +20,13 @@ namespace FenriRix.ValueConverters
 		/// </summary>
 		public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			PortType _portType = (PortType)values[0];
+			PortType portType = (PortType)values[0];
 			bool isHighlighted = (values[1] as bool?) == true;
 		    if (isHighlighted)
 			{
 				// The highlighted image for each port is the plain file name with a "-highlight"
 				// suffix, so both switches must list the same ports.
-				switch (_portType)
+				switch (portType)
 				{
 					case PortType.MiddleLeft:
 						return new BitmapImage(new Uri(@"../Images/Other/connection-point-1-highlight.png", UriKind.Relative));
@@ -42,7 +42,7 @@ namespace FenriRix.ValueConverters
 			}
 			else
 			{
-				switch (_portType)
+				switch (portType)
 				{
 					case PortType.MiddleLeft:
 						return new BitmapImage(new Uri(@"../Images/Other/connection-point-1.png", UriKind.Relative));
