@@ -353,7 +353,7 @@ namespace FenriRix.Windows
 
 			// Upload Popup
 			ProgrammingViewModel.OpenUploadPopup += ProgrammingViewModel_OpenUploadPopup;
-			UploadViewModel.UploadInitiated += UploadInitiatedViewModelUploadInitiatedStarted;
+			UploadViewModel.UploadInitiated += UploadViewModel_UploadInitiated;
 			UploadViewModel.PopupCloseRequested += PopupViewModel_PopupCloseRequested;
 
 			//--------------------------------------------------------------------
@@ -440,7 +440,7 @@ namespace FenriRix.Windows
 
 			// Upload PopuP
 			ProgrammingViewModel.OpenUploadPopup -= ProgrammingViewModel_OpenUploadPopup;
-			UploadViewModel.UploadInitiated -= UploadInitiatedViewModelUploadInitiatedStarted;
+			UploadViewModel.UploadInitiated -= UploadViewModel_UploadInitiated;
 			UploadViewModel.PopupCloseRequested -= PopupViewModel_PopupCloseRequested;
 
 			// IsPopupActive is false while busy, so a popup left open during busy work is not
@@ -735,7 +735,7 @@ namespace FenriRix.Windows
 			UnsetBusy();
 		}
 
-		private void UploadInitiatedViewModelUploadInitiatedStarted(object sender, KeyValuePair<string, string> decompileFile)
+		private void UploadViewModel_UploadInitiated(object sender, KeyValuePair<string, string> decompileFile)
 		{
 			ChangePopup(null);
 			SetBusy(BusyPopupType.Upload);
