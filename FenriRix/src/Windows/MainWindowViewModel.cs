@@ -310,8 +310,8 @@ namespace FenriRix.Windows
 			ProgrammingViewModel.CheckForUpdatesRequest += RunAutomaticUpdate;
 
 			// Add/Remove User Popover
-			ProgrammingViewModel.OpenRemoveUserPopup += DwezSettingsViewModel_OpenRemoveUsersPopup;
-			ProgrammingViewModel.OpenAddNewUserPopup += DwezSettingsViewModel_OpenAddUsersPopup;
+			ProgrammingViewModel.OpenRemoveUserPopup += ProgrammingViewModel_OpenRemoveUsersPopup;
+			ProgrammingViewModel.OpenAddNewUserPopup += ProgrammingViewModel_OpenAddUsersPopup;
 			AddRemoveUserViewModel.PopupCloseRequested += PopupViewModel_PopupCloseRequested;
 			// This handler is added twice, so it runs twice for one close request; the matching
 			// removal in Deinitialize also appears twice.
@@ -421,8 +421,8 @@ namespace FenriRix.Windows
 			NotificationPopupViewModel.PopupCloseRequested -= PopupViewModel_PopupCloseRequested;
 
 			// Add/Remove User Popover
-			ProgrammingViewModel.OpenRemoveUserPopup -= DwezSettingsViewModel_OpenRemoveUsersPopup;
-			ProgrammingViewModel.OpenAddNewUserPopup -= DwezSettingsViewModel_OpenAddUsersPopup;
+			ProgrammingViewModel.OpenRemoveUserPopup -= ProgrammingViewModel_OpenRemoveUsersPopup;
+			ProgrammingViewModel.OpenAddNewUserPopup -= ProgrammingViewModel_OpenAddUsersPopup;
 			AddRemoveUserViewModel.PopupCloseRequested -= PopupViewModel_PopupCloseRequested;
 			AddRemoveUserViewModel.PopupCloseRequested -= PopupViewModel_PopupCloseRequested;
 
@@ -755,14 +755,14 @@ namespace FenriRix.Windows
 			UnsetBusy();
 		}
 
-		private void DwezSettingsViewModel_OpenAddUsersPopup(object sender, EventArgs e)
+		private void ProgrammingViewModel_OpenAddUsersPopup(object sender, EventArgs e)
 		{
 			// Clearing the user to remove puts the shared popup into add mode.
 			Session.UserToRemove = null;
 			ChangePopup(AddRemoveUserViewModel);
 		}
 
-		private void DwezSettingsViewModel_OpenRemoveUsersPopup(object sender, EventArgs e)
+		private void ProgrammingViewModel_OpenRemoveUsersPopup(object sender, EventArgs e)
 		{
 			ChangePopup(AddRemoveUserViewModel);
 		}
