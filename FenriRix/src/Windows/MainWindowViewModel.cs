@@ -359,17 +359,17 @@ namespace FenriRix.Windows
 			//--------------------------------------------------------------------
 
 			// Initialize the DatabaseEngine, we need to know what databases/platforms exist even without a project.
-			string newPath = Directories.GetAppDriveModelsDirectoryPath();
+			string driveModelsPath = Directories.GetAppDriveModelsDirectoryPath();
 			// Databases and platforms are listed before any project exists, so the new-project
 			// popup has choices right away.
-			Session.DatabaseNames = DatabaseEngine.GetAvailableDatabases(newPath).ToList();
+			Session.DatabaseNames = DatabaseEngine.GetAvailableDatabases(driveModelsPath).ToList();
 			Session.PlatformCollection = DatabaseEngine.GetAvailablePlatforms(Session.DatabaseNames, Directories.GetAppDriveModelsDirectoryPath());
 			if (Session.DatabaseNames.Any())
 			{
-				string dbPath = Session.DatabaseNames.First();
+				string databaseName = Session.DatabaseNames.First();
 				// Initializes and then deinitializes at once on the first database found; nothing
 				// stays open afterwards. An empty list skips this step.
-				DatabaseEngine.Initialize(newPath, dbPath, Session.PlatformCollection.TryGetValue(dbPath, out var platforms) ? platforms?.OrderByDescending(s => Convert.ToInt32(s)).FirstOrDefault() : null);
+				DatabaseEngine.Initialize(driveModelsPath, databaseName, Session.PlatformCollection.TryGetValue(databaseName, out var platforms) ? platforms?.OrderByDescending(s => Convert.ToInt32(s)).FirstOrDefault() : null);
 				DatabaseEngine.Deinitialize();
 			}
 
