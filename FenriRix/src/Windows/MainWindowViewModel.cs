@@ -267,8 +267,8 @@ namespace FenriRix.Windows
 				Settings.Default.Left = SystemParameters.VirtualScreenLeft;
 				// Fallback size of 1366 by 768, placed at the top-left corner of the virtual
 				// screen.
-				Settings.Default.Width = (double)1366;
-				Settings.Default.Height = (double)768;
+				Settings.Default.Width = 1366;
+				Settings.Default.Height = 768;
 				Settings.Default.Save();
 			}
 
