@@ -180,7 +180,7 @@ namespace FenriRix
             ScreenManager.Screens.Where(s => s.DataContext != null).Select(s => s.DataContext).ToList().ForEach(controlSet.Add);
             controlSet.Add(new Session());
 
-            // Add the the output console.
+            // Add the output console.
             controlSet.Add(new OutputConsole());
 
             return controlSet;

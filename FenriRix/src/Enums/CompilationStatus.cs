@@ -6,7 +6,7 @@ namespace FenriRix.Enums
     public enum CompilationStatus
     {
         /// <summary>
-        /// No compilation has ocurred
+        /// No compilation has occurred
         /// </summary>
         Uncompiled,
 

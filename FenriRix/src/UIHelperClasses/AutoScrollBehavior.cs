@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace FenriRix.UIHelperClasses
 {
-	//attachable properties for autoscolling
+	//attachable properties for autoscrolling
 	public static class AutoScrollBehavior
 	{
 		public static readonly DependencyProperty AutoScrollProperty =

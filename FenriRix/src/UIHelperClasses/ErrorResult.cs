@@ -3,7 +3,7 @@ using FenriRix.Models;
 namespace FenriRix.UIHelperClasses
 {
 	/// <summary>
-	/// The page and block are optional, so the two-argument-free form gives an error that has
+	/// The page and block are optional, so the message-only form gives an error that has
 	/// nothing to navigate to.
 	/// </summary>
 	public class ErrorResult : NavigableResult

@@ -438,7 +438,7 @@ namespace FenriRix.Windows
 			// About Popup
 			ProgrammingViewModel.OpenAboutDwezPopup -= ProgrammingViewModel_OpenAboutDwezPopup;
 
-			// Upload PopuP
+			// Upload Popup
 			ProgrammingViewModel.OpenUploadPopup -= ProgrammingViewModel_OpenUploadPopup;
 			UploadViewModel.UploadInitiated -= UploadViewModel_UploadInitiated;
 			UploadViewModel.PopupCloseRequested -= PopupViewModel_PopupCloseRequested;
@@ -1031,7 +1031,7 @@ namespace FenriRix.Windows
 
 		public void RestoreWindowOnDrag(int MouseXLocation, int MouseYLocation)
 		{
-			//move window out of vieww into the app view so can use resize and still move
+			//move window out of view into the app view so can use resize and still move
 			//Buffer is 50 pixels needed so the window doesn't appear when resizing using the window's absolute edge
 			if (MouseXLocation < MainWindow.Left)
 			{
@@ -1045,7 +1045,7 @@ namespace FenriRix.Windows
 				// window.
 				MainWindow.Left = MouseXLocation - MainWindow.Width + 150;
 			}
-			MainWindow.Top = MouseYLocation; //Moves the window back to the y axis (window moves to all the way up)s
+			MainWindow.Top = MouseYLocation; //Moves the window back to the y axis (window moves all the way up)
 		}
 	}
 }
