@@ -615,10 +615,10 @@ namespace FenriRix.Windows
 			// Close Dwez Application if save was successful or dirty
 			if (result) 
 			{
-				var Info = new ProcessStartInfo();
+				var startInfo = new ProcessStartInfo();
 				// Starts the entry assembly again, which is this program.
-				Info.FileName = Assembly.GetEntryAssembly().Location;
-				var process = new Process { StartInfo = Info };
+				startInfo.FileName = Assembly.GetEntryAssembly().Location;
+				var process = new Process { StartInfo = startInfo };
 				process.Start();
 
 				CloseApplication();
