@@ -158,8 +158,7 @@ namespace FenriRix.Utilities
         {
             return XDocument.Parse(serializedDiagram).Descendants(BLOCK_SHAPE_ELEMENT).Select(blockShape =>
             {
-                string value = blockShape.Attribute(BLOCK_ID_ELEMENT).Value;
-                return int.Parse(value);
+                return int.Parse(blockShape.Attribute(BLOCK_ID_ELEMENT).Value);
             }
             ).ToList();
         }
