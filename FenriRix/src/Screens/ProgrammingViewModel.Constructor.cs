@@ -657,7 +657,7 @@ namespace FenriRix.Screens
 
                 // Save the project
                 string fileName = Path.Combine(projectInfo.Directory ?? DefaultDirectory,
-                    projectInfo.Name + ".ydwz");
+                    projectInfo.Name + FileManager.FILE_EXTENSION);
 
                 // If a directory already has the target file name, a warning is shown and nothing
                 // is saved.

@@ -202,7 +202,7 @@ namespace FenriRix.Screens
             }
             // A missing saved file is treated as nothing to compare against. The project is saved
             // and reported unchanged, so this check can write to disk.
-            var projectData = FileManager.Load(Path.Combine(Session?.ProjectInfo?.Directory, Session?.ProjectInfo?.Name + ".ydwz"));
+            var projectData = FileManager.Load(Path.Combine(Session?.ProjectInfo?.Directory, Session?.ProjectInfo?.Name + FileManager.FILE_EXTENSION));
             if(projectData == null)
             {
                 SaveProject();

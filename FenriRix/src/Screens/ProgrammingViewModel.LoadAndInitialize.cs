@@ -57,7 +57,7 @@ namespace FenriRix.Screens
             // Create file open dialog
             var fileDialog = new OpenFileDialog
             {
-                Filter = @"DWEZ projects (*.ydwz,*.ydwp)|*.ydwz;*.ydwp",
+                Filter = FileManager.FILE_TYPE_FILTER,
                 CheckPathExists = true,
                 CheckFileExists = true,
                 Multiselect = false,
@@ -428,7 +428,7 @@ namespace FenriRix.Screens
             {
                 // Only a .ydwz path that exists on the command line is opened at start-up; .ydwp
                 // files are not picked up here.
-                var projectFileFromCMD = Environment.GetCommandLineArgs().FirstOrDefault(c => File.Exists(c) && Path.GetExtension(c) == ".ydwz");
+                var projectFileFromCMD = Environment.GetCommandLineArgs().FirstOrDefault(c => File.Exists(c) && Path.GetExtension(c) == FileManager.FILE_EXTENSION);
                 if (projectFileFromCMD != null)
                 {
                     // The database and platform lists are filled here because

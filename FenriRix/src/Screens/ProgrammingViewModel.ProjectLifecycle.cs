@@ -276,7 +276,7 @@ namespace FenriRix.Screens
             {
                 // Path.Combine is called only to trigger ArgumentException on illegal path
                 // characters; its result is discarded.
-                Path.Combine(projectInfo.Directory, projectInfo.Name + ".ydwz");
+                Path.Combine(projectInfo.Directory, projectInfo.Name + FileManager.FILE_EXTENSION);
             }
             catch (ArgumentException)
             {
@@ -313,7 +313,7 @@ namespace FenriRix.Screens
                  
                 // The path is built from the new directory and name, matching the .ydwz file that
                 // was just saved.
-                ProjectToOpen = Path.Combine(projectInfo?.Directory, projectInfo?.Name + ".ydwz");
+                ProjectToOpen = Path.Combine(projectInfo?.Directory, projectInfo?.Name + FileManager.FILE_EXTENSION);
 
                 //open project
                 LoadProject();

@@ -45,13 +45,13 @@ namespace FenriRix.Utilities
         public static string GetNewProjectName(string directory, string projectName, string driveModel, string platform)
         {
             var newString = platform != null ? $"{projectName} ({driveModel} {platform})" : $"{projectName} ({driveModel})";
-            var fullPath = System.IO.Path.Combine(directory, newString + ".ydwz");
+            var fullPath = System.IO.Path.Combine(directory, newString + FileManager.FILE_EXTENSION);
             string baseNewString = newString;
             int index = 1;
             while (System.IO.File.Exists(fullPath))
             {
                 newString = baseNewString + String.Format(" ({0})", index);
-                fullPath = System.IO.Path.Combine(directory, newString + ".ydwz");
+                fullPath = System.IO.Path.Combine(directory, newString + FileManager.FILE_EXTENSION);
                 index++;
             }
             return newString;
@@ -60,13 +60,13 @@ namespace FenriRix.Utilities
         public static string GetNewProjectName(string directory, string projectName)
         {
             var newString = projectName;
-            var fullPath = System.IO.Path.Combine(directory, newString + ".ydwz");
+            var fullPath = System.IO.Path.Combine(directory, newString + FileManager.FILE_EXTENSION);
             string baseNewString = newString;
             int index = 1;
             while (System.IO.File.Exists(fullPath))
             {
                 newString = baseNewString + String.Format(" ({0})", index);
-                fullPath = System.IO.Path.Combine(directory, newString + ".ydwz");
+                fullPath = System.IO.Path.Combine(directory, newString + FileManager.FILE_EXTENSION);
                 index++;
             }
             return newString;
