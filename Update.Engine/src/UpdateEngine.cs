@@ -94,7 +94,7 @@ namespace Update.Engine
             var updateRequest = new UpdateRequest(Assembly.GetEntryAssembly().GetName().Version.ToString(), cust, culture.Name, usageData.ApplicationGuid);
             
             // query the webserver
-            return await QueryWebServer<UpdateInformation>(updateRequest, HttpMethod.Post, "check", useBetaVersion, supressNotifications).ConfigureAwait(false);
+            return await QueryWebServer<UpdateInformation>(updateRequest, HttpMethod.Post, UpdateRoutes.CHECK_FOR_UPDATE, useBetaVersion, supressNotifications).ConfigureAwait(false);
         }
 
 
@@ -107,7 +107,7 @@ namespace Update.Engine
             }
 
             // use the web server assigned file name
-            this.downloadInfo = await QueryWebServer<DownloadInformation>(null, HttpMethod.Post, $"download/{cust}/{applicationGuid}", useBetaVersion).ConfigureAwait(false);
+            this.downloadInfo = await QueryWebServer<DownloadInformation>(null, HttpMethod.Post, $"{UpdateRoutes.GET_DOWNLOAD_INFORMATION}/{cust}/{applicationGuid}", useBetaVersion).ConfigureAwait(false);
 
             if (this.downloadInfo != null)
             {
@@ -158,7 +158,7 @@ namespace Update.Engine
 
                 // This call is to retrieve the MD5 hash (as FileUtilities.VerifyInstaller computes it) for the latest installer from the webserver
                 // This hash will be used to verify that we get a good download
-                byte[] installerHash = await QueryWebServer<byte[]>(null, HttpMethod.Post, "verify", useBetaVersion).ConfigureAwait(false);
+                byte[] installerHash = await QueryWebServer<byte[]>(null, HttpMethod.Post, UpdateRoutes.VERIFY_DOWNLOAD, useBetaVersion).ConfigureAwait(false);
 
                 // Reinitialize stat data upon download request
                 WasCancelled        = false;
